@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class CameraTarget
+{
+    public Transform transform;
+    public float fieldOfView;
+}

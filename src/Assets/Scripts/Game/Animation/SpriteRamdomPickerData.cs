@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class SpriteRamdomPickerData : ScriptableObject
+{
+   public Sprite[] SpriteToPick;
+
+   public AnimationCurve nextSpriteChange;
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class InputBufferData : GameData
+{
+    public int frameBuffer = 20;
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class FlyMovementData : GameData
+{
+    public float speedY = 5;
+}

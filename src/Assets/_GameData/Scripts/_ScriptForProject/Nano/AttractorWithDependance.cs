@@ -1,0 +1,9 @@
+using Magic.NanoSystem;
+
+public class AttractorWithDependance : MagicBehavior
+{
+    protected override void LinkAllDependencies()
+    {
+        
+    }
+}

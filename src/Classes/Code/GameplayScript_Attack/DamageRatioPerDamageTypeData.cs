@@ -1,0 +1,4 @@
+public class DamageRatioPerDamageTypeData : GameData
+{
+	public DamageReceiver.DamageRatioPerDamageType[] damageRatioPerDamageTypes;
+}

@@ -1,0 +1,9 @@
+using System;
+
+[Serializable]
+public class FxTab
+{
+	public string Name;
+
+	public FxGameObject[] fxTab;
+}

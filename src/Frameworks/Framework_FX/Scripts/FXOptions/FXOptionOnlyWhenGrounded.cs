@@ -1,0 +1,4 @@
+using System.Collections;using CYVATRA;using UnityEngine;using Magic.Packages.MagicLoading.Runtime.Loading;[System.Serializable]
+public class FXOptionOnlyWhenGrounded:CharacterFXOption{public float releaseDelay=0f;public override void OnActivation(ControllerMovement move){base.OnActivation(move);if(!move||!move.GetIsGrounded()){foreach(var emitter in FX.particleSystems){emitter.Stop();
+}foreach(var effect in FX.visualEffects){effect.Stop();}FX.StartCoroutine(ReleaseAfterOneFrame());}}public override void Update(){if(FX.ctrMove&&!FX.ctrMove.GetIsGrounded()){foreach(var emitter in FX.particleSystems){emitter.Stop();
+}foreach(var effect in FX.visualEffects){effect.Stop();}FX.StartCoroutine(ReleaseAfterDelay());}}IEnumerator ReleaseAfterDelay(){yield return new WaitForSeconds(releaseDelay);Stop();}IEnumerator ReleaseAfterOneFrame(){yield return null;Stop();}void Stop(){FX.Deactivate();PoolManager.Release(FX.gameObject);}}

@@ -1,0 +1,3 @@
+using System.Collections;using Magic.Packages.MagicLoading.Runtime.Loading;
+[System.Serializable]
+public class FXOptionReleaseAfterDelay:FXOptionReleaseBase{public float deactivationDelay;float startTime;public override void OnActivation(ControllerMovement cntrlr){startTime=UnityEngine.Time.time;base.OnActivation(cntrlr);}protected override void AllFinished(){float elapsedTime=UnityEngine.Time.time-startTime;float releaseDelay=deactivationDelay-elapsedTime;FX.StartCoroutine(WaitAndRelease(releaseDelay));}IEnumerator WaitAndRelease(float time){if(time>0f)yield return new UnityEngine.WaitForSeconds(time);FX.Deactivate();PoolManager.Release(FX.gameObject);}}

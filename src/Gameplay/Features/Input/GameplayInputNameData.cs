@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class GameplayInputNameData : GameData
+{
+    [GameplayInputName] public int StopMoveInputValue;
+}

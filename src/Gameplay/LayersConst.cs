@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public static class LayersConst
+{
+    public static string ground = "Ground";
+}

@@ -1,0 +1,6 @@
+using System.Collections.Generic;
+
+public class CollectibleTypesList : SingletonSerializedScriptableObject<CollectibleTypesList>
+{
+    public List<string> all = new List<string>();
+}

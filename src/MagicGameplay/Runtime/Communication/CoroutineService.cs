@@ -1,0 +1,3 @@
+public class CoroutineHandler : SingletonMagic<CoroutineHandler>
+{
+}

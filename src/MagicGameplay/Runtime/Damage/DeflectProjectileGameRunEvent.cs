@@ -1,0 +1,8 @@
+using Magic.Gameplay.GameRunEvents;
+
+public class DeflectProjectileGameRunEvent : GameRunEvent
+{
+    public DeflectProjectileGameRunEvent(int value) : base(value)
+    {
+    }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+public class TopDownMovementData : GameData
+{
+    public float speedY = 5f;
+
+}

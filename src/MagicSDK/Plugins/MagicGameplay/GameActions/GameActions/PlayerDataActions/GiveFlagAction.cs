@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+public class GiveFlagAction : PlayerDataAction
+{
+    public List<Flag> flagsToAdd;
+
+    public override void Apply(MagicCustomController controller)
+    {
+        controller.AddFlags(flagsToAdd);
+    }
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+[System.Serializable]
+public abstract class PlayerDataAction : GameData
+{
+    public abstract void Apply(MagicCustomController controller);
+}

@@ -1,0 +1,6 @@
+[System.Serializable]
+public class UpdatableGameActionWithTimeOffset
+{
+    public float timeOffset;
+    public UpdatableGameAction assetReference;
+}

@@ -1,0 +1,8 @@
+using Magic.Helpers;
+using UnityEngine;
+
+[System.Serializable]
+public class ResistPerTimesApplied : UnitySerializedDictionary<int, float>
+{
+    
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class GenericUIBehavior:MagicBehavior
+{
+    protected override void LinkAllDependencies()
+    {
+        
+    }
+}

@@ -1,0 +1,7 @@
+public class AddGlobalFlagAtStart : AddGlobalFlag
+{
+    private void Start()
+    {
+        AddFlagListToGlobalFlags();
+    }
+}

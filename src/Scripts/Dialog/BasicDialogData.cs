@@ -1,0 +1,4 @@
+public class BasicDialogData : DialogData {
+    
+    public override DialogInstance CreateInstance() => new BasicDialogInstance(this);
+}

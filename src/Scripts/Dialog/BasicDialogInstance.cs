@@ -1,0 +1,8 @@
+[System.Serializable]
+public class BasicDialogInstance : DialogInstance {
+    
+    public BasicDialogData Data => base.Data as BasicDialogData;
+
+    public BasicDialogInstance(DialogData data) : base(data) {
+    }
+}

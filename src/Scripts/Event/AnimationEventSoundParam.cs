@@ -1,0 +1,7 @@
+using System;
+
+[Serializable]
+public class AnimationEventSoundParam : GameData{
+    [EventRefGuid] 
+    public string evtGuid;
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Magic.Gameplay.GameRunEvents
+{
+    public class GameRunEventAttribute : PropertyAttribute
+    {
+        public GameRunEventAttribute() { }
+    }
+}

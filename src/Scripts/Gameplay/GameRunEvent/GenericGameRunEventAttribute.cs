@@ -1,0 +1,8 @@
+using UnityEngine;
+namespace Magic.Gameplay.GameRunEvents
+{
+    public class GenericGameRunEventAttribute : PropertyAttribute
+    {
+        public GenericGameRunEventAttribute() { }
+    }
+}

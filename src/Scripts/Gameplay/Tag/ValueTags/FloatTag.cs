@@ -1,0 +1,34 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Magic.Helpers;
+using Magic.RuntimeScriptMachine;
+using UnityEngine;
+using UnityEngine.Events;
+using Object = UnityEngine.Object;
+
+/// <summary>
+/// Contains the list of all the variable Tags that can be used
+/// </summary>
+[CreateAssetMenu(menuName = "Magic/Gameplay/Tags/VariableTags")]
+public class VariableTag : SingletonScriptableObject<VariableTag>
+{
+    public List<string> tagsList;
+
+    public static void AddNewTag(string tagName)
+    {
+        if(Instance.tagsList.Contains(tagName))
+        {
+            return;
+        }
+
+        Instance.tagsList.Add(tagName);
+    }
+}
+public class VariableTagAttribute : Attribute
+{
+    public VariableTagAttribute()
+    {
+
+    }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+[PreferBinarySerialization]
+public class AnimData : ScriptableObject
+{
+}

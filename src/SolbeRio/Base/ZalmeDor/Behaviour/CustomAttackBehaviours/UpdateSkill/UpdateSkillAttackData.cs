@@ -1,0 +1,9 @@
+using System;
+
+public class UpdateSkillAttackData : AttackSubBehaviorData
+{
+    public override int uniqueID => 26;
+
+    public override Type neededBehavior => typeof(UpdateSkillAttackBehavior);
+
+}

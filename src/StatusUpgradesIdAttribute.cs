@@ -1,0 +1,6 @@
+using System;
+
+public class StatusUpgradesIdAttribute : Attribute
+{
+    
+}

@@ -1,0 +1,9 @@
+using Magic.RoomEditor;
+using UnityEngine;
+
+public class CameraTriggersGenerator : RoomGenerator
+{
+    public override void Generate(RoomData data, EditorRoomData roomData)
+    {
+    }
+}

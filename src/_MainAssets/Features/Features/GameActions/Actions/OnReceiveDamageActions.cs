@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public abstract class OnReceiveDamageAction : OnHitAction
+{ }
+
+public class OnReceiveDamageActionGroup : GameData
+{
+	public GameAction[] AllActions;
+}
