@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using System;
 
-namespace Magic
-{
     public abstract class GenericControllerHealthManager : MagicBehavior, IFlagable
     {
         [Required]
@@ -98,4 +96,3 @@ namespace Magic
         [Serializable]
         public class GenericControllerHealthFlagToData : FlagToDataList<GenericHealthManagerData, GenericControllerHealthCouple> { }
     }
-}

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using System;
 
-namespace Magic
-{
     public class GenericGravityHandler : MagicBehavior, IOnFixedUpdate, IOnUpdate, IFlagable, IOnEnable, IOnDisable
     {
         [Required]
@@ -272,4 +270,3 @@ namespace Magic
         [Serializable]
         public class GenericGravityFlagToData : FlagToDataList<GravityHandlerData, GenericGravityCouple> { }
     }
-}

@@ -3,8 +3,6 @@ using Sirenix.Serialization;
 using UnityEngine;
 using System.Collections.Generic;
 
-namespace Magic
-{
     public class GenericHealthManagerData : GameData
     {
         [HideInInspector, Min(0.1f), System.Obsolete("maxLife is deprecated, used maxLifeHandle.GetValue instead")]
@@ -28,4 +26,3 @@ namespace Magic
         public List<GameAction> onHealGameActions = new List<GameAction>();
         public List<GameAction> onDeathGameActions = new List<GameAction>();
     }
-}

@@ -2,8 +2,6 @@ using Sirenix.OdinInspector;
 using Sirenix.Serialization;
 using UnityEngine;
 
-namespace Magic
-{
     public class GravityHandlerData : GameData
     {
         public float timeToFullGravity;
@@ -12,4 +10,3 @@ namespace Magic
         public AnimationCurve gravityCurve;
         public float customGravity = 9.8f;
     }
-}

@@ -5,8 +5,6 @@ using UnityEngine;
 using Rewired;
 using System;
 
-namespace Magic
-{
     public abstract class GroundControllerMovement : BaseControllerMovement, IFlagable
     {
         public GroundControllerMovementFlagToData allGroundData = new GroundControllerMovementFlagToData();
@@ -128,4 +126,3 @@ namespace Magic
         [System.Serializable]
         public class GroundControllerMovementFlagToData : FlagToDataList<GroundControllerMovementData, GroundControllerMovementCouple> { }
     }
-}

@@ -2,8 +2,6 @@ using Magic.Helpers;
 using Magic.StateMachine;
 using UnityEngine;
 
-namespace Magic
-{
     public abstract class JumpController : MagicBehavior
     {
         protected bool jumpReleasedSinceLastOne = true;
@@ -43,4 +41,3 @@ namespace Magic
         {
         }
     }
-}

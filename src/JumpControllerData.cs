@@ -2,8 +2,6 @@ using Sirenix.OdinInspector;
 using Sirenix.Serialization;
 using UnityEngine;
 
-namespace Magic
-{
     public abstract class JumpControllerData : GameData
     {
         public HandleInt maxPossibleJumps = new HandleInt(1, "maxPossibleJumps", typeof(JumpControllerData));
@@ -43,4 +41,3 @@ namespace Magic
             WallJump
         }
     }
-}

@@ -2,8 +2,6 @@ using UnityEngine;
 using Sirenix.OdinInspector;
 using Sirenix.Serialization;
 
-namespace Magic
-{
     public class LifeThresholdBehavior : MagicBehavior, IOnEnable, IOnDisable
     {
         [Required]
@@ -63,4 +61,3 @@ namespace Magic
             }
         }
     }
-}

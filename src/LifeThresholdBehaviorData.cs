@@ -3,8 +3,6 @@ using UnityEngine;
 using System;
 using Sirenix.OdinInspector;
 
-namespace Magic
-{
     public class LifeThresholdBehaviorData : GameData
     {
         [Serializable]
@@ -30,4 +28,3 @@ namespace Magic
             return null;
         }
     }
-}

@@ -3,8 +3,6 @@ using Sirenix.OdinInspector;
 using Sirenix.Serialization;
 using UnityEngine;
 
-namespace Magic
-{
     [DisableInPrefabAssets]
     [HideReferenceObjectPicker]
     [System.Serializable]
@@ -50,4 +48,3 @@ namespace Magic
             }
         }
     }
-}

@@ -6,8 +6,6 @@ using UnityEngine;
 using Magic.StateMachine;
 using Magic.RoomEditor;
 using Magic.SaveSystem;
-namespace Magic
-{
     /// <summary>
     /// Helper field: To get fluid movement by turning the player to target or something like that.
     /// </summary>
@@ -571,4 +569,3 @@ namespace Magic
 
         }
     }
-}

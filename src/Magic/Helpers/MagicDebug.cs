@@ -1,0 +1,23 @@
+using System;
+using UnityEngine;
+
+namespace Magic.Helpers
+{
+    public static class MagicDebug
+    {
+        public static void DebugLog(string message, UnityEngine.Object context = null)
+        {
+            Debug.Log(message, context);
+        }
+
+        public static void DebugLogError(string message, UnityEngine.Object context = null)
+        {
+            Debug.LogError(message, context);
+        }
+
+        public static void DebugLogException(Exception exception, UnityEngine.Object context = null)
+        {
+            Debug.LogException(exception, context);
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Magic.RoomEditor
+{
+    // A room of the level
+    public class RoomData : MonoBehaviour
+    {
+    }
+}

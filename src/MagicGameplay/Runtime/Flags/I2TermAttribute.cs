@@ -1,0 +1,6 @@
+using UnityEngine;
+
+// A string that is an I2 localization term
+public class I2TermAttribute : PropertyAttribute
+{
+}

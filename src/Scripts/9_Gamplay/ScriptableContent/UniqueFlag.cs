@@ -1,0 +1,12 @@
+using UnityEngine;
+
+// A flag of which a controller holds only one per category (a weapon, a skill, ...)
+public class UniqueFlag : Flag
+{
+    [UniqueFlagCategory]
+    public string category = "";
+}
+
+public class UniqueFlagCategoryAttribute : PropertyAttribute
+{
+}

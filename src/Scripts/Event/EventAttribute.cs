@@ -1,0 +1,6 @@
+using UnityEngine;
+
+// An int that is an EventManager message index
+public class EventAttribute : PropertyAttribute
+{
+}

@@ -1,0 +1,4 @@
+// Something the editor's search can filter
+public interface ISearchFilterable
+{
+}

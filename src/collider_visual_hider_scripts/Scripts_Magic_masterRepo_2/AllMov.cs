@@ -1,0 +1,7 @@
+// The axes a camera influence moves on
+public enum AllMov
+{
+    x,
+    y,
+    both
+}

@@ -1,0 +1,206 @@
+// Stand-in for UnityEngine.Playables (Unity engine, not rebuilt): a director keeps its asset, bindings, play state and time; graphs hold the playables created for it, nothing is evaluated.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.Playables
+{
+    public enum PlayState
+    {
+        Paused,
+        Playing
+    }
+
+    public struct PlayableBinding
+    {
+        public string streamName { get; set; }
+        public Object sourceObject { get; set; }
+    }
+
+    public interface IPlayable
+    {
+    }
+
+    public interface IPlayableAsset
+    {
+        double duration { get; }
+        IEnumerable<PlayableBinding> outputs { get; }
+        Playable CreatePlayable(PlayableGraph graph, GameObject owner);
+    }
+
+    public interface IExposedPropertyTable
+    {
+    }
+
+    internal class PlayableNode
+    {
+        public PlayableGraph graph;
+        public double speed = 1d;
+        public PlayableBehaviour behaviour;
+    }
+
+    public struct Playable : IPlayable, IEquatable<Playable>
+    {
+        internal PlayableNode node;
+
+        public PlayableGraph GetGraph() => node?.graph ?? default;
+        public void SetSpeed(double value) => node.speed = value;
+        public double GetSpeed() => node?.speed ?? 0d;
+        public bool Equals(Playable other) => node == other.node;
+    }
+
+    public struct ScriptPlayable<T> : IPlayable where T : class, IPlayableBehaviour, new()
+    {
+        Playable playable;
+
+        public static ScriptPlayable<T> Create(PlayableGraph graph, int inputCount = 0) => Create(graph, new T(), inputCount);
+
+        public static ScriptPlayable<T> Create(PlayableGraph graph, T template, int inputCount = 0)
+        {
+            T behaviour = template ?? new T();
+            var node = new PlayableNode { graph = graph, behaviour = behaviour as PlayableBehaviour };
+            graph.Add(node);
+            var result = new ScriptPlayable<T> { playable = new Playable { node = node } };
+            behaviour.OnPlayableCreate(result.playable);
+            return result;
+        }
+
+        public T GetBehaviour() => playable.node?.behaviour as T;
+
+        public static implicit operator Playable(ScriptPlayable<T> playable) => playable.playable;
+    }
+
+    internal class GraphData
+    {
+        public readonly List<PlayableNode> nodes = new List<PlayableNode>();
+        public IExposedPropertyTable resolver;
+    }
+
+    public struct PlayableGraph
+    {
+        internal GraphData data;
+
+        internal static PlayableGraph Create(IExposedPropertyTable resolver) => new PlayableGraph { data = new GraphData { resolver = resolver } };
+
+        internal void Add(PlayableNode node) => data?.nodes.Add(node);
+
+        public bool IsValid() => data != null;
+        public IExposedPropertyTable GetResolver() => data?.resolver;
+        public Playable GetRootPlayable(int index) => new Playable { node = data.nodes[index] };
+        public void Destroy() => data?.nodes.Clear();
+    }
+
+    public struct FrameData
+    {
+        public float weight { get; set; }
+    }
+
+    public interface IPlayableBehaviour
+    {
+        void OnPlayableCreate(Playable playable);
+        void OnBehaviourPlay(Playable playable, FrameData info);
+        void OnBehaviourPause(Playable playable, FrameData info);
+        void ProcessFrame(Playable playable, FrameData info, object playerData);
+    }
+
+    [Serializable]
+    public abstract class PlayableBehaviour : IPlayableBehaviour
+    {
+        public virtual void OnPlayableCreate(Playable playable)
+        {
+        }
+
+        public virtual void OnBehaviourPlay(Playable playable, FrameData info)
+        {
+        }
+
+        public virtual void OnBehaviourPause(Playable playable, FrameData info)
+        {
+        }
+
+        public virtual void ProcessFrame(Playable playable, FrameData info, object playerData)
+        {
+        }
+    }
+
+    public abstract class PlayableAsset : ScriptableObject, IPlayableAsset
+    {
+        public virtual double duration => 0d;
+
+        public virtual IEnumerable<PlayableBinding> outputs => new PlayableBinding[0];
+
+        public abstract Playable CreatePlayable(PlayableGraph graph, GameObject owner);
+    }
+
+    public class PlayableDirector : Behaviour, IExposedPropertyTable
+    {
+        readonly Dictionary<Object, Object> bindings = new Dictionary<Object, Object>();
+        double startTime;
+        double pausedTime;
+        PlayableGraph graph;
+
+        public PlayableAsset playableAsset { get; set; }
+        public PlayState state { get; private set; } = PlayState.Paused;
+        public PlayableGraph playableGraph => graph;
+        public event Action<PlayableDirector> stopped;
+
+        // Time runs with the game's time while the director plays.
+        public double time
+        {
+            get => state == PlayState.Playing ? Time.timeAsDouble - startTime : pausedTime;
+            set
+            {
+                pausedTime = value;
+                startTime = Time.timeAsDouble - value;
+            }
+        }
+
+        public void Play()
+        {
+            if (!graph.IsValid() && playableAsset != null)
+            {
+                graph = PlayableGraph.Create(this);
+                graph.Add(new PlayableNode { graph = graph });
+                playableAsset.CreatePlayable(graph, gameObject);
+            }
+            startTime = Time.timeAsDouble - pausedTime;
+            if (state != PlayState.Playing && graph.IsValid())
+            {
+                foreach (PlayableNode node in graph.data.nodes.ToArray())
+                {
+                    node.behaviour?.OnBehaviourPlay(new Playable { node = node }, new FrameData { weight = 1f });
+                }
+            }
+            state = PlayState.Playing;
+        }
+
+        public void Stop()
+        {
+            bool wasValid = graph.IsValid();
+            if (wasValid)
+            {
+                foreach (PlayableNode node in graph.data.nodes.ToArray())
+                {
+                    node.behaviour?.OnBehaviourPause(new Playable { node = node }, default);
+                }
+            }
+            graph.Destroy();
+            graph = default;
+            pausedTime = 0d;
+            state = PlayState.Paused;
+            if (wasValid)
+            {
+                stopped?.Invoke(this);
+            }
+        }
+
+        public void SetGenericBinding(Object key, Object value)
+        {
+            if (!ReferenceEquals(key, null))
+            {
+                bindings[key] = value;
+            }
+        }
+
+        public Object GetGenericBinding(Object key) => !ReferenceEquals(key, null) && bindings.TryGetValue(key, out Object v) ? v : null;
+    }
+}
