@@ -4,7 +4,6 @@ namespace CYVATRA.MagicRoomEditor { }
 namespace CYVATRA.Sound { }
 namespace CYVATRA.UI { }
 namespace CYVATRA_ExtensionsMethods { }
-namespace CharacterFX { }
 namespace DefaultNamespace.General { }
 namespace FightSystem { }
 namespace Flags.Generic { }
@@ -97,7 +96,6 @@ namespace MagicAssets { }
 namespace MagicAssetsV2 { }
 namespace MagicAtbs { }
 namespace MagicAtbs.LightAtb { }
-namespace MagicAudio { }
 namespace MagicEnums { }
 namespace MagicGame.GameData.Pipeline.Behaviors { }
 namespace MagicGameplay { }

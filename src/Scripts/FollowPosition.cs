@@ -1,6 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
-using CharacterFX;
+using static CharacterFX;
 using Magic.Helpers;
 using Magic.Packages.MagicLoading.Runtime.Loading;
 using UnityEngine;

@@ -68,7 +68,7 @@ namespace UnityEngine
                 SceneManager.pendingScene = null;
                 foreach (GameObject go in gameObjects.ToArray())
                 {
-                    if (!go.destroyed && go.transform.parent == null && go.sceneName != SceneManager.DontDestroyOnLoadScene)
+                    if (!go.destroyed && go.transform.parent == null)
                     {
                         DestroyNow(go);
                     }

@@ -121,12 +121,6 @@ namespace UnityEngine
             return null;
         }
 
-        public bool TryGetComponent<T>(out T component)
-        {
-            component = GetComponent<T>();
-            return component != null;
-        }
-
         public T[] GetComponents<T>() => Array.ConvertAll(GetComponents(typeof(T)), c => (T)(object)c);
 
         public Component[] GetComponents(Type type) => components.FindAll(type.IsInstanceOfType).ToArray();

@@ -17,7 +17,6 @@ namespace UnityEngine.SceneManagement
     public static class SceneManager
     {
         internal const string DefaultScene = "SampleScene";
-        internal const string DontDestroyOnLoadScene = "DontDestroyOnLoad";
         internal static string activeSceneName = DefaultScene;
         internal static string pendingScene;
 

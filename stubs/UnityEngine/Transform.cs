@@ -1,9 +1,10 @@
 // Stand-in for UnityEngine's Transform (Unity engine, not rebuilt).
+using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public class Transform : Component
+    public class Transform : Component, IEnumerable
     {
         internal readonly List<Transform> children = new List<Transform>();
         Transform parentTransform;
@@ -102,6 +103,14 @@ namespace UnityEngine
         }
 
         public Transform GetChild(int index) => children[index];
+
+        public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
+
+        public void SetPositionAndRotation(Vector3 position, Quaternion rotation)
+        {
+            this.position = position;
+            this.rotation = rotation;
+        }
 
         public Transform Find(string n)
         {

@@ -15,7 +15,7 @@ namespace Magic.Helpers
             Debug.LogError(message, context);
         }
 
-        public static void DebugLogException(Exception exception, UnityEngine.Object context = null)
+        public static void DebugLogException(this Exception exception, UnityEngine.Object context = null)
         {
             Debug.LogException(exception, context);
         }

@@ -59,6 +59,11 @@ namespace Magic.Helpers
             return list.IndexOfCustom(item) != -1;
         }
 
+        public static T FirstCustom<T>(this IList<T> list)
+        {
+            return list.Count > 0 ? list[0] : default;
+        }
+
         public static bool ContainsOneOf<T>(this IList<T> list, IList<T> items)
         {
             for (int i = 0; i < items.Count; i++)

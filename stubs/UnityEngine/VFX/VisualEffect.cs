@@ -61,8 +61,10 @@ namespace UnityEngine.VFX
         public bool HasFloat(int nameID) => Has<float>(nameID);
         public float GetFloat(int nameID) => Get<float>(nameID);
         public void SetFloat(int nameID, float f) => values[nameID] = f;
-        public bool HasInt(string name) => Has<int>(Shader.PropertyToID(name));
-        public void SetInt(string name, int i) => values[Shader.PropertyToID(name)] = i;
+        public bool HasInt(int nameID) => Has<int>(nameID);
+        public void SetInt(int nameID, int i) => values[nameID] = i;
+        public bool HasInt(string name) => HasInt(Shader.PropertyToID(name));
+        public void SetInt(string name, int i) => SetInt(Shader.PropertyToID(name), i);
         public bool HasVector2(int nameID) => Has<Vector2>(nameID);
         public Vector2 GetVector2(int nameID) => Get<Vector2>(nameID);
         public bool HasVector3(int nameID) => Has<Vector3>(nameID);

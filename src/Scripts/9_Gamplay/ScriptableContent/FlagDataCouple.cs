@@ -67,9 +67,12 @@ public class FlagToDataListSimpleClass<T, TCouple> where TCouple : FlagDataCoupl
         return DefaultData;
     }
 
-    public void RefreshCurrentDataFromFlags(List<Flag> flags)
+    // Tells whether the current data changed
+    public bool RefreshCurrentDataFromFlags(List<Flag> flags)
     {
+        T previous = CurrentData;
         CurrentData = GetDataDependingOnFlags(flags);
+        return !EqualityComparer<T>.Default.Equals(previous, CurrentData);
     }
 
     public void CheckNullCurrentData()

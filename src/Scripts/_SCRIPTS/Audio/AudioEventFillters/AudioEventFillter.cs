@@ -1,4 +1,4 @@
-using MagicAudio;
+using static MagicAudio;
 using Sirenix.Serialization;
 
 public abstract class AudioEventFillter

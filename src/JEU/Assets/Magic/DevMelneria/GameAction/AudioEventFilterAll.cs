@@ -148,4 +148,9 @@ public class FmodEvt_AudioEventFilter : AudioEventFillter
     {
         evt = evente;
     }
+
+    override public bool Filter(AudioEventInstance eventInstance)
+    {
+        return eventInstance.evtName == evt;
+    }
 }

@@ -1,14 +1,13 @@
 using System;
-using UnityEngine;
+using UnityEngine.AddressableAssets;
 
 namespace Magic.Packages.MagicLoading.Runtime.Loading
 {
-    // A prefab or asset referenced by its addressable key (guid)
+    // A prefab or asset of the game, loaded through its addressable reference
     [Serializable]
     public class MagicAsset
     {
-        [SerializeField]
-        private string guid = "";
+        public AssetReference asset = new AssetReference();
 
         public string AssetName = "";
 
@@ -18,32 +17,27 @@ namespace Magic.Packages.MagicLoading.Runtime.Loading
 
         public MagicAsset(string guid)
         {
-            this.guid = guid;
+            asset = new AssetReference(guid);
         }
 
         public string Guid
         {
-            get { return guid; }
+            get { return asset != null ? asset.AssetGUID : ""; }
         }
 
         public bool RuntimeKeyIsValid()
         {
-            return !string.IsNullOrEmpty(guid);
+            return asset != null && asset.RuntimeKeyIsValid();
         }
 
         public override bool Equals(object obj)
         {
-            return obj is MagicAsset other && other.guid == guid;
+            return obj is MagicAsset other && other.Guid == Guid;
         }
 
         public override int GetHashCode()
         {
-            return guid == null ? 0 : guid.GetHashCode();
-        }
-
-        public override string ToString()
-        {
-            return string.IsNullOrEmpty(AssetName) ? guid : AssetName;
+            return Guid == null ? 0 : Guid.GetHashCode();
         }
     }
 }

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.AddressableAssets;
 
 namespace Magic.Packages.MagicLoading.Runtime.Loading
 {
@@ -49,7 +48,7 @@ namespace Magic.Packages.MagicLoading.Runtime.Loading
             }
             else
             {
-                GameObject prefab = Addressables.LoadAssetAsync<GameObject>(asset.Guid).WaitForCompletion();
+                GameObject prefab = asset.asset.LoadAssetAsync<GameObject>().WaitForCompletion();
                 if (!prefab)
                 {
                     return (null, null);

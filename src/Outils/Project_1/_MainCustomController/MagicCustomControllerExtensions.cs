@@ -1,0 +1,9 @@
+// TryGetSpecificBehavior as most callers write it, with an out argument
+public static class MagicCustomControllerExtensions
+{
+    public static bool TryGetSpecificBehavior<T>(this MagicCustomController controller, out T magicBehavior) where T : MagicBehavior
+    {
+        magicBehavior = null;
+        return controller.TryGetSpecificBehavior(ref magicBehavior);
+    }
+}
