@@ -75,5 +75,17 @@ namespace Magic.Helpers
             }
             return false;
         }
+
+        public static bool AnyCustom<T>(this IList<T> list, System.Predicate<T> match)
+        {
+            for (int i = 0; i < list.Count; i++)
+            {
+                if (match(list[i]))
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
     }
 }

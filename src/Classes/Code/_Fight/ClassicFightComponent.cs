@@ -5,7 +5,7 @@ using System;
 using System.Linq;
 using Magic.Packages.MagicLoading.Runtime.Loading;
 
-[Interoperability(new Type[] { typeof(GroundedMove) })]
+[Interoperability(new Type[] { typeof(GroundControllerMovement) })]
 public class ClassicFightComponent : FightComponent, IOnUpdate, IOnFixedUpdate, IFlagable, Magic.Packages.MagicLoading.Runtime.Loading.IConditionnalPool, IDuplicable
 {
 	private bool isInAtk = false;
