@@ -29,7 +29,7 @@ using UnityEngine;
 
         public abstract int GetJumpIndex(JumpControllerData.JumpType type);
 
-        public abstract bool HandleShouldJumpOrWallJump(WallCheckController wallCheckController, UturnHandler uturn, StateMachine.StateMachine stateM);
+        public abstract bool HandleShouldJumpOrWallJump(WallCheckController wallCheckController, UturnHandler uturn, Magic.StateMachine.StateMachine stateM);
         public abstract bool HandleShouldSimpleJump(bool forceAvailableJump = false, bool resetAvailableJumpsOnInput = false);
 
         public abstract void OnNotGroundedAnymore();

@@ -84,7 +84,7 @@ public class Status_ModifyHealth_Action : GameAction
         {
             float valueToApply = Mathf.Abs(value);
             float realValue = valueToApply;
-            damageReceiver?.ComputeAbsorbDamages(valueToApply,out realValue);
+            damageReceiver?.ComputeAbsorbDamages(valueToApply, ref realValue, null, default);
             healthManager.ApplyDamage(realValue, ignoreArmor, context.status);
             value += valueToApply - realValue;
         }

@@ -123,6 +123,7 @@ public class GroundControllerMovementClassic : GroundControllerMovement, IOnFixe
     private GroundCheck.ColliderInfo lastColliderOnGround;
 
     public override float GetLastGroundDistanceToController() => LastAvrgDistanceToGround;
+    public override float GetMainPhysicColRadius() => MainPhysicColComp is CircleCollider2D circle ? circle.GetRadius() : MainPhysicColComp.bounds.extents.x;
 
     public override void SetGroundMovementAndVelocity(Vector2 mov, Vector2 vel)
     {

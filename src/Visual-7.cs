@@ -12,6 +12,7 @@ public class GroundRoamingData : GameData
 		WallToWall,
 		Small,
 		Static,
+		OneBlock,
 	}
 
 	public Vector2 RoamingRange = new Vector2(0, 5);

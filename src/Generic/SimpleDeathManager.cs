@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using FightSystem;
 using Rewired;
-using static Magic.Gameplay.ControllerMovement;
+using static ControllerMovement;
 using Magic.Gameplay;
 using Magic.Helpers;
 using Magic.NanoSystem;

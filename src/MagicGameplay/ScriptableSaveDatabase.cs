@@ -49,4 +49,13 @@ public class ScriptableSaveDatabase : SingletonSerializedScriptableObject<Script
             }
         }
     }
+
+    public void GetSavableIDsFromScriptableList<T>(Type type, List<T> scriptables, ref List<string> ids, bool removeNull) where T : ScriptableObject
+    {
+        GetSavableIDsFromScriptableList(type, scriptables, ref ids);
+        if (removeNull)
+        {
+            ids.RemoveAll(string.IsNullOrEmpty);
+        }
+    }
 }

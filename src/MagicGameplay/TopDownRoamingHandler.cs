@@ -90,7 +90,7 @@ public class TopDownRoamingHandler : MagicBehavior, IOnEnable, IFlagable, IDupli
     }
     private void RefreshCurrentDir()
     {
-        var curPos = move.GetPosition();
+        Vector2 curPos = move.GetPosition();
         if (curPos == basePos)
         {
             currentDir = new Vector2(Random.value < 0.5f ? -1f : 1f,
@@ -145,7 +145,7 @@ public class TopDownRoamingHandler : MagicBehavior, IOnEnable, IFlagable, IDupli
                 timeSinceCheck += Time.fixedDeltaTime;
                 MoveToTarget(currentDir);
 
-                if (pattern.HasGroundOrWallBetweenTwoPoint(move.GetPosition(), move.GetPosition() + currentDir, false))
+                if (pattern.HasGroundOrWallBetweenTwoPoint(move.GetPosition(), (Vector2)move.GetPosition() + currentDir, false))
                 {
                     ChangeDirection();
                     return;

@@ -17,6 +17,7 @@ namespace UnityEngine
 
         public static Vector2Int zero => new Vector2Int(0, 0);
         public static Vector2Int up => new Vector2Int(0, 1);
+        public static Vector2Int right => new Vector2Int(1, 0);
 
         public static float Distance(Vector2Int a, Vector2Int b) => ((Vector2)a - b).magnitude;
 
@@ -29,6 +30,7 @@ namespace UnityEngine
         public static bool operator !=(Vector2Int a, Vector2Int b) => !(a == b);
 
         public static implicit operator Vector2(Vector2Int v) => new Vector2(v.x, v.y);
+        public static implicit operator Vector3(Vector2Int v) => new Vector3(v.x, v.y, 0f);
 
         public bool Equals(Vector2Int other) => this == other;
         public override bool Equals(object other) => other is Vector2Int v && this == v;

@@ -15,6 +15,11 @@ namespace Magic.Helpers
             Debug.LogError(message, context);
         }
 
+        public static void DebugLogError(Exception exception, UnityEngine.Object context = null)
+        {
+            Debug.LogError(exception.ToString(), context);
+        }
+
         public static void DebugLogException(this Exception exception, UnityEngine.Object context = null)
         {
             Debug.LogException(exception, context);

@@ -11,6 +11,11 @@ namespace Magic.Helpers
             return list.AddUniqueList(item);
         }
 
+        public static bool AddUniqueList<L, T>(L list, T item) where L : IList<T>
+        {
+            return list.AddUniqueList<L, T>(item);
+        }
+
         public static void AddRangeUniqueList<T>(List<T> list, List<T> items)
         {
             list.AddRangeUniqueList(items);

@@ -29,6 +29,16 @@ namespace Magic.Helpers
             return true;
         }
 
+        public static bool AddUniqueList<L, T>(this L list, T item) where L : IList<T>
+        {
+            if (list.ContainsCustom(item))
+            {
+                return false;
+            }
+            list.Add(item);
+            return true;
+        }
+
         public static void AddRangeUniqueList<T>(this List<T> list, IEnumerable<T> items)
         {
             if (items == null)
@@ -86,6 +96,45 @@ namespace Magic.Helpers
                 }
             }
             return false;
+        }
+
+        // Swaps the items at the two indexes
+        public static void ExchangeToValuesList<T>(this IList<T> list, int first, int second)
+        {
+            T item = list[first];
+            list[first] = list[second];
+            list[second] = item;
+        }
+
+        // Index of the item whose value is the smallest, -1 when empty
+        public static int MinIndexCustom<T>(this IList<T> list, System.Func<T, float> value)
+        {
+            int index = -1;
+            float min = float.MaxValue;
+            for (int i = 0; i < list.Count; i++)
+            {
+                float v = value(list[i]);
+                if (index == -1 || v < min)
+                {
+                    min = v;
+                    index = i;
+                }
+            }
+            return index;
+        }
+
+        // A new list with each item once, in the order first met
+        public static List<T> DistinctList<T>(this List<T> list)
+        {
+            List<T> result = new List<T>(list.Count);
+            for (int i = 0; i < list.Count; i++)
+            {
+                if (!result.Contains(list[i]))
+                {
+                    result.Add(list[i]);
+                }
+            }
+            return result;
         }
     }
 }

@@ -36,6 +36,11 @@ namespace Magic.Helpers
             return DelayableManager.AddDelayable(new DelayedAction { action = action }, delay);
         }
 
+        public static DelayableManager.DelayableData RunAfter(Action action, float delay, bool unscaled, string id = "")
+        {
+            return DelayableManager.AddDelayable(new DelayedAction { action = action }, delay, null, false, unscaled, id);
+        }
+
         public static Coroutine RunNextFrame(Action action)
         {
             return SingletonMagic<CoroutineHandler>.singleton.StartCoroutine(WaitThen(null, action));

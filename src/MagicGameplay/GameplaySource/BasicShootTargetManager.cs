@@ -47,7 +47,7 @@ public abstract class BasicShootTargetManager : ShootTargetManager
         return pivotPos + (Vector2)(Quaternion.FromToRotation(Vector3.right, dir.normalized) * shootOffset);
     }
 
-    public Vector2 GetBonePivotPos(bool useBounds = true, int indexProjSpawnPos = 0)
+    public Vector3 GetBonePivotPos(bool useBounds = true, int indexProjSpawnPos = 0)
     {
         if (controllerAnim && controllerAnim.CurrentRendType == ControllerAnimation.RendererType.Final && customAnimatorClassic 
             && customAnimatorClassic && customAnimatorClassic.skeletonAnim && customAnimatorClassic.skeletonAnim.gameObject.activeInHierarchy)

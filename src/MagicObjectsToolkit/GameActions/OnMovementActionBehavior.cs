@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-[RequireComponent(typeof(ClassicPlayerController))]
+[RequireComponent(typeof(MagicCustomController))]
 public class OnMovementActionBehavior : MagicBehavior, IOnUpdate
 {
     public BaseControllerMovement move; 

@@ -272,7 +272,7 @@ public class FollowTargetMovementBehaviour : BaseControllerMovement, IFlagable, 
         float bestDistance = float.MaxValue;
         for (int i = 0; i < this.allFollowData.CurrentData.targetType.Length; i++)
         {
-            CheapList<MagicCustomController> allControllerByType = SingletonMagic<RegisterControllerHandler>.singleton.GetAllControllerByType(this.allFollowData.CurrentData.targetType[i], "");
+            CheapList<MagicCustomController> allControllerByType = SingletonMagic<RegisterControllerHandler>.singleton.GetAllControllerByType(this.allFollowData.CurrentData.targetType[i]);
             float distance = 0f;
             bool hasControllers = allControllerByType != null;
             if (hasControllers)
@@ -315,10 +315,7 @@ public class FollowTargetMovementBehaviour : BaseControllerMovement, IFlagable, 
                                 }
                             }
                         }
-                        bool blocked = this.pattern.HasTileTypesBetweenTwoPoint(base.transform.position, targetPoint, new TileType[]
-                        {
-                            TileType.Solid
-                        });
+                        bool blocked = this.pattern.HasTileTypesBetweenTwoPoint(base.transform.position, targetPoint, TileType.Solid);
                         if (!blocked)
                         {
                             ClassicHealthManager classicHealthManager = null;

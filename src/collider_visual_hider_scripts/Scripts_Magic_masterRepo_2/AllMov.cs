@@ -3,5 +3,6 @@ public enum AllMov
 {
     x,
     y,
-    both
+    both,
+    None
 }

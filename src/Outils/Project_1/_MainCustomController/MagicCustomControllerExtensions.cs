@@ -6,4 +6,10 @@ public static class MagicCustomControllerExtensions
         magicBehavior = null;
         return controller.TryGetSpecificBehavior(ref magicBehavior);
     }
+
+    public static bool TryGetSpecificInterface<T>(this MagicCustomController controller, out T magicBehavior) where T : IBehaviorInterface
+    {
+        magicBehavior = default;
+        return controller.TryGetSpecificInterface(ref magicBehavior);
+    }
 }

@@ -61,4 +61,14 @@ public class Flag : ScriptableObject
         }
         return false;
     }
+
+    // The category of a unique flag, empty for the others
+    public string GetCategory => this is UniqueFlag uniqueFlag ? uniqueFlag.category : "";
+
+    // Takes the identity and settings of another flag
+    public void Copy(Flag other)
+    {
+        uniqueID = other.UniqueID;
+        resetable = other.resetable;
+    }
 }

@@ -87,6 +87,23 @@ public class FlagToDataListSimpleClass<T, TCouple> where TCouple : FlagDataCoupl
     {
         CurrentData = DefaultData;
     }
+
+    // The default data then the data of every couple
+    public List<T> GetAllPossibleData()
+    {
+        List<T> all = new List<T> { DefaultData };
+        if (flagToDataCouples != null)
+        {
+            for (int i = 0; i < flagToDataCouples.Length; i++)
+            {
+                if (flagToDataCouples[i] != null)
+                {
+                    all.Add(flagToDataCouples[i].data);
+                }
+            }
+        }
+        return all;
+    }
 }
 
 [Serializable]

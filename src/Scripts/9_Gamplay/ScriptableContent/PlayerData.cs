@@ -342,7 +342,7 @@ public abstract class PlayerData : ISaved
                 foreach (var v in modifier.modifiers)
                 {
                     //if the modifier is about max life, we want to remove it, but we save the value to substract it from maxlife
-                    if (v.touchedVariable == "GenericHealthManagerData/Max Life" && v.floatVariable.operation ==  GlobalDataModifier.VariableModifier.FloatModifier.Operation.add)
+                    if (v.touchedVariable == "GenericHealthManagerData/Max Life" && v.floatVariable.operation ==  GlobalDataModifier.NumericOperation.Addition)
                     {
                         sum += v.floatVariable.value;
                     }

@@ -5,6 +5,8 @@ public class UniqueFlag : Flag
 {
     [UniqueFlagCategory]
     public string category = "";
+
+    public string GetCategory => category;
 }
 
 public class UniqueFlagCategoryAttribute : PropertyAttribute

@@ -7,4 +7,5 @@ public interface IRegisterControllers
     void RemoveControllerMovement(GroundControllerMovement mov);
     void AddRigidbody(Rigidbody2D r);
     void RemoveRigidbody(Rigidbody2D r);
+    bool Contains(GroundControllerMovement mov);
 }

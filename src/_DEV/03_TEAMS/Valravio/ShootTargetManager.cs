@@ -44,7 +44,7 @@ public abstract class ShootTargetManager : MagicBehavior
 	/// <summary>
 	/// Return the direction in which the shot will be fired
 	/// </summary>
-	public abstract Vector2 GetNextDirection(ProjectileAttackData data);
+	public abstract Vector2 GetNextDirection(ProjectileAttackData data = null);
 
 	/// <summary>
 	/// Returned the initial position of the shot's trajectory

@@ -112,7 +112,7 @@ public class SpawnPositionOffsetProjectileModifier : ProjectileSpawnModifier
 		var applicatedOffset = CalculateOffset(GetOffset(), baseTraj);
 		if (checkForWallBeforeApplyOffset)
 			if (spawner.TryGetSpecificBehavior(out PatternDetector detector))
-				if (detector.HasGroundOrWallBetweenTwoPoint(spawnPos, spawnPos + applicatedOffset, enableRaycast: false))
+				if (detector.HasGroundOrWallBetweenTwoPoint(spawnPos, spawnPos + applicatedOffset))
 					return;
 
 		spawnPos += applicatedOffset;

@@ -92,7 +92,7 @@ public class OnHitCollidersBehavior : MagicBehavior, IFlagable, IOnEnable, IOnDi
         {
             if (receiver)
             {
-                receiver.OnTouch(null, 999.0f, new ContactPoint2D(), fightComp);
+                receiver.OnTouch(null, 999.0f, new ContactPoint2D(), fightComp, null);
             }
             else if (allData.CurrentData.waitBeforeEffectiveDestroy > 0.0f)
             {

@@ -243,10 +243,10 @@ public class DamageReceiver : MagicBehavior, IFlagable, IOnEnable, IOnDisable, I
             ApplyDamageRatioByDamageType(data, ref finalDamage);
             if (!ignoreStatus) {
                 attackerStatus?.OnHitOtherController(
-                    fightComponent: fc,
-                    damageReceiver: this,
+                    fightComp: fc,
+                    receiver: this,
                     contact: contact,
-                    atkCol: atkCol
+                    fightCollider: atkCol
                 );
             }
         }
@@ -272,7 +272,7 @@ public class DamageReceiver : MagicBehavior, IFlagable, IOnEnable, IOnDisable, I
 
             if (!ignoreStatus) {
                 statuManager?.OnReceiveHit(
-                    fightComponent: fc,
+                    fightComp: fc,
                     receiver: this,
                     contact: contact,
                     finalDamage: ref finalDamage
@@ -294,14 +294,14 @@ public class DamageReceiver : MagicBehavior, IFlagable, IOnEnable, IOnDisable, I
 
             if (!ignoreStatus) {
                 attackerStatus?.OnAfterHitOtherController(
-                    fightComponent: fc,
-                    damageReceiver: this,
+                    fightComp: fc,
+                    receiver: this,
                     contact: contact,
-                    damage: LastReceivedDamage,
-                    atkCol: atkCol
+                    finalDamage: LastReceivedDamage,
+                    fightCollider: atkCol
                 );
                 statuManager?.OnAfterReceiveHit(
-                    fightComponent: fc,
+                    fightComp: fc,
                     receiver: this,
                     contact: contact,
                     finalDamage: ref finalDamage
@@ -376,7 +376,7 @@ public class DamageReceiver : MagicBehavior, IFlagable, IOnEnable, IOnDisable, I
 
         finalDamage = ApplyDamageModifiers(finalDamage);
         statuManager?.OnSimulateReceiveHit(
-            fightComponent: attackerFightComp,
+            fightComp: attackerFightComp,
             receiver: this,
             contact: new ContactPoint2D(),
             finalDamage: ref finalDamage

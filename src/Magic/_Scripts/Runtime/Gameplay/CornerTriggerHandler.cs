@@ -30,7 +30,7 @@ using Magic.SaveSystem;
         public ClassicJumpHandler jump;
 
         [SerializeField, BoxGroup("Reference")]
-        public StateMachine.StateMachine statemachine;
+        public Magic.StateMachine.StateMachine statemachine;
 
         [SerializeField, BoxGroup("Reference")]
         public GenericInputHandler inputHandler;
@@ -291,7 +291,7 @@ using Magic.SaveSystem;
             }
             if (statemachine == null)
             {
-                statemachine = controller.transform.root.GetComponentInChildren<StateMachine.StateMachine>();
+                statemachine = controller.transform.root.GetComponentInChildren<Magic.StateMachine.StateMachine>();
             }
             if (inputHandler == null)
             {
@@ -322,7 +322,7 @@ using Magic.SaveSystem;
         {
             allData.RefreshCurrentDataFromFlags(flags);
         }
-        public virtual bool CanStartCornerTriggerHandling(Vector2 targetPosition, float directionSign, bool checkDir, bool canCornerBack = true, bool canCornerFalling = false, float overrideMinPut = -1)
+        public virtual bool CanStartCornerTriggerHandling(Vector2 targetPosition, float directionSign, bool checkDir = true, bool canCornerBack = true, bool canCornerFalling = false, float overrideMinPut = -1)
         {
             if (!CanPerformCornerTrigger)
                 return false;
@@ -545,7 +545,7 @@ using Magic.SaveSystem;
             botPos.x -= uturnHandler.GetSpriteDirection();
             botPos.y -= 1f;
             Vector3 final = botPos; final.y -= 4;
-            if (patternDetector.HasTileTypesBetweenTwoPoint(botPos, final)) //If the cornertrigger point is at a place where there are block / one way, it disable the cornertrigger
+            if (patternDetector.HasTileTypesBetweenTwoPoint(botPos, final, TileType.block | TileType.OneWay)) //If the cornertrigger point is at a place where there are block / one way, it disable the cornertrigger
             {
                 notAlwaysTakeCornerTriggerCoroutine = SingletonMagic<CoroutineHandler>.singleton.StartCoroutine(NotAlwaysTakeCornerTriggerRoutine());
             }

@@ -37,11 +37,11 @@ public abstract class GenericAttackBehavior : MagicBehavior
         registeredOnAttackHit = register;
         if (register)
         {
-            fightComponent.OnAttackHitEvt += OnAttackHit;
+            fightComponent.OnAttackHitAction += OnAttackHit;
         }
         else
         {
-            fightComponent.OnAttackHitEvt -= OnAttackHit;
+            fightComponent.OnAttackHitAction -= OnAttackHit;
         }
     }
 

@@ -31,7 +31,7 @@ public class TeleportMoveHandler : MagicBehavior
     public BaseControllerMovement move;
     public ControllerAnimation animCtrl;
     public RoomChangeDetector roomDetector;
-    public StateMachine.StateMachine stateMachine;
+    public Magic.StateMachine.StateMachine stateMachine;
     public DamageReceiver damageReceiver;
     public UturnHandler uturn;
     public EnemyShootTargetManager targetManager;
@@ -64,7 +64,7 @@ public class TeleportMoveHandler : MagicBehavior
 
         if (!currentTeleportData.canReceiveDamage)
         {
-            damageReceiver.AddInvincibleSource(this, true);
+            damageReceiver.AddInvincibleSource(this, true, false);
         }
 
         reappearDirection = forceDirection;
@@ -211,7 +211,7 @@ public class TeleportMoveHandler : MagicBehavior
         }
         if (stateMachine == null)
         {
-            stateMachine = controller.GetComponentInChildren<StateMachine.StateMachine>();
+            stateMachine = controller.GetComponentInChildren<Magic.StateMachine.StateMachine>();
         }
         if(damageReceiver == null)
         {

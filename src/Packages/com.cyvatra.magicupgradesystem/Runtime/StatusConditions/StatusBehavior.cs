@@ -306,7 +306,7 @@ public class StatusBehavior : MagicBehavior, IOnFixedUpdate, IOnEnable
     }
 
 
-    public void ExecuteActions(IList<GameAction> gameActionList, GenericStatusBehavior fromStatus, DamageReceiver receiver, FightComponent fightComp, ContactPoint2D contact = default)
+    public void ExecuteActions(IList<GameAction> gameActionList, GenericStatusBehavior fromStatus, DamageReceiver receiver = null, FightComponent fightComp = null, ContactPoint2D contact = default)
     {
         if (gameActionList == null)
         {

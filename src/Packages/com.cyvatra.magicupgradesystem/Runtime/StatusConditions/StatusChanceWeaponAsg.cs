@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Sirenix.OdinInspector;
+using Magic.Helpers;
 using UnityEngine;
 
 /// <summary>

@@ -44,7 +44,7 @@ namespace Magic.NanoSystem
             delta = delta / room.tileSize;
             return new Vector2Int((int)delta.x, (int)delta.y);
         }
-        public void Init(int sizeX, int sizeY, T initVal)
+        public void Init(int sizeX, int sizeY, T initVal = default)
         {
             int totalSize = Resize(sizeX, sizeY);
             for (int i = 0; i < totalSize; i++)

@@ -120,7 +120,7 @@ public class InputListener : InputNeeded
             }
             catch (System.Exception e)
             {
-                e.DebugLogError();
+                e.DebugLogException();
             }
             inIconLoading = false;
         }

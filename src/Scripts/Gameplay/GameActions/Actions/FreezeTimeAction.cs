@@ -60,6 +60,6 @@ public class FreezeTimeAction : GameAction, IDelayable
 
     void DebugDoAction()
     {
-        Action(null);
+        Action((MonoBehaviour)null);
     }
 }

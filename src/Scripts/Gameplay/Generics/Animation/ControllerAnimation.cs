@@ -382,7 +382,7 @@ public class ControllerAnimation : MagicBehavior, IOnAwake, IDelayable, IFlagabl
         return 0;
     }
 
-    public void SetTriggerAndReset(int param, float timebeforeReset)
+    public void SetTriggerAndReset(int param, float timebeforeReset = 0.1f)
     {
         if (Animator && AvailableParam(param))
         {

@@ -377,7 +377,7 @@ public abstract class GenericStatusBehavior
         return true;
     }
 
-    protected bool DrawStatusChance(FightComponent fightComp, FightCollider fightCollider, DamageReceiver receiver)
+    protected bool DrawStatusChance(FightComponent fightComp = null, FightCollider fightCollider = null, DamageReceiver receiver = null)
     {
         try
         {

@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using CYVATRA;
 using Sirenix.OdinInspector;
 using UnityEngine;
-using Tooltip = UnityEngine.TooltipAttribute;
-using Space = UnityEngine.SpaceAttribute;
+using TooltipAttribute = UnityEngine.TooltipAttribute;
+using SpaceAttribute = UnityEngine.SpaceAttribute;
 using Magic.Packages.MagicLoading.Runtime.Loading;
 using Magic.Gameplay.GameRunEvents;
 

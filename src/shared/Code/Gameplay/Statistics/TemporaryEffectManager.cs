@@ -86,7 +86,7 @@ public class TemporaryEffectManager : SingletonMagic<TemporaryEffectManager>
         }
 
         instanceToAdd.eventType = g;
-        SingletonNoEdit<GameRunManager>.singleton.RegisterOnGameRunEvent(g, instanceToAdd.OnEventCalled);
+        SingletonNoEdit<GameRunManager>.singleton.RegisterOnGameRunEvent(g, instanceToAdd.OnEventCalled, true);
     }
 
     public void RemoveTemporaryEffect(EffectInstance instance)

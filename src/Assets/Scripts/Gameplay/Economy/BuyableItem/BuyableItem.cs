@@ -14,16 +14,16 @@ public class BuyableItem : GameData, IDatabaseSaved
 	#region FlagStructure
 	[System.Serializable] public class ItemPrice
 	{
-		[Magic.Collectible]
+		[Collectible]
 		public int currencyType;
 
 		[HideInInspector][System.Obsolete]
 		public int cost;
 
 		public HandleInt costHandle = new HandleInt(
-	 defaultValue: 0,
-	 title: "ShopPrice",
-	 propertyType: typeof(ItemPrice)
+	 value: 0,
+	 variableName: "ShopPrice",
+	 localClass: typeof(ItemPrice)
 	);
 	}
     #endregion

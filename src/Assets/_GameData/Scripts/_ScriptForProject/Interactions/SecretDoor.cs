@@ -91,7 +91,7 @@ public class SecretDoor : MagicBehavior, ISetRoomRefrences
         switch (triggerType)
         {
             case TriggerType.GameRunEvent:
-                GameRunManager.singleton.RegisterOnGameRunEvents(eventToListen, OnReceiveEvent);
+                GameRunManager.singleton.RegisterOnGameRunEvents(eventToListen, OnReceiveEvent, true);
                 break;
             case TriggerType.Distance:
                 colTrigger.StartCollidingEvent += OnPlayerTouchSecret;

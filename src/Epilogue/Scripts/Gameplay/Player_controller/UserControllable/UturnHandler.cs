@@ -103,7 +103,7 @@ public class UturnHandler : MagicBehavior, IOnUpdate, IOnEnable, IFlagable
         return new Vector2Int(-(int)controller.Transform.up.x, -(int)controller.Transform.up.y);
     }
 
-    public virtual void FlipCharacter(bool force)
+    public virtual void FlipCharacter(bool force = false)
     {
         if (!allData.CurrentData.canPerformUturn)
             return;

@@ -8,22 +8,22 @@ namespace Magic.Packages.MagicLoading.Runtime.Loading
     {
         private static readonly Dictionary<MagicAsset, Stack<PooledObject>> released = new Dictionary<MagicAsset, Stack<PooledObject>>();
 
-        public static (GameObject, PooledObject) Instantiate(MagicAsset asset)
+        public static (GameObject obj, PooledObject pooled) Instantiate(MagicAsset asset)
         {
             return InstantiateAtPos(asset, Vector3.zero, Quaternion.identity, null);
         }
 
-        public static (GameObject, PooledObject) Instantiate(MagicAsset asset, Transform parent)
+        public static (GameObject obj, PooledObject pooled) Instantiate(MagicAsset asset, Transform parent)
         {
             return InstantiateAtPos(asset, parent ? parent.position : Vector3.zero, Quaternion.identity, parent);
         }
 
-        public static (GameObject, PooledObject) Instantiate(MagicAsset asset, Vector3 position, Transform parent = null)
+        public static (GameObject obj, PooledObject pooled) Instantiate(MagicAsset asset, Vector3 position, Transform parent = null)
         {
             return InstantiateAtPos(asset, position, Quaternion.identity, parent);
         }
 
-        public static (GameObject, PooledObject) InstantiateAtPos(MagicAsset asset, Vector3 position, Quaternion rotation = default, Transform parent = null)
+        public static (GameObject obj, PooledObject pooled) InstantiateAtPos(MagicAsset asset, Vector3 position, Quaternion rotation = default, Transform parent = null)
         {
             if (asset == null || !asset.RuntimeKeyIsValid())
             {
@@ -113,6 +113,7 @@ namespace Magic.Packages.MagicLoading.Runtime.Loading
             }
 
             pooled.IsReleased = true;
+            pooled.onRelease?.Invoke(pooled);
             pooled.gameObject.SetActive(false);
             if (pooled.asset == null)
             {

@@ -11,7 +11,7 @@ public abstract class ActivableMagicBehavior : MagicBehavior
             
         }
     }
-    public void EnableBehavior(bool enable, EnableParam param)
+    public void EnableBehavior(bool enable, EnableParam param = null)
     {
         if (enable && !IsActive)
         {

@@ -812,7 +812,7 @@ public class GroundCheck : MagicBehavior, IFlagable, IOnFixedUpdate, IOnDisable
 						}
 						if (TriggerLandingAnimOnGrounded)
 						{
-							anim.SetTriggerAndReset(AnimToHashCode.landing);
+							anim.SetTriggerAndReset(AnimToHashCode.landing, Time.deltaTime * 2f);
 						}
 					}
 

@@ -433,7 +433,7 @@ public class MultipleProjectileAttackBehavior : GenericAttackBehavior, IShootAtt
 
             if (!multipleData.isFakeAttack)
             {
-                fightComp?.animContr.SetTriggerAndReset(AnimToHashCode.shoot);
+                fightComp?.animContr.SetTriggerAndReset(AnimToHashCode.shoot, 0.25f);
             }
         }
 

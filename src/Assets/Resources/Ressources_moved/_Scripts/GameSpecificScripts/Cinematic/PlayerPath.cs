@@ -15,7 +15,7 @@ public class PlayerPath : MonoBehaviour
     public virtual void Awake()
     {
         EdgeCollider2D edgeCollider = GetComponent<EdgeCollider2D>();
-        Magic.Visual.PolyLine2D poly = Magic.Helpers.MagicGameObject.GetAddComponent<Magic.Visual.PolyLine2D>(gameObject);
+        Magic.Visual.PolyLine2D poly = Magic.Helpers.MagicGameObject.GetOrAddComponent<Magic.Visual.PolyLine2D>(gameObject);
 
         if (edgeCollider)
         {

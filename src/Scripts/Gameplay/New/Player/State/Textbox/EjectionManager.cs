@@ -1,7 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using Magic.GameData;
+using Magic;
 using Magic.Core;
 using Sirenix.OdinInspector;
 using CYVATRA;

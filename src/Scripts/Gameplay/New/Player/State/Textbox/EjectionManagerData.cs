@@ -1,5 +1,5 @@
 using UnityEngine;
-using Magic.GameData;
+using Magic;
 using Magic.Core;
 using Sirenix.OdinInspector;
 using CYVATRA;

@@ -1,4 +1,4 @@
-using Magic.GameData;
+using Magic;
 using Magic.Helpers;
 using Sirenix.OdinInspector;
 using UnityEngine;

@@ -1,0 +1,5 @@
+// Something that drops its loot when told
+public interface ILootable
+{
+    void DoLoot();
+}

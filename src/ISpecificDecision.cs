@@ -1,0 +1,5 @@
+// An action that a SpecificDecisionLink can run with the decision's parameter
+public interface ISpecificDecision
+{
+    void Do(string param);
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+// A string that is the guid of an audio event
+public class EventRefGuidAttribute : PropertyAttribute
+{
+}

@@ -1,0 +1,7 @@
+namespace Magic.Chronometry
+{
+    // Timing helpers imported by the camera scripts
+    public static class ChronoCaller
+    {
+    }
+}

@@ -1,0 +1,31 @@
+using UnityEngine;
+
+namespace Magic.Helpers
+{
+    public static class MagicColliderExtensions
+    {
+        // World position of the collider's shape center
+        public static Vector2 GetCenter(this Collider2D col)
+        {
+            return col.transform.TransformPoint(col.offset);
+        }
+
+        // Radius in the world, scaled as the physics scales it
+        public static float GetRadius(this CircleCollider2D col)
+        {
+            Vector3 scale = col.transform.lossyScale;
+            return col.radius * Mathf.Max(Mathf.Abs(scale.x), Mathf.Abs(scale.y));
+        }
+
+        public static void IgnoreCollisionBetweenColliders(this Collider2D[] colliders, Collider2D other, bool ignore)
+        {
+            for (int i = 0; i < colliders.Length; i++)
+            {
+                if (colliders[i] && other)
+                {
+                    Physics2D.IgnoreCollision(colliders[i], other, ignore);
+                }
+            }
+        }
+    }
+}

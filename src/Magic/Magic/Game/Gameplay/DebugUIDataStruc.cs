@@ -1,0 +1,5 @@
+// A line of the debug interface, filled by the behavior that owns it
+public class DebugUIDataStruc
+{
+    public string value = "";
+}

@@ -1,0 +1,34 @@
+using System.Collections.Generic;
+
+namespace Magic.Packages.MagicLoading.Runtime.Loading
+{
+    // Loads the assets that the scene will spawn before it spawns them, and fills their pool when asked
+    public class ResourceLoader : SingletonNoEdit<ResourceLoader>
+    {
+        public void LoadSingle(MagicAsset asset, bool prepool = false)
+        {
+            ResourceManager.Load(asset);
+            if (prepool && ResourceManager.IsAssetReadyToSpawn(asset))
+            {
+                PoolManager.RefillPoolIfNeeded(asset);
+            }
+        }
+
+        public void LoadMany(List<MagicAsset> assets, bool prepool = false)
+        {
+            if (assets == null)
+            {
+                return;
+            }
+            for (int i = 0; i < assets.Count; i++)
+            {
+                LoadSingle(assets[i], prepool);
+            }
+        }
+
+        public bool IsReadyForPrepool()
+        {
+            return !ResourceManager.IsLoading();
+        }
+    }
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public interface IDirectionChanger
+{
+    Vector2 GetDirection();
+    void ChangeDirection(Vector2 newDir);
+}

@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+using Magic.Packages.MagicLoading.Runtime.Loading;
+
+public interface IStaticSpawner
+{
+}
+
+public interface IStaticReferenceHolder
+{
+    List<PooledObject> References { get; }
+}

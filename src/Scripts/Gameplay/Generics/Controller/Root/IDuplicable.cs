@@ -1,0 +1,4 @@
+// Marks the behaviors that are kept when a controller is duplicated
+public interface IDuplicable
+{
+}
