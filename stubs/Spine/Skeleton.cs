@@ -22,7 +22,7 @@ namespace Spine
         }
     }
 
-    // Bones keep a local offset from their parent; no rotation or scale.
+    // Bones keep a local offset from their parent, a rotation and a scale.
     public class Bone
     {
         internal Bone(string name, Bone parent)
@@ -33,6 +33,9 @@ namespace Spine
 
         public string Name { get; }
         public Bone Parent { get; }
+        public float Rotation { get; set; }
+        public float ScaleX { get; set; } = 1f;
+        public float ScaleY { get; set; } = 1f;
         internal float X;
         internal float Y;
 

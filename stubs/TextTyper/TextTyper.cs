@@ -22,6 +22,7 @@ namespace RedBlueGames.Tools.TextTyper
 
         public string CurrentText { get; private set; } = "";
         public bool IsTyping { get; private set; }
+        public string printingText => CurrentText;
         public bool IsFirstCharacter => printed > 0 && printed <= CharacterDisplayEachTime;
         public bool IsLastCharacter => printed >= CurrentText.Length;
 

@@ -289,7 +289,7 @@ namespace UnityEngine
         static ContactPoint2D Contact(Collider2D self, Collider2D other)
         {
             ColliderDistance2D d = DistanceBetween(self, other);
-            return new ContactPoint2D { point = (d.pointA + d.pointB) * 0.5f, normal = d.normal, collider = other, otherCollider = self };
+            return new ContactPoint2D { point = (d.pointA + d.pointB) * 0.5f, normal = d.normal, relativeVelocity = Velocity(other) - Velocity(self), collider = other, otherCollider = self };
         }
 
         // Between the boxes: pointA on a, pointB on b, normal from pointB's side toward a, distance negative when they overlap.

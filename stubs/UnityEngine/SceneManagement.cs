@@ -21,5 +21,18 @@ namespace UnityEngine.SceneManagement
         internal static string pendingScene;
 
         public static void LoadScene(string sceneName) => pendingScene = sceneName;
+
+        // An additive load adds nothing here: there are no scene files
+        public static void LoadScene(string sceneName, LoadSceneMode mode)
+        {
+            if (mode == LoadSceneMode.Single)
+            {
+                LoadScene(sceneName);
+            }
+        }
+
+        public static Scene GetSceneByName(string name) => new Scene(name);
+
+        public static Scene GetActiveScene() => new Scene(activeSceneName);
     }
 }

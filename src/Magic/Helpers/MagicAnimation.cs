@@ -11,7 +11,7 @@ namespace Magic.Helpers
             return Vector3.Lerp(from, to, Mathf.SmoothStep(0f, 1f, t));
         }
 
-        public static bool HasParameter(Animator animator, AnimatorControllerParameter[] parameters, string parameterName)
+        public static bool HasParameter(Animator animator, AnimatorControllerParameter[] parameters, int parameterHash)
         {
             if (!animator || parameters == null)
             {
@@ -19,7 +19,7 @@ namespace Magic.Helpers
             }
             foreach (AnimatorControllerParameter parameter in parameters)
             {
-                if (parameter.name == parameterName)
+                if (parameter.nameHash == parameterHash)
                 {
                     return true;
                 }

@@ -17,6 +17,17 @@ namespace Magic.Helpers
             return col.radius * Mathf.Max(Mathf.Abs(scale.x), Mathf.Abs(scale.y));
         }
 
+        // How far the shape reaches from its center: the radius of a circle, else the larger half size of the bounds
+        public static float GetRange(this Collider2D col)
+        {
+            if (col is CircleCollider2D circle)
+            {
+                return circle.GetRadius();
+            }
+            Vector3 extents = col.bounds.extents;
+            return Mathf.Max(extents.x, extents.y);
+        }
+
         public static void IgnoreCollisionBetweenColliders(this Collider2D[] colliders, Collider2D other, bool ignore)
         {
             for (int i = 0; i < colliders.Length; i++)

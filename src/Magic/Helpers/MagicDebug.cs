@@ -24,5 +24,14 @@ namespace Magic.Helpers
         {
             Debug.LogException(exception, context);
         }
+
+        // Logs the message as an error when the condition does not hold
+        public static void Assert(bool condition, string message, UnityEngine.Object context = null)
+        {
+            if (!condition)
+            {
+                Debug.LogError(message, context);
+            }
+        }
     }
 }

@@ -78,7 +78,7 @@ namespace Magic.Helpers
             return Mathf.Sqrt(dx * dx + dy * dy);
         }
 
-        public static bool IsValid(Vector3 v)
+        public static bool IsValid(this Vector3 v)
         {
             return !float.IsNaN(v.x) && !float.IsNaN(v.y) && !float.IsNaN(v.z)
                 && !float.IsInfinity(v.x) && !float.IsInfinity(v.y) && !float.IsInfinity(v.z);

@@ -22,7 +22,7 @@ namespace Magic.Visual
         {
             timer += Time.deltaTime;
             float t = duration > 0 ? Mathf.Clamp01(timer / duration) : 1;
-            transform.localScale = Vector3.LerpUnclamped(fromScale, toScale, curve.Evaluate(t));
+            transform.localScale = fromScale + (toScale - fromScale) * curve.Evaluate(t);
             if (t >= 1)
             {
                 enabled = false;

@@ -279,7 +279,7 @@ public class SpawnFxAction : OnApplyDamageAction
                 targetContr.TryGetSpecificBehavior(out ca);
             }
             
-            instanciated = FxSpawner.SpawnFx(toSpawn, spawnPos, Quaternion.identity, controllerMovement: cm, controllerAnimation: ca, offset: offset);
+            instanciated = FxSpawner.SpawnFx(toSpawn, spawnPos, Quaternion.identity, ctrMov: cm, anim: ca, offsetFromAction: offset);
 
             if (instanciated != null)
             {

@@ -88,7 +88,7 @@ public class TemporaryHealthInstance : ISaveCallbackReceiver
         else
             OnEnd(healthManager);
 
-        if (GameRunEvents.GameRunManager.singleton.ShouldUpdateStatus())
+        if (GameRunManager.singleton.ShouldUpdateStatus())
             elapsedTime += Time.deltaTime;
     }
 

@@ -131,7 +131,13 @@ public abstract class FightComponent : MagicBehavior
 				return allPossibleBehaviors[i];
 			}
 		}
-		return null;
+		// Behaviors added to the controller after the link
+		GenericAttackBehavior added = controller ? controller.TryGetSpecificBehavior(data.neededBehavior) as GenericAttackBehavior : null;
+		if (added)
+		{
+			allPossibleBehaviors.Add(added);
+		}
+		return added;
 	}
 
 	protected override void LinkAllDependencies()

@@ -18,7 +18,7 @@ public class InGameShopItemUI : InGameBuyableItemUI
             {
                 if (item.behaviourList[i] is ChangeCollectibleAction a)
                 {
-                    if (a.changeType == ChangeCollectibleAction.ChangeType.AddToPlayer)
+                    if (a.changeType == ChangeCollectibleAction.ChangeType.Add)
                     {
                         if (itemPrices == null)
                             itemPrices = new List<BuyableItem.ItemPrice>();

@@ -171,7 +171,7 @@ public class AbsorbDamageBehavior : ActivableMagicBehavior
 
     private void OnMyDeath(DeathManager deathManager)
     {
-        EnableBehavior(false);
+        EnableBehavior(false, null);
     }
 
     private void OnAbsorbingControllerDeath(DeathManager deathManager)

@@ -1010,7 +1010,7 @@ public class ClassicPlayerCamera : SerializedSingletonMagic<ClassicPlayerCamera>
                                 }
                                 else
                                 {
-                                    Vector2 closestPointToCenter = new Bounds(GetCameraCompPosition(), (Vector3)ViewportSize).ClosestPoint(
+                                    Vector2 closestPointToCenter = (Vector2)new Bounds(GetCameraCompPosition(), (Vector3)ViewportSize).ClosestPoint(
                                         playersAndTimeOffCamera[found].player.movementHandler.GetPosition()
                                         ) - (Vector2)transform.position;
                                     Vector3 ClampedUIPoint = (Vector3)((Vector2)transform.position + 0.9f * closestPointToCenter);

@@ -3,7 +3,7 @@ using Spine.Unity;
 using UnityEngine;
 
 // Plays the controller's animations on its Spine skeleton
-public class CustomAnimatorClassic : MonoBehaviour
+public class CustomAnimatorClassic : MonoBehaviour, ICustomAnimator
 {
     public SkeletonAnimation skeletonAnim;
 
@@ -17,5 +17,22 @@ public class CustomAnimatorClassic : MonoBehaviour
     public TrackEntry PlayAnimation(string animationName, bool loop, int layer = 0)
     {
         return skeletonAnim.AnimationState.SetAnimation(layer, animationName, loop);
+    }
+
+    // Plays at the given speed
+    public TrackEntry PlayAnimation(string animationName, bool loop, int layer, float timeScale)
+    {
+        TrackEntry entry = PlayAnimation(animationName, loop, layer);
+        if (entry != null)
+        {
+            entry.TimeScale = timeScale;
+        }
+        return entry;
+    }
+
+    public bool TryGetBoneData(string boneName, out Bone bone)
+    {
+        bone = skeletonAnim ? skeletonAnim.Skeleton.FindBone(boneName) : null;
+        return bone != null;
     }
 }

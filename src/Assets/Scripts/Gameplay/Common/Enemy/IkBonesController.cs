@@ -167,7 +167,7 @@ public class IkBonesController : MagicBehavior
         return lastShootDir;
     }
 
-    public void ForceUpdateShootDirection(Vector2 direction, bool forceTakeLastDir)
+    public void ForceUpdateShootDirection(Vector2 direction, bool forceTakeLastDir = false)
     {
         lastShootDir = direction;
         UpdateSkeletonIfNotUpdatedInUpdate(forceTakeLastDir);

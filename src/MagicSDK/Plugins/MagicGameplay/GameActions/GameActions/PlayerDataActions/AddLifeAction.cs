@@ -37,7 +37,7 @@ public class AddLifeAction : PlayerDataAction, IGameActionWithValue
 
         else
         {
-            healthManager.AddHealth(healthValue, controller: healthManager.controller);
+            healthManager.AddHealth(healthValue, source: healthManager.controller);
         }
     }
 }

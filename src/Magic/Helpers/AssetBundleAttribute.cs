@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Magic.Helpers
+{
+    // A string that names an asset bundle
+    public class AssetBundleAttribute : PropertyAttribute
+    {
+    }
+}

@@ -1,0 +1,4 @@
+// An animator other than Unity's that a ControllerAnimation drives (Spine)
+public interface ICustomAnimator
+{
+}
