@@ -36,6 +36,11 @@ public class UnlockFlagTrigger : MagicBehavior, IDynamicSpawner, IDynamicReferen
 
     }
     
+    public void OnTriggerEnter2D(Collider2D collision)
+    {
+        UnlockFlags(collision.GetComponentInParent<MagicCustomController>());
+    }
+
     protected void UnlockFlags(MagicCustomController controller)
     {
         if (controller)
