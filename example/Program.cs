@@ -1,35 +1,268 @@
 using System;
-using Magic.Helpers;
+using System.Collections.Generic;
+using System.Reflection;
+using Magic.StateMachine;
+using Rewired;
 using UnityEngine;
 
-// The start: builds one small room as the game's scenes do, then runs the player loop a few seconds
+// The start: builds one small room as the game's scenes do, then drives the player through Rewired and prints what happens
 public static class Program
 {
+    const int Ground = 8, PlayerLayer = 9, EnemyLayer = 10;
+    const int HorizontalAction = 0, JumpAction = 1, AttackAction = 2;
+
+    static T Data<T>(string name) where T : ScriptableObject
+    {
+        T data = ScriptableObject.CreateInstance<T>();
+        data.name = name;
+        return data;
+    }
+
     public static void Main()
     {
         EngineLoop.Reset();
+        EngineLoop.FrameTime = 0.02f;
+        LayerMask.SetLayerName(Ground, "Ground");
+        LayerMask.SetLayerName(PlayerLayer, "Player");
+        LayerMask.SetLayerName(EnemyLayer, "Enemy");
 
-        GameObject floor = new GameObject("Floor");
+        // What the project's settings assets and Rewired's Input Manager hold
+        Resources.Register("GameplayHandler", Data<RoomGameplayHandler>("GameplayHandler"));
+        ReInput.AddAction(HorizontalAction, "Horizontal");
+        ReInput.AddAction(JumpAction, "Jump");
+        ReInput.AddAction(AttackAction, "Attack");
+        Player input = ReInput.AddPlayer("Player0");
+        GameplayHandler gameplay = GameplayHandler.Instance;
+
+        // The managers of the scene
+        GameObject managers = new GameObject("Managers");
+        managers.AddComponent<GlobalFlagsHandler>();
+        managers.AddComponent<RegisterControllerHandler>();
+        managers.AddComponent<TimeManager>();
+        GameObject cameraRoot = new GameObject("PlayerCamera");
+        cameraRoot.SetActive(false);
+        ClassicPlayerCamera playerCamera = cameraRoot.AddComponent<ClassicPlayerCamera>();
+        GameObject cameraObject = new GameObject("Camera");
+        cameraObject.transform.SetParent(cameraRoot.transform, false);
+        playerCamera.cameraComp = cameraObject.AddComponent<Camera>();
+        playerCamera.cameraCompPlayground = cameraObject.AddComponent<Camera>();
+        playerCamera.zoomDezoomHandler = cameraRoot.transform;
+        playerCamera.cameraZoomHandler = cameraObject.transform;
+        cameraRoot.SetActive(true);
+
+        // The room: a floor on the Ground layer
+        GameObject floor = new GameObject("Floor") { layer = Ground };
         floor.AddComponent<BoxCollider2D>().size = new Vector2(40f, 1f);
         floor.transform.position = new Vector3(0f, -0.5f, 0f);
 
-        GameObject player = new GameObject("Player");
-        player.transform.position = new Vector3(0f, 3f, 0f);
-        Rigidbody2D body = player.AddComponent<Rigidbody2D>();
-        player.AddComponent<BoxCollider2D>().size = Vector2.one;
+        Flag boots = Data<Flag>("FLAG_SPEED_BOOTS");
+        MagicCustomController player = BuildPlayer(boots);
+        player.gameObject.SetActive(true);
 
-        MagicUtility.RunAfter(() => Console.WriteLine($"{Time.time:0.00}s delayed event: the player is at y={player.transform.position.y:0.00}"), 0.7f);
+        GroundControllerMovementClassic move = player.GetSpecificBehaviorOrNull<GroundControllerMovementClassic>();
+        GroundCheck groundCheck = player.GetComponentInChildren<GroundCheck>();
+        RoomJumpHandler jump = player.GetSpecificBehaviorOrNull<RoomJumpHandler>();
+        groundCheck.OnTouchGround += () => Log($"player lands at x={player.transform.position.x:0.00}");
+        groundCheck.OnLeaveGround += () => Log($"player leaves the ground at y={player.transform.position.y:0.00}");
 
-        float lastPrint = 0f;
-        while (Time.time < 3f)
+        float lastX = player.transform.position.x;
+        bool wasJumping = false;
+        for (int frame = 0; Time.time < 4f; frame++)
         {
-            EngineLoop.Step();
-            if (Time.time - lastPrint >= 0.5f)
+            float t = Time.time;
+            input.SetAxis(HorizontalAction, t >= 0.5f && t < 2.5f ? 1f : 0f);
+            input.SetButton(JumpAction, t >= 1.2f && t < 1.3f);
+            if (Mathf.Abs(t - 2f) < 0.01f)
             {
-                lastPrint = Time.time;
-                Console.WriteLine($"{Time.time:0.00}s player at ({player.transform.position.x:0.00}, {player.transform.position.y:0.00}) velocity y={body.velocity.y:0.00}");
+                player.AddFlag(boots);
+                Log($"flag {boots.name} added to the player: speedX now {move.allData.CurrentData.speedXHandle.GetValue(player)} ({move.allData.CurrentData.name})");
+            }
+            EngineLoop.Step();
+            if (jump.IsJumping != wasJumping)
+            {
+                wasJumping = jump.IsJumping;
+                Log(wasJumping ? $"player jumps (jumps left {jump.AvailableJumps})" : $"player's jump ends at y={player.transform.position.y:0.00}");
+            }
+            if (frame % 25 == 0)
+            {
+                Vector3 p = player.transform.position;
+                Log($"player at ({p.x:0.00}, {p.y:0.00}) velocity ({move.Velocity.x:0.00}, {move.Velocity.y:0.00}) grounded={groundCheck.IsGrounded}");
             }
         }
-        Console.WriteLine("done");
+        Log("done");
+    }
+
+    static void Log(string line) => Console.WriteLine($"{Time.time,5:0.00}s {line}");
+
+    // The references a prefab's inspector holds: each behavior's LinkAllDependencies found them in the editor,
+    // where the prefab asset is active; in the inactive tree here, the searches without includeInactive find nothing
+    static void LinkAsTheEditorDid(GameObject root)
+    {
+        Component[] all = root.GetComponentsInChildren<Component>(true);
+        foreach (MagicBehavior behavior in root.GetComponentsInChildren<MagicBehavior>(true))
+        {
+            for (Type type = behavior.GetType(); type != typeof(MagicBehavior); type = type.BaseType)
+            {
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly))
+                {
+                    bool linked = typeof(MagicBehavior).IsAssignableFrom(field.FieldType) || field.FieldType == typeof(Rigidbody2D) || field.FieldType == typeof(Animator);
+                    if (linked && field.GetValue(behavior) == null)
+                    {
+                        field.SetValue(behavior, Array.Find(all, c => field.FieldType.IsInstanceOfType(c)));
+                    }
+                }
+            }
+        }
+    }
+
+    static MagicCustomController BuildPlayer(Flag boots)
+    {
+        GameObject root = new GameObject("Player") { layer = PlayerLayer };
+        root.SetActive(false);
+        root.transform.position = new Vector3(0f, 1f, 0f);
+        MagicCustomController controller = root.AddComponent<MagicCustomController>();
+        controller.customControllerName = "Player";
+        controller.controllerType = CustomControllerType.Player;
+        Rigidbody2D body = root.AddComponent<Rigidbody2D>();
+        body.gravityScale = 0f;
+
+        GameObject colliders = new GameObject("Colliders") { layer = PlayerLayer };
+        colliders.transform.SetParent(root.transform, false);
+        BoxCollider2D physic = colliders.AddComponent<BoxCollider2D>();
+        physic.size = new Vector2(0.8f, 1.6f);
+        physic.offset = new Vector2(0f, 0.8f);
+
+        GameObject feet = new GameObject("GroundCheck") { layer = PlayerLayer };
+        feet.transform.SetParent(root.transform, false);
+        CircleCollider2D feetCol = feet.AddComponent<CircleCollider2D>();
+        feetCol.radius = 0.2f;
+        feetCol.offset = new Vector2(0f, 0.1f);
+        feetCol.isTrigger = true;
+        feet.AddComponent<OneWayColliderHandler>();
+        GroundCheck groundCheck = feet.AddComponent<GroundCheck>();
+        GroundCheckData groundData = Data<GroundCheckData>("PlayerGroundCheck");
+        groundData.groundLayer = 1 << Ground;
+        groundCheck.allData.DefaultData = groundData;
+
+        root.AddComponent<Animator>();
+        ControllerAnimation anim = root.AddComponent<ControllerAnimation>();
+        anim.Animator = root.GetComponent<Animator>();
+        root.AddComponent<PatternDetector>();
+        root.AddComponent<ClassicWallCheckController>();
+
+        UserControllableSimple user = root.AddComponent<UserControllableSimple>();
+        user.allData.DefaultData = Data<UserControllableData>("PlayerUser");
+        root.AddComponent<RoomInputHandler>();
+        root.AddComponent<RoomInputBuffer>().allData.DefaultData = Data<InputBufferData>("PlayerInputBuffer");
+
+        StateMachine stateMachine = root.AddComponent<StateMachine>();
+        stateMachine.initialStateTag = "NormalMovement";
+        stateMachine.allStates[0].stateMachine = stateMachine;
+        stateMachine.allStates[0].childstatesID.Add(1);
+        stateMachine.allStates.Add(new NormalMovementState { tags = new List<string> { "NormalMovement" }, parentStateID = 0, stateMachine = stateMachine });
+
+        RoomJumpHandler jump = root.AddComponent<RoomJumpHandler>();
+        ClassicJumpControllerData jumpData = Data<ClassicJumpControllerData>("PlayerJump");
+        SimpleJump simpleJump = Data<SimpleJump>("PlayerSimpleJump");
+        simpleJump.type = JumpControllerData.JumpType.Normal;
+        simpleJump.jumpYForce = 3f;
+        simpleJump.jumpMinimumDuration = 0.4f;
+        simpleJump.jumpForceDuringTime = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+        simpleJump.allSubBehaviors = new JumpSubBehavior[0];
+        simpleJump.allActions = new GameAction[0];
+        jumpData.allJumps = new[] { simpleJump };
+        jump.allData.DefaultData = jumpData;
+
+        GenericGravityHandler gravity = root.AddComponent<GenericGravityHandler>();
+        GravityHandlerData gravityData = Data<GravityHandlerData>("PlayerGravity");
+        gravityData.customGravity = 12f;
+        gravity.allData.DefaultData = gravityData;
+
+        root.AddComponent<UturnHandler>().allData.DefaultData = Data<UturnHandlerData>("PlayerUturn");
+        GroundControllerMovementClassic move = root.AddComponent<GroundControllerMovementClassic>();
+        move.rotationHandler = root.transform;
+        move.physicColComps = new Collider2D[] { physic };
+        ControllerMovementData moveData = Data<ControllerMovementData>("PlayerMove");
+        moveData.maxSpeedX = 20f;
+        moveData.maxSpeedY = 20f;
+        moveData.speedXHandle.defaultValue = 5f;
+        ControllerMovementData fastData = Data<ControllerMovementData>("PlayerMoveWithBoots");
+        fastData.maxSpeedX = 20f;
+        fastData.maxSpeedY = 20f;
+        fastData.speedXHandle.defaultValue = 8f;
+        move.allData.DefaultData = moveData;
+        move.allData.flagToDataCouples = new[] { new ControllerMovement.ControllerMovementCouple { flag = boots, data = fastData } };
+        move.allGroundData.DefaultData = Data<GroundControllerMovementData>("PlayerGroundMove");
+
+        LinkAsTheEditorDid(root);
+        controller.GetAllMagicBehaviours();
+        return controller;
+    }
+}
+
+// The project's settings asset for its gameplay (GameplayHandler is abstract: each game derives its own)
+public class RoomGameplayHandler : GameplayHandler
+{
+    public override float GetElapsedTime() => Time.time;
+}
+
+// The game's input layer over Rewired (the framework leaves GenericInputHandler abstract): input types are Rewired action ids
+public class RoomInputHandler : GenericInputHandler
+{
+    class AxisData : GenericInputData
+    {
+        public override float Horizontal { get; set; }
+        public override float Vertical { get; set; }
+    }
+
+    readonly AxisData data = new AxisData();
+    public override GenericInputData GenericData => data;
+
+    protected override bool GetValueFromData(int type) => false;
+    protected override bool GetValueDirect(int type) => IsRewiredActionConditionRespected(type);
+
+    protected override void UpdateInputs()
+    {
+        Player player = userControllablecontroller ? userControllablecontroller.PlayerInput : null;
+        data.Horizontal = player != null ? player.GetAxisRaw(0) : 0f;
+    }
+
+    public override void ResetAllInput() => data.Horizontal = data.Vertical = 0f;
+    public override void ResetAllDisabledInput() { }
+    public override void SetDisabledInputValue(int type, DisabledType value) { }
+    public override bool GetDisabledInputValue(int type, DisabledType disabled) => false;
+    public override void SetInputValue(int type, float value) { }
+    public override void SetInputValue(int type, bool value) { }
+    public override float GetAxisInputValue(int inputData, DisabledType disabledType = DisabledType.none) => userControllablecontroller.PlayerInput.GetAxisRaw(inputData);
+}
+
+public class RoomInputBuffer : InputBuffer
+{
+}
+
+public class RoomJumpHandler : ClassicJumpHandler
+{
+    public override int JumpInputID => 1;
+    public override int JumpHoldInputID => 1;
+    public override int HorizontalInputId => 0;
+    public override bool IsJumpAbilityAvailable() => true;
+    public override bool IsDoubleJumpAbilityAvailable() => true;
+}
+
+// The player's ground state: runs from the horizontal input and jumps on the jump input
+[Serializable]
+public class NormalMovementState : State
+{
+    public override UnityEngine.Object LinkedData => null;
+
+    public override void FixedUpdateState()
+    {
+        base.FixedUpdateState();
+        MagicCustomController c = StateMachine.CustomController;
+        GroundControllerMovementClassic move = c.GetSpecificBehaviorOrNull<GroundControllerMovementClassic>();
+        RoomJumpHandler jump = c.GetSpecificBehaviorOrNull<RoomJumpHandler>();
+        move.NormalMovement(c.GetComponent<RoomInputHandler>().GenericData.Horizontal, 0f);
+        jump.HandleShouldJumpOrWallJump(move.wallCheckController, move.uturn, StateMachine);
+        jump.FixedUpdateCurrentJumpAndBehaviors();
     }
 }

@@ -140,6 +140,59 @@ namespace UnityEngine
             }
         }
 
+        // Unity's serializer never leaves a serialized string, list, array or serializable class null on a new object
+        internal static void FillSerializedDefaults(object obj, int depth = 0)
+        {
+            Type type = obj.GetType();
+            if (type.Assembly == StubAssembly || depth > 7)
+            {
+                return;
+            }
+            foreach (FieldInfo f in FieldsOf(type))
+            {
+                if (f.GetValue(obj) != null || HasAttribute(f, "SerializeReference"))
+                {
+                    continue;
+                }
+                Type ft = f.FieldType;
+                object value = null;
+                if (ft == typeof(string))
+                {
+                    value = "";
+                }
+                else if (ft.IsArray && ft.GetArrayRank() == 1)
+                {
+                    value = Array.CreateInstance(ft.GetElementType(), 0);
+                }
+                else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))
+                {
+                    value = Activator.CreateInstance(ft);
+                }
+                else if (ft.IsClass && !ft.IsAbstract && ft.IsSerializable && !typeof(Object).IsAssignableFrom(ft) && !typeof(Delegate).IsAssignableFrom(ft)
+                    && ft.Namespace?.StartsWith("System") != true && ft.GetConstructor(Type.EmptyTypes) != null)
+                {
+                    value = Create(ft);
+                    FillSerializedDefaults(value, depth + 1);
+                }
+                if (value != null)
+                {
+                    f.SetValue(obj, value);
+                }
+            }
+        }
+
+        static bool HasAttribute(FieldInfo f, string name)
+        {
+            foreach (object a in f.GetCustomAttributes(true))
+            {
+                if (a.GetType().Name == name)
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
         static List<FieldInfo> FieldsOf(Type type)
         {
             if (copiedFields.TryGetValue(type, out List<FieldInfo> fields))

@@ -97,6 +97,7 @@ namespace UnityEngine
         public Component AddComponent(Type type)
         {
             var c = (Component)Cloner.Create(type);
+            Cloner.FillSerializedDefaults(c);
             c.gameObject = this;
             components.Add(c);
             EngineLoop.Register(c);

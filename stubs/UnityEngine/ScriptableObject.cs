@@ -10,6 +10,7 @@ namespace UnityEngine
         public static ScriptableObject CreateInstance(Type type)
         {
             var so = (ScriptableObject)Cloner.Create(type);
+            Cloner.FillSerializedDefaults(so);
             EngineLoop.Register(so);
             return so;
         }
