@@ -27,7 +27,11 @@ public static class Program
         LayerMask.SetLayerName(EnemyLayer, "Enemy");
 
         // What the project's settings assets and Rewired's Input Manager hold
-        Resources.Register("GameplayHandler", Data<RoomGameplayHandler>("GameplayHandler"));
+        RoomGameplayHandler settings = Data<RoomGameplayHandler>("GameplayHandler");
+        settings.debugRenderFlag = Data<Flag>("FLAG_RENDER_DEBUG");
+        settings.placeHolderRenderFlag = Data<Flag>("FLAG_RENDER_PLACEHOLDER");
+        settings.finalRenderFlag = Data<Flag>("FLAG_RENDER_FINAL");
+        Resources.Register("GameplayHandler", settings);
         ReInput.AddAction(HorizontalAction, "Horizontal");
         ReInput.AddAction(JumpAction, "Jump");
         ReInput.AddAction(AttackAction, "Attack");
@@ -46,6 +50,7 @@ public static class Program
         cameraObject.transform.SetParent(cameraRoot.transform, false);
         playerCamera.cameraComp = cameraObject.AddComponent<Camera>();
         playerCamera.cameraCompPlayground = cameraObject.AddComponent<Camera>();
+        playerCamera.allData.DefaultData = Data<ClassicPlayerCameraData>("PlayerCameraData");
         playerCamera.zoomDezoomHandler = cameraRoot.transform;
         playerCamera.cameraZoomHandler = cameraObject.transform;
         cameraRoot.SetActive(true);
@@ -57,7 +62,19 @@ public static class Program
 
         Flag boots = Data<Flag>("FLAG_SPEED_BOOTS");
         MagicCustomController player = BuildPlayer(boots);
+        MagicCustomController enemy = BuildEnemy();
         player.gameObject.SetActive(true);
+        enemy.gameObject.SetActive(true);
+        foreach (MagicCustomController c in new[] { player, enemy })
+        {
+            MagicCustomController who = c;
+            ClassicHealthManager health = c.GetSpecificBehaviorOrNull<ClassicHealthManager>();
+            health.InitLife();
+            Log($"{who.Name} spawned at x={who.transform.position.x:0.00} with {health.CurrentLife}/{health.CurrentMaxLife} life");
+            health.OnReceiveDamage += () => Log($"{who.Name} takes {health.LastDamageTaken} damage: life {health.CurrentLife}/{health.CurrentMaxLife}");
+            who.GetSpecificBehaviorOrNull<DamageReceiver>().OnReceiveHit += col => Log($"{who.Name} is hit by {col.controller.Name}'s {col.name}");
+            who.GetSpecificBehaviorOrNull<DeathManager>().OnDeath += death => Log($"{who.Name} dies");
+        }
 
         GroundControllerMovementClassic move = player.GetSpecificBehaviorOrNull<GroundControllerMovementClassic>();
         GroundCheck groundCheck = player.GetComponentInChildren<GroundCheck>();
@@ -115,53 +132,87 @@ public static class Program
         }
     }
 
-    static MagicCustomController BuildPlayer(Flag boots)
+    // What every ground controller of the game carries: body, colliders, ground check, animation, walls, uturn, gravity, movement, health
+    static MagicCustomController BuildGroundController(string name, int layer, string type, Vector2 position, float speed, float life)
     {
-        GameObject root = new GameObject("Player") { layer = PlayerLayer };
+        GameObject root = new GameObject(name) { layer = layer };
         root.SetActive(false);
-        root.transform.position = new Vector3(0f, 1f, 0f);
+        root.transform.position = position;
         MagicCustomController controller = root.AddComponent<MagicCustomController>();
-        controller.customControllerName = "Player";
-        controller.controllerType = CustomControllerType.Player;
-        Rigidbody2D body = root.AddComponent<Rigidbody2D>();
-        body.gravityScale = 0f;
+        controller.customControllerName = name;
+        controller.controllerType = type;
+        root.AddComponent<Rigidbody2D>().gravityScale = 0f;
 
-        GameObject colliders = new GameObject("Colliders") { layer = PlayerLayer };
+        GameObject colliders = new GameObject("Colliders") { layer = layer };
         colliders.transform.SetParent(root.transform, false);
         BoxCollider2D physic = colliders.AddComponent<BoxCollider2D>();
         physic.size = new Vector2(0.8f, 1.6f);
         physic.offset = new Vector2(0f, 0.8f);
 
-        GameObject feet = new GameObject("GroundCheck") { layer = PlayerLayer };
+        GameObject feet = new GameObject("GroundCheck") { layer = layer };
         feet.transform.SetParent(root.transform, false);
         CircleCollider2D feetCol = feet.AddComponent<CircleCollider2D>();
         feetCol.radius = 0.2f;
         feetCol.offset = new Vector2(0f, 0.1f);
         feetCol.isTrigger = true;
         feet.AddComponent<OneWayColliderHandler>();
-        GroundCheck groundCheck = feet.AddComponent<GroundCheck>();
-        GroundCheckData groundData = Data<GroundCheckData>("PlayerGroundCheck");
+        GroundCheckData groundData = Data<GroundCheckData>(name + "GroundCheck");
         groundData.groundLayer = 1 << Ground;
-        groundCheck.allData.DefaultData = groundData;
+        feet.AddComponent<GroundCheck>().allData.DefaultData = groundData;
 
-        root.AddComponent<Animator>();
-        ControllerAnimation anim = root.AddComponent<ControllerAnimation>();
-        anim.Animator = root.GetComponent<Animator>();
+        root.AddComponent<ControllerAnimation>().Animator = root.AddComponent<Animator>();
         root.AddComponent<PatternDetector>();
+        root.AddComponent<RoomChangeDetector>();
         root.AddComponent<ClassicWallCheckController>();
+        StateMachine stateMachine = root.AddComponent<StateMachine>();
+        stateMachine.allStates[0].stateMachine = stateMachine;
 
-        UserControllableSimple user = root.AddComponent<UserControllableSimple>();
-        user.allData.DefaultData = Data<UserControllableData>("PlayerUser");
+        GravityHandlerData gravityData = Data<GravityHandlerData>(name + "Gravity");
+        gravityData.customGravity = 12f;
+        root.AddComponent<GenericGravityHandler>().allData.DefaultData = gravityData;
+        root.AddComponent<UturnHandler>().allData.DefaultData = Data<UturnHandlerData>(name + "Uturn");
+        GroundControllerMovementClassic move = root.AddComponent<GroundControllerMovementClassic>();
+        move.rotationHandler = root.transform;
+        move.physicColComps = new Collider2D[] { physic };
+        move.allData.DefaultData = MoveData(name + "Move", speed);
+        move.allGroundData.DefaultData = Data<GroundControllerMovementData>(name + "GroundMove");
+
+        GenericHealthManagerData healthData = Data<GenericHealthManagerData>(name + "Health");
+        healthData.maxLifeHandle.defaultValue = life;
+        root.AddComponent<ClassicHealthManager>().allData.DefaultData = healthData;
+        root.AddComponent<DeathManager>();
+        DamageReceiver receiver = root.AddComponent<DamageReceiver>();
+        receiver.receiveDamageCol = physic;
+        // colliderType is a private [SerializeField]: set as the inspector does
+        typeof(DamageReceiver).GetField("colliderType", BindingFlags.NonPublic | BindingFlags.Instance)
+            .SetValue(receiver, layer == PlayerLayer ? FightColliderIgnoreManager.ColType.Player : FightColliderIgnoreManager.ColType.Enemy);
+        return controller;
+    }
+
+    static ControllerMovementData MoveData(string name, float speed)
+    {
+        ControllerMovementData data = Data<ControllerMovementData>(name);
+        data.maxSpeedX = 20f;
+        data.maxSpeedY = 20f;
+        data.speedXHandle.defaultValue = speed;
+        return data;
+    }
+
+    static MagicCustomController BuildPlayer(Flag boots)
+    {
+        MagicCustomController controller = BuildGroundController("Player", PlayerLayer, CustomControllerType.Player, new Vector2(0f, 1f), 5f, 30f);
+        GameObject root = controller.gameObject;
+        GroundControllerMovementClassic move = root.GetComponent<GroundControllerMovementClassic>();
+        move.allData.flagToDataCouples = new[] { new ControllerMovement.ControllerMovementCouple { flag = boots, data = MoveData("PlayerMoveWithBoots", 8f) } };
+
+        root.AddComponent<UserControllableSimple>().allData.DefaultData = Data<UserControllableData>("PlayerUser");
         root.AddComponent<RoomInputHandler>();
         root.AddComponent<RoomInputBuffer>().allData.DefaultData = Data<InputBufferData>("PlayerInputBuffer");
-
-        StateMachine stateMachine = root.AddComponent<StateMachine>();
+        StateMachine stateMachine = root.GetComponent<StateMachine>();
         stateMachine.initialStateTag = "NormalMovement";
-        stateMachine.allStates[0].stateMachine = stateMachine;
         stateMachine.allStates[0].childstatesID.Add(1);
         stateMachine.allStates.Add(new NormalMovementState { tags = new List<string> { "NormalMovement" }, parentStateID = 0, stateMachine = stateMachine });
 
-        RoomJumpHandler jump = root.AddComponent<RoomJumpHandler>();
         ClassicJumpControllerData jumpData = Data<ClassicJumpControllerData>("PlayerJump");
         SimpleJump simpleJump = Data<SimpleJump>("PlayerSimpleJump");
         simpleJump.type = JumpControllerData.JumpType.Normal;
@@ -171,30 +222,30 @@ public static class Program
         simpleJump.allSubBehaviors = new JumpSubBehavior[0];
         simpleJump.allActions = new GameAction[0];
         jumpData.allJumps = new[] { simpleJump };
-        jump.allData.DefaultData = jumpData;
-
-        GenericGravityHandler gravity = root.AddComponent<GenericGravityHandler>();
-        GravityHandlerData gravityData = Data<GravityHandlerData>("PlayerGravity");
-        gravityData.customGravity = 12f;
-        gravity.allData.DefaultData = gravityData;
-
-        root.AddComponent<UturnHandler>().allData.DefaultData = Data<UturnHandlerData>("PlayerUturn");
-        GroundControllerMovementClassic move = root.AddComponent<GroundControllerMovementClassic>();
-        move.rotationHandler = root.transform;
-        move.physicColComps = new Collider2D[] { physic };
-        ControllerMovementData moveData = Data<ControllerMovementData>("PlayerMove");
-        moveData.maxSpeedX = 20f;
-        moveData.maxSpeedY = 20f;
-        moveData.speedXHandle.defaultValue = 5f;
-        ControllerMovementData fastData = Data<ControllerMovementData>("PlayerMoveWithBoots");
-        fastData.maxSpeedX = 20f;
-        fastData.maxSpeedY = 20f;
-        fastData.speedXHandle.defaultValue = 8f;
-        move.allData.DefaultData = moveData;
-        move.allData.flagToDataCouples = new[] { new ControllerMovement.ControllerMovementCouple { flag = boots, data = fastData } };
-        move.allGroundData.DefaultData = Data<GroundControllerMovementData>("PlayerGroundMove");
+        root.AddComponent<RoomJumpHandler>().allData.DefaultData = jumpData;
 
         LinkAsTheEditorDid(root);
+        controller.GetAllMagicBehaviours();
+        return controller;
+    }
+
+    // The enemy: a ground controller whose body hurts on contact (a FightCollider on its hitbox)
+    static MagicCustomController BuildEnemy()
+    {
+        MagicCustomController controller = BuildGroundController("Enemy", EnemyLayer, CustomControllerType.Enemy, new Vector2(9f, 0f), 2f, 20f);
+        GameObject hitbox = new GameObject("Hitbox") { layer = EnemyLayer };
+        hitbox.transform.SetParent(controller.transform, false);
+        BoxCollider2D hitCol = hitbox.AddComponent<BoxCollider2D>();
+        hitCol.size = new Vector2(1f, 1.4f);
+        hitCol.offset = new Vector2(0f, 0.8f);
+        FightColliderData contact = Data<FightColliderData>("EnemyContactDamage");
+        contact.colliderType = FightColliderIgnoreManager.ColType.Enemy;
+        contact.overrideDamageFromFightComponent = true;
+        contact.overridedDamageValue = 10f;
+        contact.cooldownOnSameEnemy = 0.5f;
+        hitbox.AddComponent<FightCollider>().allData.DefaultData = contact;
+
+        LinkAsTheEditorDid(controller.gameObject);
         controller.GetAllMagicBehaviours();
         return controller;
     }

@@ -34,6 +34,21 @@ public static class Room
         return controller;
     }
 
+    // A prefab asset: active itself, but kept under an inactive holder so that it does not run in the scene
+    public static GameObject Prefab(GameObject root)
+    {
+        if (!prefabs)
+        {
+            prefabs = new GameObject("Prefabs");
+            prefabs.SetActive(false);
+        }
+        root.transform.SetParent(prefabs.transform);
+        root.SetActive(true);
+        return root;
+    }
+
+    private static GameObject prefabs;
+
     public static Flag Flag(string name)
     {
         Flag flag = ScriptableObject.CreateInstance<Flag>();

@@ -14,7 +14,7 @@ public class SerializedSingletonMagic<T> : SerializedMonoBehaviour where T : Mon
             {
                 instance = FindObjectOfType<T>();
             }
-            if (!instance)
+            if (!instance && !typeof(T).IsAbstract)
             {
                 instance = new GameObject(typeof(T).Name).AddComponent<T>();
             }

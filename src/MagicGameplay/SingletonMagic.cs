@@ -1,6 +1,6 @@
 using UnityEngine;
 
-// The one instance of a manager in the scene: found, or made when first asked for
+// The one instance of a manager in the scene: found, or made when first asked for (an abstract one only found)
 public class SingletonMagic<T> : MonoBehaviour where T : MonoBehaviour
 {
     private static T instance;
@@ -13,7 +13,7 @@ public class SingletonMagic<T> : MonoBehaviour where T : MonoBehaviour
             {
                 instance = FindObjectOfType<T>();
             }
-            if (!instance)
+            if (!instance && !typeof(T).IsAbstract)
             {
                 instance = new GameObject(typeof(T).Name).AddComponent<T>();
             }

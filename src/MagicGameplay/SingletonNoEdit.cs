@@ -13,7 +13,7 @@ public class SingletonNoEdit<T> : MonoBehaviour where T : MonoBehaviour
             {
                 instance = FindObjectOfType<T>();
             }
-            if (!instance)
+            if (!instance && !typeof(T).IsAbstract)
             {
                 instance = new GameObject(typeof(T).Name).AddComponent<T>();
             }
