@@ -9,7 +9,7 @@ using UnityEngine;
 public static class Program
 {
     const int Ground = 8, PlayerLayer = 9, EnemyLayer = 10;
-    const int HorizontalAction = 0, JumpAction = 1, AttackAction = 2;
+    internal const int HorizontalAction = 0, JumpAction = 1;
 
     static T Data<T>(string name) where T : ScriptableObject
     {
@@ -34,15 +34,16 @@ public static class Program
         Resources.Register("GameplayHandler", settings);
         ReInput.AddAction(HorizontalAction, "Horizontal");
         ReInput.AddAction(JumpAction, "Jump");
-        ReInput.AddAction(AttackAction, "Attack");
         Player input = ReInput.AddPlayer("Player0");
-        GameplayHandler gameplay = GameplayHandler.Instance;
+        // The game's boot loads its gameplay settings; movement reads them through InstanceNoGet
+        _ = GameplayHandler.Instance;
 
-        // The managers of the scene
+        // The managers of the scene, and the player camera (it sets MainCamera.Cam)
         GameObject managers = new GameObject("Managers");
         managers.AddComponent<GlobalFlagsHandler>();
         managers.AddComponent<RegisterControllerHandler>();
         managers.AddComponent<TimeManager>();
+        managers.AddComponent<RoomGameRunManager>();
         GameObject cameraRoot = new GameObject("PlayerCamera");
         cameraRoot.SetActive(false);
         ClassicPlayerCamera playerCamera = cameraRoot.AddComponent<ClassicPlayerCamera>();
@@ -69,7 +70,6 @@ public static class Program
         {
             MagicCustomController who = c;
             ClassicHealthManager health = c.GetSpecificBehaviorOrNull<ClassicHealthManager>();
-            health.InitLife();
             Log($"{who.Name} spawned at x={who.transform.position.x:0.00} with {health.CurrentLife}/{health.CurrentMaxLife} life");
             health.OnReceiveDamage += () => Log($"{who.Name} takes {health.LastDamageTaken} damage: life {health.CurrentLife}/{health.CurrentMaxLife}");
             who.GetSpecificBehaviorOrNull<DamageReceiver>().OnReceiveHit += col => Log($"{who.Name} is hit by {col.controller.Name}'s {col.name}");
@@ -82,12 +82,11 @@ public static class Program
         groundCheck.OnTouchGround += () => Log($"player lands at x={player.transform.position.x:0.00}");
         groundCheck.OnLeaveGround += () => Log($"player leaves the ground at y={player.transform.position.y:0.00}");
 
-        float lastX = player.transform.position.x;
         bool wasJumping = false;
         for (int frame = 0; Time.time < 4f; frame++)
         {
             float t = Time.time;
-            input.SetAxis(HorizontalAction, t >= 0.5f && t < 2.5f ? 1f : 0f);
+            input.SetAxis(HorizontalAction, t >= 0.5f && t < 2.15f ? 1f : 0f);
             input.SetButton(JumpAction, t >= 1.2f && t < 1.3f);
             if (Mathf.Abs(t - 2f) < 0.01f)
             {
@@ -183,6 +182,10 @@ public static class Program
         root.AddComponent<DeathManager>();
         DamageReceiver receiver = root.AddComponent<DamageReceiver>();
         receiver.receiveDamageCol = physic;
+        OnReceiveDamageActionGroup onDamage = Data<OnReceiveDamageActionGroup>(name + "OnReceiveDamage");
+        onDamage.AllActions = new GameAction[0];
+        receiver.allToDoOnReceiveDamage.DefaultData = onDamage;
+        receiver.allToDoOnDeath.DefaultData = onDamage;
         // colliderType is a private [SerializeField]: set as the inspector does
         typeof(DamageReceiver).GetField("colliderType", BindingFlags.NonPublic | BindingFlags.Instance)
             .SetValue(receiver, layer == PlayerLayer ? FightColliderIgnoreManager.ColType.Player : FightColliderIgnoreManager.ColType.Enemy);
@@ -243,6 +246,9 @@ public static class Program
         contact.overrideDamageFromFightComponent = true;
         contact.overridedDamageValue = 10f;
         contact.cooldownOnSameEnemy = 0.5f;
+        contact.onApplyDamageActionGroup = Data<OnApplyDamageActionGroup>("EnemyOnApplyDamage");
+        contact.onApplyDamageActionGroup.allActions = new GameAction[0];
+        contact.onKillActionGroup = contact.onApplyDamageActionGroup;
         hitbox.AddComponent<FightCollider>().allData.DefaultData = contact;
 
         LinkAsTheEditorDid(controller.gameObject);
@@ -255,6 +261,12 @@ public static class Program
 public class RoomGameplayHandler : GameplayHandler
 {
     public override float GetElapsedTime() => Time.time;
+}
+
+// The game's run manager (GameRunManager is abstract): a run without saved challenges
+public class RoomGameRunManager : Magic.Gameplay.GameRunEvents.GameRunManager
+{
+    protected override List<Magic.Gameplay.GameRun.Challenges.EndOfGameRunChallenge> GetSavedChallenges() => new List<Magic.Gameplay.GameRun.Challenges.EndOfGameRunChallenge>();
 }
 
 // The game's input layer over Rewired (the framework leaves GenericInputHandler abstract): input types are Rewired action ids
@@ -275,7 +287,7 @@ public class RoomInputHandler : GenericInputHandler
     protected override void UpdateInputs()
     {
         Player player = userControllablecontroller ? userControllablecontroller.PlayerInput : null;
-        data.Horizontal = player != null ? player.GetAxisRaw(0) : 0f;
+        data.Horizontal = player != null ? player.GetAxisRaw(Program.HorizontalAction) : 0f;
     }
 
     public override void ResetAllInput() => data.Horizontal = data.Vertical = 0f;
@@ -287,20 +299,21 @@ public class RoomInputHandler : GenericInputHandler
     public override float GetAxisInputValue(int inputData, DisabledType disabledType = DisabledType.none) => userControllablecontroller.PlayerInput.GetAxisRaw(inputData);
 }
 
+// The framework's InputBuffer and ClassicJumpHandler are abstract too: the game names its jump inputs
 public class RoomInputBuffer : InputBuffer
 {
 }
 
 public class RoomJumpHandler : ClassicJumpHandler
 {
-    public override int JumpInputID => 1;
-    public override int JumpHoldInputID => 1;
-    public override int HorizontalInputId => 0;
+    public override int JumpInputID => Program.JumpAction;
+    public override int JumpHoldInputID => Program.JumpAction;
+    public override int HorizontalInputId => Program.HorizontalAction;
     public override bool IsJumpAbilityAvailable() => true;
     public override bool IsDoubleJumpAbilityAvailable() => true;
 }
 
-// The player's ground state: runs from the horizontal input and jumps on the jump input
+// The player's ground state (the framework's StateMachine carries no game states): runs from the horizontal input, jumps on the jump input
 [Serializable]
 public class NormalMovementState : State
 {

@@ -4,7 +4,6 @@ namespace CYVATRA.MagicRoomEditor { }
 namespace CYVATRA.Sound { }
 namespace CYVATRA.UI { }
 namespace CYVATRA_ExtensionsMethods { }
-namespace DefaultNamespace.General { }
 namespace FightSystem { }
 namespace Flags.Generic { }
 namespace IngameUI { }
@@ -47,7 +46,6 @@ namespace Magic.Gameplay.Information { }
 namespace Magic.Gameplay.Statistics { }
 namespace Magic.GameplayT { }
 namespace Magic.Generator { }
-namespace Magic.GlobalSettings { }
 namespace Magic.Globals { }
 namespace Magic.Helpers.JsonExtension { }
 namespace Magic.HitBox.Hit { }
@@ -62,7 +60,6 @@ namespace Magic.NanoSystem.GameActions.Core { }
 namespace Magic.NodeContent { }
 namespace Magic.Packages.MagicContent { }
 namespace Magic.Packages.MagicContent.Runtime { }
-namespace Magic.Packages.MagicLoading.Runtime.Attributes { }
 namespace Magic.Packages.MagicLoading.Runtime.Loading.Data { }
 namespace Magic.Packages.MagicLoading.Runtime.Loading.Factories { }
 namespace Magic.Packages.MagicLoading.Utils.ClassPool.Runtime { }
@@ -76,7 +73,6 @@ namespace Magic.Packages.MagicVisual.VisualObject { }
 namespace Magic.Player { }
 namespace Magic.PoolingSystem { }
 namespace Magic.Projectile { }
-namespace Magic.RoomEditor.Core { }
 namespace Magic.RuntimeScriptMachine { }
 namespace Magic.SaveSystem { }
 namespace Magic.Savings { }
@@ -99,7 +95,6 @@ namespace MagicAtbs.LightAtb { }
 namespace MagicEnums { }
 namespace MagicGame.GameData.Pipeline.Behaviors { }
 namespace MagicGameplay { }
-namespace MagicLib { }
 namespace MagicLib.Engine { }
 namespace MagicLib._Scripts.VFXMethods { }
 namespace MagicLibrary { }

@@ -1,36 +1,6 @@
 using UnityEngine;
 
 // A SingletonMagic that the inspector does not edit
-public class SingletonNoEdit<T> : MonoBehaviour where T : MonoBehaviour
+public class SingletonNoEdit<T> : SingletonMagic<T> where T : MonoBehaviour
 {
-    private static T instance;
-
-    public static T singleton
-    {
-        get
-        {
-            if (!instance)
-            {
-                instance = FindObjectOfType<T>();
-            }
-            if (!instance && !typeof(T).IsAbstract)
-            {
-                instance = new GameObject(typeof(T).Name).AddComponent<T>();
-            }
-            return instance;
-        }
-    }
-
-    public static T singletonNoGet
-    {
-        get { return instance ? instance : null; }
-    }
-
-    public virtual void Awake()
-    {
-        if (!instance)
-        {
-            instance = this as T;
-        }
-    }
 }
