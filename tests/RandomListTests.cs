@@ -92,6 +92,23 @@ public class RandomListTests : EngineTest
         Assert.Equal(new[] { "common" }, Pick(list, new System.Random(3)));
     }
 
+    [Fact]
+    public void APickedEntryCanBeLeftOutUntilTheListIsReset()
+    {
+        Flag fire = Room.Flag("FIRE");
+        Flag ice = Room.Flag("ICE");
+        RandomList list = List(AndOrObjectList.Type.Or, new FlagAndWeight { flag = fire, weight = 1f }, new FlagAndWeight { flag = ice, weight = 1f });
+        System.Random random = new System.Random(5);
+
+        Flag first = ((FlagAndWeight)list.GetAssetToSpawn(random, new List<ObjectAndWeight>(), true)[0]).flag;
+        Flag second = ((FlagAndWeight)list.GetAssetToSpawn(random, new List<ObjectAndWeight>(), true)[0]).flag;
+        Assert.NotSame(first, second);
+        Assert.Empty(list.GetAssetToSpawn(random, new List<ObjectAndWeight>(), true));
+
+        list.RenitTemporaryDisable();
+        Assert.Single(list.GetAssetToSpawn(random, new List<ObjectAndWeight>(), true));
+    }
+
     public class RandomListMapperAsset : RandomListMapper
     {
         public void Map(MagicAsset asset, RandomList list)

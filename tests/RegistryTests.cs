@@ -51,6 +51,26 @@ public class RegistryTests : EngineTest
     }
 
     [Fact]
+    public void APlatformCarriesTheControllersOnItUntilTheyLeaveTheGround()
+    {
+        Room.Camera();
+        GameObject platform = new GameObject("Platform");
+        platform.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
+        ApplySimilarForces forces = platform.AddComponent<ApplySimilarForces>();
+        RegisterControllers register = platform.AddComponent<RegisterControllers>();
+        MagicCustomController hero = Room.Controller("Hero", "Player", typeof(GroundControllerMovementClassic));
+        hero.gameObject.SetActive(true);
+        EngineLoop.Step();
+        GroundControllerMovementClassic move = hero.GetSpecificBehaviorOrNull<GroundControllerMovementClassic>();
+
+        register.AddOnPlatform(move);
+        Assert.True(forces.Contains(move));
+
+        Magic.Helpers.EventManager.SendMessage(move, GameEventList.ground, false);
+        Assert.False(forces.Contains(move));
+    }
+
+    [Fact]
     public void SpecialObjectsAreFoundByNameWhileEnabled()
     {
         RegisterSpecialObject exit = new GameObject("Exit").AddComponent<RegisterSpecialObject>();
