@@ -131,35 +131,14 @@ namespace FMOD.Studio
             return live.Remove(handle) ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
         }
 
-        public RESULT getPlaybackState(out PLAYBACK_STATE playback)
-        {
-            var s = state;
-            playback = s == null ? PLAYBACK_STATE.STOPPED : s.playback;
-            return s == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
-        }
-
         public RESULT setPaused(bool paused)
         {
             return Do(s => s.paused = paused);
         }
 
-        public RESULT getPaused(out bool paused)
-        {
-            var s = state;
-            paused = s != null && s.paused;
-            return s == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
-        }
-
         public RESULT setParameterByName(string name, float value, bool ignoreseekspeed = false)
         {
             return Do(s => s.parameters[name] = value);
-        }
-
-        public RESULT getParameterByName(string name, out float value)
-        {
-            value = 0f;
-            var s = state;
-            return s != null && s.parameters.TryGetValue(name, out value) ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
         }
 
         // The event's own group, whose parent is the bus it plays on.

@@ -31,8 +31,6 @@ namespace UnityEngine
             names[layer] = string.IsNullOrEmpty(layerName) ? null : layerName;
         }
 
-        public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? names[layer] ?? "" : "";
-
         public static int NameToLayer(string layerName) => Array.IndexOf(names, layerName);
 
         public static int GetMask(params string[] layerNames)

@@ -32,7 +32,6 @@ namespace UnityEngine
         }
 
         public static void SetGlobalFloat(int nameID, float value) => globals[nameID] = value;
-        public static float GetGlobalFloat(int nameID) => globals.TryGetValue(nameID, out float v) ? v : 0f;
     }
 
     public class Material : Object
@@ -98,7 +97,6 @@ namespace UnityEngine
         }
 
         public void SetPixels(Color[] colors) => Array.Copy(colors, pixels, Math.Min(colors.Length, pixels.Length));
-        public Color GetPixel(int x, int y) => pixels[y * width + x];
 
         public void Apply(bool updateMipmaps = true)
         {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Magic.Packages.MagicLoading.Runtime.Loading;
 using Magic.RoomEditor;
 using UnityEngine;
 
@@ -58,37 +57,6 @@ namespace DefaultNamespace.General
         public bool IsIdInSecretDoorList(int id)
         {
             return currentLayout != null && currentLayout.secretDoorIds.Contains(id);
-        }
-
-        // Called by the level loading once the new level is in place
-        public void ChangeLevel(int seed, LevelLayout layout)
-        {
-            currentLevelSeed = seed;
-            currentLayout = layout;
-            IsInLevelTransition = false;
-            onChangeLevel?.Invoke();
-        }
-
-        public void RoomLoaded(RoomData room)
-        {
-            onRoomLoaded?.Invoke(room);
-        }
-
-        public static void ReleaseRoom(RoomData room)
-        {
-            if (!releasePerRoom.TryGetValue(room, out List<GameObject> objects))
-            {
-                return;
-            }
-            releasePerRoom.Remove(room);
-            for (int i = 0; i < objects.Count; i++)
-            {
-                if (objects[i])
-                {
-                    toDoOnReleasePooledFromUnloadedRoom?.Invoke(objects[i]);
-                    PoolManager.Release(objects[i], true);
-                }
-            }
         }
     }
 }

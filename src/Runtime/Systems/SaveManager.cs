@@ -32,32 +32,25 @@ public static class SaveManager
     }
 
     private static SystemSavedData systemSavedData = new SystemSavedData();
-    private static object allSavedData;
+    private static MultiSlotSavedData allSavedData = new MultiSlotSavedData();
 
     public static SystemSavedData GetSystemSavedData()
     {
         return systemSavedData;
     }
 
-    public static object GetAllSavedData()
+    public static MultiSlotSavedData GetAllSavedData()
     {
         return allSavedData;
-    }
-
-    public static void SetAllSavedData(object savedData)
-    {
-        allSavedData = savedData;
     }
 
     // The managers of the scene write their state into the game data save
     public static void SaveNormalSave()
     {
-        if (allSavedData != null)
+        foreach (UnityEngine.MonoBehaviour behaviour in UnityEngine.Object.FindObjectsOfType<UnityEngine.MonoBehaviour>())
         {
-            foreach (UnityEngine.MonoBehaviour behaviour in UnityEngine.Object.FindObjectsOfType<UnityEngine.MonoBehaviour>())
-            {
-                (behaviour as ISaved)?.FillDataToSave();
-            }
+            (behaviour as ISaved)?.FillDataToSave();
         }
+        allSavedData.OnBeforeSave();
     }
 }

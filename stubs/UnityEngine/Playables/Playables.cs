@@ -44,7 +44,6 @@ namespace UnityEngine.Playables
 
         public PlayableGraph GetGraph() => node?.graph ?? default;
         public void SetSpeed(double value) => node.speed = value;
-        public double GetSpeed() => node?.speed ?? 0d;
         public bool Equals(Playable other) => node == other.node;
     }
 
@@ -63,8 +62,6 @@ namespace UnityEngine.Playables
             behaviour.OnPlayableCreate(result.playable);
             return result;
         }
-
-        public T GetBehaviour() => playable.node?.behaviour as T;
 
         public static implicit operator Playable(ScriptPlayable<T> playable) => playable.playable;
     }
@@ -201,6 +198,5 @@ namespace UnityEngine.Playables
             }
         }
 
-        public Object GetGenericBinding(Object key) => !ReferenceEquals(key, null) && bindings.TryGetValue(key, out Object v) ? v : null;
     }
 }
