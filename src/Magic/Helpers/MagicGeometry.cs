@@ -23,7 +23,7 @@ namespace Magic.Helpers
         }
 
         // Signed angle from a to b, counter-clockwise positive
-        public static float AngleBetweenVector2(Vector2 a, Vector2 b)
+        public static float AngleBetweenVector2(this Vector2 a, Vector2 b)
         {
             float angle = GetCounterClockWiseAngleBetween(a, b);
             return angle > 180f ? angle - 360f : angle;

@@ -12,10 +12,5 @@ namespace Magic.Helpers
             float sin = Mathf.Sin(rad);
             return new Vector2(v.x * cos - v.y * sin, v.x * sin + v.y * cos);
         }
-
-        public static float AngleBetweenVector2(this Vector2 from, Vector2 to)
-        {
-            return MagicGeometry.AngleBetweenVector2(from, to);
-        }
     }
 }
