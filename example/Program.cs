@@ -27,7 +27,7 @@ public static class Program
         LayerMask.SetLayerName(EnemyLayer, "Enemy");
 
         // What the project's settings assets and Rewired's Input Manager hold
-        RoomGameplayHandler settings = Data<RoomGameplayHandler>("GameplayHandler");
+        MagicGameplayHandler settings = Data<MagicGameplayHandler>("GameplayHandler");
         settings.debugRenderFlag = Data<Flag>("FLAG_RENDER_DEBUG");
         settings.placeHolderRenderFlag = Data<Flag>("FLAG_RENDER_PLACEHOLDER");
         settings.finalRenderFlag = Data<Flag>("FLAG_RENDER_FINAL");
@@ -255,12 +255,6 @@ public static class Program
         controller.GetAllMagicBehaviours();
         return controller;
     }
-}
-
-// The project's settings asset for its gameplay (GameplayHandler is abstract: each game derives its own)
-public class RoomGameplayHandler : GameplayHandler
-{
-    public override float GetElapsedTime() => Time.time;
 }
 
 // The game's run manager (GameRunManager is abstract): a run without saved challenges

@@ -17,6 +17,17 @@ public static class Room
         return playerCamera;
     }
 
+    // The game's gameplay settings asset, in Resources as the project ships it, loaded as the game's boot does
+    public static MagicGameplayHandler GameplaySettings()
+    {
+        MagicGameplayHandler settings = Data<MagicGameplayHandler>("GameplayHandler");
+        settings.debugRenderFlag = Flag("FLAG_RENDER_DEBUG");
+        settings.placeHolderRenderFlag = Flag("FLAG_RENDER_PLACEHOLDER");
+        settings.finalRenderFlag = Flag("FLAG_RENDER_FINAL");
+        Resources.Register("GameplayHandler", settings);
+        return (MagicGameplayHandler)GameplayHandler.Instance;
+    }
+
     // A controller prefab: its behaviors gathered as the editor does, then the object activated
     public static MagicCustomController Controller(string name, string controllerType, params System.Type[] behaviors)
     {
