@@ -6,6 +6,7 @@ using UnityEngine;
 using IngameUI;
 using Magic;
 using Magic.Serialization;
+using Magic.Gameplay.GameRun.Challenges;
 
 
 [Serializable]
@@ -25,6 +26,8 @@ public class BasicGameplaySlotData : BasicRoomEditorSlotData
 
     public List<PlayerData.Data> datas = new List<PlayerData.Data>();
 
+    public List<EndOfGameRunChallenge> endOfRunChallenges = new List<EndOfGameRunChallenge>();
+
     public static float TemporaryTotalInGameTime { get; set; }
     static double lastTotalInGameTime;
 
@@ -40,7 +43,7 @@ public class BasicGameplaySlotData : BasicRoomEditorSlotData
     }
 
     public virtual int DefaultPlayerDataCount => 1;
-    public virtual Type PlayerDataDataType => typeof(PlayerData.Data);
+    public virtual Type PlayerDataDataType => typeof(MagicPlayerData.MagicData);
 
     public override void ApplyDatas()
     {
@@ -77,6 +80,11 @@ public class BasicGameplaySlotData : BasicRoomEditorSlotData
             datas[i]?.OnAfterLoad();
         }
 
+        for (int i = 0; i < endOfRunChallenges.Count; i++)
+        {
+            endOfRunChallenges[i]?.OnAfterLoad();
+        }
+
         levelData?.OnAfterLoad();
         
         globalDataModifierData?.OnAfterLoad();
@@ -98,6 +106,11 @@ public class BasicGameplaySlotData : BasicRoomEditorSlotData
         for (int i = 0; i < datas.Count; i++)
         {
             datas[i]?.OnBeforeSave();
+        }
+
+        for (int i = 0; i < endOfRunChallenges.Count; i++)
+        {
+            endOfRunChallenges[i]?.OnBeforeSave();
         }
 
         levelData?.OnBeforeSave();        

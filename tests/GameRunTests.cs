@@ -1,0 +1,123 @@
+using System.Collections.Generic;
+using DefaultNamespace.General;
+using Magic.Gameplay.GameRun;
+using Magic.Gameplay.GameRun.Challenges;
+using Magic.Gameplay.GameRunEvents;
+using Magic.UI;
+using Rewired;
+using UnityEngine;
+using Xunit;
+
+public class GameRunTests : EngineTest
+{
+    public GameRunTests()
+    {
+        // A new game: no player data yet, an empty save, one coin type and one player in Rewired's Input Manager
+        PlayerData.instance = null;
+        SaveManager.GetAllSavedData().slots.Clear();
+        CollectibleTypesList.Instance.all = new List<string> { "Coin" };
+        ReInput.Clear();
+        ReInput.AddPlayer("Player0");
+    }
+
+    // The managers of a game scene; the run's data as the inspector fills it: one challenge won by clearing a room
+    static MagicGameRunManager Managers()
+    {
+        GameObject storyText = new GameObject("StoryText");
+        storyText.SetActive(false);
+        DialogTextUI text = storyText.AddComponent<DialogTextUI>();
+        text.dialogCanvasGroup = storyText.AddComponent<CanvasGroup>();
+        text.nextDialogIndicatorRef = storyText.AddComponent<Animator>();
+        Room.Camera();
+        GameObject managers = new GameObject("Managers");
+        managers.SetActive(false);
+        managers.AddComponent<GlobalFlagsHandler>();
+        managers.AddComponent<LoadScheduler>();
+        managers.AddComponent<TimeManager>();
+        managers.AddComponent<LevelManager>();
+        managers.AddComponent<DialogManagerUI>().storyTextPrefab = Room.Prefab(storyText);
+        MagicGameRunManager run = managers.AddComponent<MagicGameRunManager>();
+        EventBasedEndOfGameRunChallengeData challenge = Room.Data<EventBasedEndOfGameRunChallengeData>("ClearOneRoom");
+        challenge.listenedEvents.Add(new GameRunEventToListen { eventName = typeof(ClearRunGameRunEvent).FullName });
+        run.endOfRunData = Room.Data<GameRunManagerData>("RunData");
+        run.endOfRunData.Challenges.Add(challenge);
+        managers.SetActive(true);
+        return run;
+    }
+
+    static UserControllableSimple SpawnPlayer()
+    {
+        MagicCustomController player = Room.Controller("Player", "Player", typeof(UserControllableSimple), typeof(ClassicHealthManager));
+        UserControllableSimple user = player.GetComponentInChildren<UserControllableSimple>(true);
+        user.allData.DefaultData = Room.Data<UserControllableData>("PlayerUser");
+        player.GetComponentInChildren<ClassicHealthManager>(true).allData.DefaultData = Room.Data<GenericHealthManagerData>("PlayerHealth");
+        player.gameObject.SetActive(true);
+        return user;
+    }
+
+    [Fact]
+    public void ACollectibleIsCountedThenSpentOnAnItem()
+    {
+        Managers();
+        UserControllableSimple user = SpawnPlayer();
+        AddCollectibleGameAction found = Room.Data<AddCollectibleGameAction>("FiveCoins");
+        found.value = 5;
+        BuyableItem boots = Room.Data<BuyableItem>("Boots");
+        boots.price.Add(new BuyableItem.ItemPrice());
+        boots.price[0].costHandle.defaultValue = 3;
+
+        found.Action(user);
+        Assert.True(boots.BuyItem(user));
+        Assert.False(boots.BuyItem(user));
+
+        Assert.Equal(2, PlayerData.instance.GetCollectibleCount(0, 0));
+        Assert.Equal(new[] { boots }, ((MagicPlayerData.MagicData)PlayerData.instance.GetPlayerData()).inventory);
+    }
+
+    [Fact]
+    public void ARunHearsItsEventsAndCountsTimeOnlyWhileAPlayerIsSpawned()
+    {
+        MagicGameRunManager run = Managers();
+        SendGameRunEventAction clear = Room.Data<SendGameRunEventAction>("SendClearRun");
+        clear.eventValue = 1;
+        clear.eventCreator = Room.Data<ClearRunGameRunEventCreator>("ClearRun");
+
+        run.StartRun();
+        EngineLoop.Run(0.5f);
+        Assert.Equal(0f, run.CurrentRunTimer);
+
+        SpawnPlayer();
+        EngineLoop.Run(0.5f);
+        clear.Action(run);
+        run.StopRun();
+
+        Assert.Equal(0.5f, run.CurrentRunTimer, 3);
+        EventBasedEndOfGameRunChallenge challenge = (EventBasedEndOfGameRunChallenge)Assert.Single(run.EndOfRunChallenges);
+        Assert.Equal(1, challenge.GetTotalEventReceived());
+        Assert.Equal(15, challenge.TotalValue);
+    }
+
+    [Fact]
+    public void TheRunsChallengesAreSavedThenFoundAgainInTheNextScene()
+    {
+        MagicGameRunManager run = Managers();
+        EndOfGameRunChallengeData data = run.endOfRunData.Challenges[0];
+        ScriptableSaveDatabase.Instance.allSavedScriptables.Add(data);
+        run.StartRun();
+        run.SendGameRunEvent(new ClearRunGameRunEvent(1));
+        run.IncreaseRunTime(42f);
+        SaveManager.SaveNormalSave();
+
+        EngineLoop.Reset();
+        SaveManager.GetAllSavedData().OnAfterLoad();
+        MagicGameRunManager loaded = Managers();
+        loaded.ApplyLoadedData();
+
+        EventBasedEndOfGameRunChallenge challenge = (EventBasedEndOfGameRunChallenge)Assert.Single(loaded.EndOfRunChallenges);
+        Assert.Same(data, ((EndOfGameRunChallenge)challenge).Data);
+        Assert.Equal(1, challenge.GetTotalEventReceived());
+        Assert.Equal(42f, loaded.CurrentRunTimer);
+        Assert.Equal(GameRunManager.EGameRunState.RUNNING, loaded.CurrentState);
+        ScriptableSaveDatabase.Instance.allSavedScriptables.Remove(data);
+    }
+}
