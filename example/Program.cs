@@ -1,7 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using DefaultNamespace.General;
+using Magic.Gameplay.GameRun;
+using Magic.Gameplay.GameRunEvents;
 using Magic.StateMachine;
+using Magic.UI;
 using Rewired;
 using UnityEngine;
 
@@ -40,10 +44,22 @@ public static class Program
 
         // The managers of the scene, and the player camera (it sets MainCamera.Cam)
         GameObject managers = new GameObject("Managers");
+        managers.SetActive(false);
         managers.AddComponent<GlobalFlagsHandler>();
         managers.AddComponent<RegisterControllerHandler>();
         managers.AddComponent<TimeManager>();
-        managers.AddComponent<RoomGameRunManager>();
+        managers.AddComponent<LoadScheduler>();
+        managers.AddComponent<LevelManager>();
+        // The dialog box of the UI, made from its prefab
+        GameObject storyText = new GameObject("StoryText");
+        storyText.SetActive(false);
+        DialogTextUI text = storyText.AddComponent<DialogTextUI>();
+        text.dialogCanvasGroup = storyText.AddComponent<CanvasGroup>();
+        text.nextDialogIndicatorRef = storyText.AddComponent<Animator>();
+        managers.AddComponent<DialogManagerUI>().storyTextPrefab = storyText;
+        MagicGameRunManager run = managers.AddComponent<MagicGameRunManager>();
+        run.endOfRunData = Data<GameRunManagerData>("GameRunData");
+        managers.SetActive(true);
         GameObject cameraRoot = new GameObject("PlayerCamera");
         cameraRoot.SetActive(false);
         ClassicPlayerCamera playerCamera = cameraRoot.AddComponent<ClassicPlayerCamera>();
@@ -82,6 +98,8 @@ public static class Program
         groundCheck.OnTouchGround += () => Log($"player lands at x={player.transform.position.x:0.00}");
         groundCheck.OnLeaveGround += () => Log($"player leaves the ground at y={player.transform.position.y:0.00}");
 
+        // The menus start the run when the level is played
+        run.StartRun();
         bool wasJumping = false;
         for (int frame = 0; Time.time < 4f; frame++)
         {
@@ -105,7 +123,7 @@ public static class Program
                 Log($"player at ({p.x:0.00}, {p.y:0.00}) velocity ({move.Velocity.x:0.00}, {move.Velocity.y:0.00}) grounded={groundCheck.IsGrounded}");
             }
         }
-        Log("done");
+        Log($"done: run timer {run.GetCurrentFormatedRunTimer()}");
     }
 
     static void Log(string line) => Console.WriteLine($"{Time.time,5:0.00}s {line}");
@@ -255,12 +273,6 @@ public static class Program
         controller.GetAllMagicBehaviours();
         return controller;
     }
-}
-
-// The game's run manager (GameRunManager is abstract): a run without saved challenges
-public class RoomGameRunManager : Magic.Gameplay.GameRunEvents.GameRunManager
-{
-    protected override List<Magic.Gameplay.GameRun.Challenges.EndOfGameRunChallenge> GetSavedChallenges() => new List<Magic.Gameplay.GameRun.Challenges.EndOfGameRunChallenge>();
 }
 
 // The game's input layer over Rewired (the framework leaves GenericInputHandler abstract): input types are Rewired action ids
