@@ -4,6 +4,11 @@ using Xunit;
 
 public class FlagTests : EngineTest
 {
+    public FlagTests()
+    {
+        Room.Managers();
+    }
+
     private static SurprisedData DataFor(SurprisedHandler handler, Flag flag, string name)
     {
         SurprisedData data = Room.Data<SurprisedData>(name);

@@ -5,6 +5,11 @@ using Xunit;
 
 public class RandomListTests : EngineTest
 {
+    public RandomListTests()
+    {
+        Room.Managers();
+    }
+
     private static AssetAndWeight Asset(string guid, float weight, params string[] tags)
     {
         return new AssetAndWeight { asset = new MagicAsset(guid), weight = weight, tags = new List<string>(tags) };

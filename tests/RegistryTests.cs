@@ -4,6 +4,11 @@ using Xunit;
 
 public class RegistryTests : EngineTest
 {
+    public RegistryTests()
+    {
+        Room.Managers();
+    }
+
     private static MagicCustomController Spawn(string name, string controllerType, Vector3 position, params string[] tags)
     {
         MagicCustomController controller = Room.Controller(name, controllerType);

@@ -17,6 +17,19 @@ public static class Room
         return playerCamera;
     }
 
+    // The managers object of a scene: the game's managers that the scripts ask for
+    public static GameObject Managers()
+    {
+        GameObject managers = new GameObject("Managers");
+        managers.AddComponent<GlobalFlagsHandler>();
+        managers.AddComponent<RegisterControllerHandler>();
+        managers.AddComponent<DelayableManager>();
+        managers.AddComponent<CoroutineHandler>();
+        managers.AddComponent<TimeManager>();
+        managers.AddComponent<GlobalDataModifierManager>();
+        return managers;
+    }
+
     // A controller prefab: its behaviors gathered as the editor does, then the object activated
     public static MagicCustomController Controller(string name, string controllerType, params System.Type[] behaviors)
     {

@@ -4,6 +4,11 @@ using Xunit;
 
 public class TimeAndPauseTests : EngineTest
 {
+    public TimeAndPauseTests()
+    {
+        Room.Managers();
+    }
+
     [Fact]
     public void RunAfterCallsTheActionOnceItsDelayIsOver()
     {

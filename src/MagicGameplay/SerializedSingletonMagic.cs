@@ -14,10 +14,6 @@ public class SerializedSingletonMagic<T> : SerializedMonoBehaviour where T : Mon
             {
                 instance = FindObjectOfType<T>();
             }
-            if (!instance && !typeof(T).IsAbstract)
-            {
-                instance = new GameObject(typeof(T).Name).AddComponent<T>();
-            }
             return instance;
         }
     }

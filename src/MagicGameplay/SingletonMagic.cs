@@ -1,6 +1,6 @@
 using UnityEngine;
 
-// The one instance of a manager in the scene: found, or made when first asked for (an abstract one only found)
+// The one instance of a manager in the scene, found when first asked for; null when the scene holds none
 public class SingletonMagic<T> : MonoBehaviour where T : MonoBehaviour
 {
     private static T instance;
@@ -12,10 +12,6 @@ public class SingletonMagic<T> : MonoBehaviour where T : MonoBehaviour
             if (!instance)
             {
                 instance = FindObjectOfType<T>();
-            }
-            if (!instance && !typeof(T).IsAbstract)
-            {
-                instance = new GameObject(typeof(T).Name).AddComponent<T>();
             }
             return instance;
         }

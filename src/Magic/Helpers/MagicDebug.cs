@@ -25,10 +25,10 @@ namespace Magic.Helpers
             Debug.LogException(exception, context);
         }
 
-        // Logs the message as an error when the condition does not hold
+        // Logs the message as an error when the condition holds: callers pass the failing case
         public static void Assert(bool condition, string message, UnityEngine.Object context = null)
         {
-            if (!condition)
+            if (condition)
             {
                 Debug.LogError(message, context);
             }

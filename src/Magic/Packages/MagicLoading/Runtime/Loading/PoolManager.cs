@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -58,11 +59,20 @@ namespace Magic.Packages.MagicLoading.Runtime.Loading
                 if (!pooled)
                 {
                     pooled = instance.AddComponent<PooledObject>();
+                    MagicCustomController controller = instance.GetComponent<MagicCustomController>();
+                    if (controller && controller.pooled == null)
+                    {
+                        controller.pooled = pooled;
+                    }
                 }
                 pooled.asset = asset;
+                // Made before it is handed out: each pre-pool step is run to its end
                 foreach (IPooled item in instance.GetComponentsInChildren<IPooled>(true))
                 {
-                    item.OnPrePool();
+                    IEnumerator prePool = item.OnPrePool();
+                    while (prePool != null && prePool.MoveNext())
+                    {
+                    }
                 }
             }
 

@@ -5,6 +5,28 @@ namespace Magic.Packages.MagicLoading.Runtime.Loading
     // Loads the assets that the scene will spawn before it spawns them, and fills their pool when asked
     public class ResourceLoader : SingletonNoEdit<ResourceLoader>
     {
+        public override void Awake()
+        {
+            base.Awake();
+            LoadSchedulerNotifier.StartupDone = false;
+            LoadSchedulerNotifier.PrepoolingDone = false;
+        }
+
+        // The scene's objects have woken and asked for their assets: startup is done
+        private void Start()
+        {
+            LoadSchedulerNotifier.StartupDone = true;
+        }
+
+        // Their assets loaded and pooled as asked: prepooling is done
+        private void Update()
+        {
+            if (LoadSchedulerNotifier.StartupDone && !LoadSchedulerNotifier.PrepoolingDone && IsReadyForPrepool())
+            {
+                LoadSchedulerNotifier.PrepoolingDone = true;
+            }
+        }
+
         public void LoadSingle(MagicAsset asset, bool prepool = false)
         {
             ResourceManager.Load(asset);
