@@ -44,6 +44,7 @@ public static class Program
         managers.AddComponent<RegisterControllerHandler>();
         managers.AddComponent<TimeManager>();
         managers.AddComponent<RoomGameRunManager>();
+        managers.AddComponent<MagicInputHandlerHelper>();
         GameObject cameraRoot = new GameObject("PlayerCamera");
         cameraRoot.SetActive(false);
         ClassicPlayerCamera playerCamera = cameraRoot.AddComponent<ClassicPlayerCamera>();
@@ -78,7 +79,7 @@ public static class Program
 
         GroundControllerMovementClassic move = player.GetSpecificBehaviorOrNull<GroundControllerMovementClassic>();
         GroundCheck groundCheck = player.GetComponentInChildren<GroundCheck>();
-        RoomJumpHandler jump = player.GetSpecificBehaviorOrNull<RoomJumpHandler>();
+        MagicJumpHandler jump = player.GetSpecificBehaviorOrNull<MagicJumpHandler>();
         groundCheck.OnTouchGround += () => Log($"player lands at x={player.transform.position.x:0.00}");
         groundCheck.OnLeaveGround += () => Log($"player leaves the ground at y={player.transform.position.y:0.00}");
 
@@ -209,8 +210,8 @@ public static class Program
         move.allData.flagToDataCouples = new[] { new ControllerMovement.ControllerMovementCouple { flag = boots, data = MoveData("PlayerMoveWithBoots", 8f) } };
 
         root.AddComponent<UserControllableSimple>().allData.DefaultData = Data<UserControllableData>("PlayerUser");
-        root.AddComponent<RoomInputHandler>();
-        root.AddComponent<RoomInputBuffer>().allData.DefaultData = Data<InputBufferData>("PlayerInputBuffer");
+        root.AddComponent<MagicInputHandler>();
+        root.AddComponent<MagicInputBuffer>().allData.DefaultData = Data<InputBufferData>("PlayerInputBuffer");
         StateMachine stateMachine = root.GetComponent<StateMachine>();
         stateMachine.initialStateTag = "NormalMovement";
         stateMachine.allStates[0].childstatesID.Add(1);
@@ -225,7 +226,7 @@ public static class Program
         simpleJump.allSubBehaviors = new JumpSubBehavior[0];
         simpleJump.allActions = new GameAction[0];
         jumpData.allJumps = new[] { simpleJump };
-        root.AddComponent<RoomJumpHandler>().allData.DefaultData = jumpData;
+        root.AddComponent<MagicJumpHandler>().allData.DefaultData = jumpData;
 
         LinkAsTheEditorDid(root);
         controller.GetAllMagicBehaviours();
@@ -267,66 +268,4 @@ public class RoomGameplayHandler : GameplayHandler
 public class RoomGameRunManager : Magic.Gameplay.GameRunEvents.GameRunManager
 {
     protected override List<Magic.Gameplay.GameRun.Challenges.EndOfGameRunChallenge> GetSavedChallenges() => new List<Magic.Gameplay.GameRun.Challenges.EndOfGameRunChallenge>();
-}
-
-// The game's input layer over Rewired (the framework leaves GenericInputHandler abstract): input types are Rewired action ids
-public class RoomInputHandler : GenericInputHandler
-{
-    class AxisData : GenericInputData
-    {
-        public override float Horizontal { get; set; }
-        public override float Vertical { get; set; }
-    }
-
-    readonly AxisData data = new AxisData();
-    public override GenericInputData GenericData => data;
-
-    protected override bool GetValueFromData(int type) => false;
-    protected override bool GetValueDirect(int type) => IsRewiredActionConditionRespected(type);
-
-    protected override void UpdateInputs()
-    {
-        Player player = userControllablecontroller ? userControllablecontroller.PlayerInput : null;
-        data.Horizontal = player != null ? player.GetAxisRaw(Program.HorizontalAction) : 0f;
-    }
-
-    public override void ResetAllInput() => data.Horizontal = data.Vertical = 0f;
-    public override void ResetAllDisabledInput() { }
-    public override void SetDisabledInputValue(int type, DisabledType value) { }
-    public override bool GetDisabledInputValue(int type, DisabledType disabled) => false;
-    public override void SetInputValue(int type, float value) { }
-    public override void SetInputValue(int type, bool value) { }
-    public override float GetAxisInputValue(int inputData, DisabledType disabledType = DisabledType.none) => userControllablecontroller.PlayerInput.GetAxisRaw(inputData);
-}
-
-// The framework's InputBuffer and ClassicJumpHandler are abstract too: the game names its jump inputs
-public class RoomInputBuffer : InputBuffer
-{
-}
-
-public class RoomJumpHandler : ClassicJumpHandler
-{
-    public override int JumpInputID => Program.JumpAction;
-    public override int JumpHoldInputID => Program.JumpAction;
-    public override int HorizontalInputId => Program.HorizontalAction;
-    public override bool IsJumpAbilityAvailable() => true;
-    public override bool IsDoubleJumpAbilityAvailable() => true;
-}
-
-// The player's ground state (the framework's StateMachine carries no game states): runs from the horizontal input, jumps on the jump input
-[Serializable]
-public class NormalMovementState : State
-{
-    public override UnityEngine.Object LinkedData => null;
-
-    public override void FixedUpdateState()
-    {
-        base.FixedUpdateState();
-        MagicCustomController c = StateMachine.CustomController;
-        GroundControllerMovementClassic move = c.GetSpecificBehaviorOrNull<GroundControllerMovementClassic>();
-        RoomJumpHandler jump = c.GetSpecificBehaviorOrNull<RoomJumpHandler>();
-        move.NormalMovement(c.GetComponent<RoomInputHandler>().GenericData.Horizontal, 0f);
-        jump.HandleShouldJumpOrWallJump(move.wallCheckController, move.uturn, StateMachine);
-        jump.FixedUpdateCurrentJumpAndBehaviors();
-    }
 }

@@ -1,4 +1,4 @@
-// How strongly an input is disabled: a read at a level is refused while the input is disabled at that level or above
+// How strongly an input is disabled: a read at a level is refused while the input is disabled above that level
 public enum DisabledType
 {
 	none,

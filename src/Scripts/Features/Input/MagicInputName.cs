@@ -1,0 +1,8 @@
+// The game's input types: a Rewired action of the same name gives the type, its hold type is named with "Hold" after it (0 is no input)
+public class MagicInputName : GameplayInputName
+{
+    public const int Horizontal = 1;
+    public const int Vertical = 2;
+    public const int Jump = 3;
+    public const int JumpHold = 4;
+}
