@@ -5,6 +5,7 @@ using DefaultNamespace.General;
 using Magic.Gameplay.GameRun;
 using Magic.Gameplay.GameRunEvents;
 using Magic.StateMachine;
+using Magic.Packages.MagicLoading.Runtime.Loading;
 using Magic.UI;
 using Rewired;
 using UnityEngine;
@@ -49,6 +50,9 @@ public static class Program
         managers.AddComponent<RegisterControllerHandler>();
         managers.AddComponent<TimeManager>();
         managers.AddComponent<LoadScheduler>();
+        managers.AddComponent<ResourceLoader>();
+        managers.AddComponent<CoroutineHandler>();
+        managers.AddComponent<SpecialRules>();
         managers.AddComponent<LevelManager>();
         // The dialog box of the UI, made from its prefab
         GameObject storyText = new GameObject("StoryText");
@@ -57,6 +61,7 @@ public static class Program
         text.dialogCanvasGroup = storyText.AddComponent<CanvasGroup>();
         text.nextDialogIndicatorRef = storyText.AddComponent<Animator>();
         managers.AddComponent<DialogManagerUI>().storyTextPrefab = storyText;
+        managers.AddComponent<MagicInputHandlerHelper>();
         MagicGameRunManager run = managers.AddComponent<MagicGameRunManager>();
         run.endOfRunData = Data<GameRunManagerData>("GameRunData");
         managers.SetActive(true);
@@ -94,7 +99,7 @@ public static class Program
 
         GroundControllerMovementClassic move = player.GetSpecificBehaviorOrNull<GroundControllerMovementClassic>();
         GroundCheck groundCheck = player.GetComponentInChildren<GroundCheck>();
-        RoomJumpHandler jump = player.GetSpecificBehaviorOrNull<RoomJumpHandler>();
+        MagicJumpHandler jump = player.GetSpecificBehaviorOrNull<MagicJumpHandler>();
         groundCheck.OnTouchGround += () => Log($"player lands at x={player.transform.position.x:0.00}");
         groundCheck.OnLeaveGround += () => Log($"player leaves the ground at y={player.transform.position.y:0.00}");
 
@@ -227,8 +232,8 @@ public static class Program
         move.allData.flagToDataCouples = new[] { new ControllerMovement.ControllerMovementCouple { flag = boots, data = MoveData("PlayerMoveWithBoots", 8f) } };
 
         root.AddComponent<UserControllableSimple>().allData.DefaultData = Data<UserControllableData>("PlayerUser");
-        root.AddComponent<RoomInputHandler>();
-        root.AddComponent<RoomInputBuffer>().allData.DefaultData = Data<InputBufferData>("PlayerInputBuffer");
+        root.AddComponent<MagicInputHandler>();
+        root.AddComponent<MagicInputBuffer>().allData.DefaultData = Data<InputBufferData>("PlayerInputBuffer");
         StateMachine stateMachine = root.GetComponent<StateMachine>();
         stateMachine.initialStateTag = "NormalMovement";
         stateMachine.allStates[0].childstatesID.Add(1);
@@ -243,7 +248,7 @@ public static class Program
         simpleJump.allSubBehaviors = new JumpSubBehavior[0];
         simpleJump.allActions = new GameAction[0];
         jumpData.allJumps = new[] { simpleJump };
-        root.AddComponent<RoomJumpHandler>().allData.DefaultData = jumpData;
+        root.AddComponent<MagicJumpHandler>().allData.DefaultData = jumpData;
 
         LinkAsTheEditorDid(root);
         controller.GetAllMagicBehaviours();
@@ -272,67 +277,5 @@ public static class Program
         LinkAsTheEditorDid(controller.gameObject);
         controller.GetAllMagicBehaviours();
         return controller;
-    }
-}
-
-// The game's input layer over Rewired (the framework leaves GenericInputHandler abstract): input types are Rewired action ids
-public class RoomInputHandler : GenericInputHandler
-{
-    class AxisData : GenericInputData
-    {
-        public override float Horizontal { get; set; }
-        public override float Vertical { get; set; }
-    }
-
-    readonly AxisData data = new AxisData();
-    public override GenericInputData GenericData => data;
-
-    protected override bool GetValueFromData(int type) => false;
-    protected override bool GetValueDirect(int type) => IsRewiredActionConditionRespected(type);
-
-    protected override void UpdateInputs()
-    {
-        Player player = userControllablecontroller ? userControllablecontroller.PlayerInput : null;
-        data.Horizontal = player != null ? player.GetAxisRaw(Program.HorizontalAction) : 0f;
-    }
-
-    public override void ResetAllInput() => data.Horizontal = data.Vertical = 0f;
-    public override void ResetAllDisabledInput() { }
-    public override void SetDisabledInputValue(int type, DisabledType value) { }
-    public override bool GetDisabledInputValue(int type, DisabledType disabled) => false;
-    public override void SetInputValue(int type, float value) { }
-    public override void SetInputValue(int type, bool value) { }
-    public override float GetAxisInputValue(int inputData, DisabledType disabledType = DisabledType.none) => userControllablecontroller.PlayerInput.GetAxisRaw(inputData);
-}
-
-// The framework's InputBuffer and ClassicJumpHandler are abstract too: the game names its jump inputs
-public class RoomInputBuffer : InputBuffer
-{
-}
-
-public class RoomJumpHandler : ClassicJumpHandler
-{
-    public override int JumpInputID => Program.JumpAction;
-    public override int JumpHoldInputID => Program.JumpAction;
-    public override int HorizontalInputId => Program.HorizontalAction;
-    public override bool IsJumpAbilityAvailable() => true;
-    public override bool IsDoubleJumpAbilityAvailable() => true;
-}
-
-// The player's ground state (the framework's StateMachine carries no game states): runs from the horizontal input, jumps on the jump input
-[Serializable]
-public class NormalMovementState : State
-{
-    public override UnityEngine.Object LinkedData => null;
-
-    public override void FixedUpdateState()
-    {
-        base.FixedUpdateState();
-        MagicCustomController c = StateMachine.CustomController;
-        GroundControllerMovementClassic move = c.GetSpecificBehaviorOrNull<GroundControllerMovementClassic>();
-        RoomJumpHandler jump = c.GetSpecificBehaviorOrNull<RoomJumpHandler>();
-        move.NormalMovement(c.GetComponent<RoomInputHandler>().GenericData.Horizontal, 0f);
-        jump.HandleShouldJumpOrWallJump(move.wallCheckController, move.uturn, StateMachine);
-        jump.FixedUpdateCurrentJumpAndBehaviors();
     }
 }

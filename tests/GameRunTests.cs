@@ -29,11 +29,8 @@ public class GameRunTests : EngineTest
         text.dialogCanvasGroup = storyText.AddComponent<CanvasGroup>();
         text.nextDialogIndicatorRef = storyText.AddComponent<Animator>();
         Room.Camera();
-        GameObject managers = new GameObject("Managers");
+        GameObject managers = Room.Managers();
         managers.SetActive(false);
-        managers.AddComponent<GlobalFlagsHandler>();
-        managers.AddComponent<LoadScheduler>();
-        managers.AddComponent<TimeManager>();
         managers.AddComponent<LevelManager>();
         managers.AddComponent<DialogManagerUI>().storyTextPrefab = Room.Prefab(storyText);
         MagicGameRunManager run = managers.AddComponent<MagicGameRunManager>();

@@ -6,6 +6,7 @@ public class GameplayHandlerTests : EngineTest
     [Fact]
     public void ARenderFlagFromTheGameplaySettingsSwitchesTheControllerRenderer()
     {
+        Room.Managers();
         MagicGameplayHandler settings = Room.GameplaySettings();
         Room.Camera();
         MagicCustomController controller = Room.Controller("Enemy", "None", typeof(ControllerAnimation));

@@ -38,6 +38,8 @@ public static class Room
         managers.AddComponent<CoroutineHandler>();
         managers.AddComponent<TimeManager>();
         managers.AddComponent<GlobalDataModifierManager>();
+        managers.AddComponent<LoadScheduler>();
+        managers.AddComponent<SpecialRules>();
         return managers;
     }
 
