@@ -150,11 +150,16 @@ namespace UnityEngine
             }
             foreach (FieldInfo f in FieldsOf(type))
             {
-                if (f.GetValue(obj) != null || HasAttribute(f, "SerializeReference"))
+                Type ft = f.FieldType;
+                object held = f.GetValue(obj);
+                if (held != null && SerializableClass(ft))
+                {
+                    FillSerializedDefaults(held, depth + 1);
+                }
+                if (held != null || HasAttribute(f, "SerializeReference"))
                 {
                     continue;
                 }
-                Type ft = f.FieldType;
                 object value = null;
                 if (ft == typeof(string))
                 {
@@ -168,8 +173,7 @@ namespace UnityEngine
                 {
                     value = Activator.CreateInstance(ft);
                 }
-                else if (ft.IsClass && !ft.IsAbstract && ft.IsSerializable && !typeof(Object).IsAssignableFrom(ft) && !typeof(Delegate).IsAssignableFrom(ft)
-                    && ft.Namespace?.StartsWith("System") != true && ft.GetConstructor(Type.EmptyTypes) != null)
+                else if (SerializableClass(ft) && ft.GetConstructor(Type.EmptyTypes) != null)
                 {
                     value = Create(ft);
                     FillSerializedDefaults(value, depth + 1);
@@ -180,6 +184,9 @@ namespace UnityEngine
                 }
             }
         }
+
+        static bool SerializableClass(Type t) => t.IsClass && !t.IsAbstract && t.IsSerializable && !typeof(Object).IsAssignableFrom(t) && !typeof(Delegate).IsAssignableFrom(t)
+            && t.Namespace?.StartsWith("System") != true;
 
         static bool HasAttribute(FieldInfo f, string name)
         {

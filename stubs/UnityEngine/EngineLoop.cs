@@ -59,6 +59,10 @@ namespace UnityEngine
             Broadcast("Update");
             RunInvokes();
             ResumeCoroutines(1);
+            foreach (Playables.PlayableDirector director in Object.FindObjectsOfType<Playables.PlayableDirector>())
+            {
+                director.Evaluate();
+            }
             Broadcast("LateUpdate");
             ResumeCoroutines(2);
             ProcessDestroys();
@@ -95,6 +99,7 @@ namespace UnityEngine
             invokes.Clear();
             pendingDestroys.Clear();
             Time.ResetState();
+            Object.lastId = 0;
             FrameTime = DefaultFrameTime;
             SceneManager.pendingScene = null;
             SceneManager.activeSceneName = SceneManager.DefaultScene;

@@ -6,8 +6,8 @@ namespace UnityEngine
 {
     public class Object
     {
-        static int lastId;
-        readonly int instanceId = --lastId;
+        internal static int lastId;
+        readonly int instanceId = --lastId - 1; // never -1, which the game reads as none
         string objectName = "";
         internal bool destroyed;
 

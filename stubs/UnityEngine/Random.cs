@@ -31,7 +31,11 @@ namespace UnityEngine
 
         public static float value => (Next() & 0x7FFFFFu) / 8388607f;
 
-        public static float Range(float minInclusive, float maxInclusive) => minInclusive + (maxInclusive - minInclusive) * value;
+        public static float Range(float minInclusive, float maxInclusive)
+        {
+            float t = value;
+            return minInclusive * (1f - t) + maxInclusive * t;
+        }
 
         public static int Range(int minInclusive, int maxExclusive)
         {

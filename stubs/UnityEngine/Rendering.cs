@@ -172,7 +172,7 @@ namespace UnityEngine
 
     public class LineRenderer : Renderer
     {
-        readonly List<Vector3> points = new List<Vector3>();
+        readonly List<Vector3> points = new List<Vector3> { Vector3.zero, Vector3.zero };
 
         public int positionCount
         {

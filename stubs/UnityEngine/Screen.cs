@@ -52,12 +52,12 @@ namespace UnityEngine
     {
         static readonly Dictionary<KeyCode, (bool down, int frame)> keys = new Dictionary<KeyCode, (bool, int)>();
 
-        // Outside Unity's names: the example or a test presses and releases keys.
+        // Outside Unity's names: the example or a test presses and releases keys; the next frame reads them.
         public static void SetKey(KeyCode key, bool down)
         {
             if (GetKey(key) != down)
             {
-                keys[key] = (down, Time.frameCount);
+                keys[key] = (down, Time.frameCount + 1);
             }
         }
 

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Playables (Unity engine, not rebuilt): a director keeps its asset, bindings, play state and time; graphs hold the playables created for it, nothing is evaluated.
+// Stand-in for UnityEngine.Playables (Unity engine, not rebuilt): a director keeps its asset, bindings, play state and time; while it plays, the player loop advances its time and evaluates the playables its asset created, as clips spanning the play.
 using System;
 using System.Collections.Generic;
 
@@ -36,6 +36,7 @@ namespace UnityEngine.Playables
         public PlayableGraph graph;
         public double speed = 1d;
         public PlayableBehaviour behaviour;
+        public bool playing;
     }
 
     public struct Playable : IPlayable, IEquatable<Playable>
@@ -131,25 +132,13 @@ namespace UnityEngine.Playables
     public class PlayableDirector : Behaviour, IExposedPropertyTable
     {
         readonly Dictionary<Object, Object> bindings = new Dictionary<Object, Object>();
-        double startTime;
-        double pausedTime;
         PlayableGraph graph;
 
         public PlayableAsset playableAsset { get; set; }
         public PlayState state { get; private set; } = PlayState.Paused;
         public PlayableGraph playableGraph => graph;
         public event Action<PlayableDirector> stopped;
-
-        // Time runs with the game's time while the director plays.
-        public double time
-        {
-            get => state == PlayState.Playing ? Time.timeAsDouble - startTime : pausedTime;
-            set
-            {
-                pausedTime = value;
-                startTime = Time.timeAsDouble - value;
-            }
-        }
+        public double time { get; set; }
 
         public void Play()
         {
@@ -159,15 +148,26 @@ namespace UnityEngine.Playables
                 graph.Add(new PlayableNode { graph = graph });
                 playableAsset.CreatePlayable(graph, gameObject);
             }
-            startTime = Time.timeAsDouble - pausedTime;
-            if (state != PlayState.Playing && graph.IsValid())
-            {
-                foreach (PlayableNode node in graph.data.nodes.ToArray())
-                {
-                    node.behaviour?.OnBehaviourPlay(new Playable { node = node }, new FrameData { weight = 1f });
-                }
-            }
             state = PlayState.Playing;
+        }
+
+        // The player loop's director update, after the scripts' Update: time goes on at the root's speed, each clip is played then processed.
+        internal void Evaluate()
+        {
+            if (state != PlayState.Playing || !graph.IsValid() || !isActiveAndEnabled)
+            {
+                return;
+            }
+            time += Time.deltaTime * graph.data.nodes[0].speed;
+            foreach (PlayableNode node in graph.data.nodes.ToArray())
+            {
+                if (node.behaviour != null && !node.playing)
+                {
+                    node.playing = true;
+                    node.behaviour.OnBehaviourPlay(new Playable { node = node }, new FrameData { weight = 1f });
+                }
+                node.behaviour?.ProcessFrame(new Playable { node = node }, new FrameData { weight = 1f }, null);
+            }
         }
 
         public void Stop()
@@ -177,12 +177,15 @@ namespace UnityEngine.Playables
             {
                 foreach (PlayableNode node in graph.data.nodes.ToArray())
                 {
-                    node.behaviour?.OnBehaviourPause(new Playable { node = node }, default);
+                    if (node.playing)
+                    {
+                        node.behaviour.OnBehaviourPause(new Playable { node = node }, default);
+                    }
                 }
             }
             graph.Destroy();
             graph = default;
-            pausedTime = 0d;
+            time = 0d;
             state = PlayState.Paused;
             if (wasValid)
             {
