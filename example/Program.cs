@@ -235,9 +235,9 @@ public static class Program
         root.AddComponent<MagicInputHandler>();
         root.AddComponent<MagicInputBuffer>().allData.DefaultData = Data<InputBufferData>("PlayerInputBuffer");
         StateMachine stateMachine = root.GetComponent<StateMachine>();
-        stateMachine.initialStateTag = "NormalMovement";
+        stateMachine.initialStateTag = StateNames.NormalMovement;
         stateMachine.allStates[0].childstatesID.Add(1);
-        stateMachine.allStates.Add(new NormalMovementState { tags = new List<string> { "NormalMovement" }, parentStateID = 0, stateMachine = stateMachine });
+        stateMachine.allStates.Add(new NormalMovementState { tags = new List<string> { StateNames.NormalMovement }, parentStateID = 0, stateMachine = stateMachine });
 
         ClassicJumpControllerData jumpData = Data<ClassicJumpControllerData>("PlayerJump");
         SimpleJump simpleJump = Data<SimpleJump>("PlayerSimpleJump");

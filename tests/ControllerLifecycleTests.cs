@@ -4,6 +4,11 @@ using Xunit;
 
 public class ControllerLifecycleTests : EngineTest
 {
+    public ControllerLifecycleTests()
+    {
+        Room.Managers();
+    }
+
     public class LifecycleProbe : MagicBehavior, IOnAwake, IOnStart, IOnEnable, IOnDisable, IOnDestroy, IOnUpdate, IOnLateUpdate, IOnFixedUpdate
     {
         public List<string> calls = new List<string>();

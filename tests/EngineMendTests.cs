@@ -152,7 +152,8 @@ public class EngineMendTests : EngineTest
     // The dialog box of the game's UI scene, its text prefab as the UI artists build it
     static DialogManagerUI DialogUI()
     {
-        new GameObject("Coroutines").AddComponent<CoroutineHandler>().gameObject.AddComponent<MagicAudio>();
+        Room.Managers().AddComponent<MagicAudio>();
+        Room.Camera();
         GameObject text = new GameObject("StoryText");
         text.SetActive(false);
         DialogTextUI ui = text.AddComponent<DialogTextUI>();

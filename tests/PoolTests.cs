@@ -5,6 +5,11 @@ using Xunit;
 
 public class PoolTests : EngineTest
 {
+    public PoolTests()
+    {
+        Room.Managers();
+    }
+
     private static MagicAsset EnemyAsset()
     {
         Room.Camera();

@@ -5,6 +5,11 @@ using Xunit;
 
 public class StateMachineTests : EngineTest
 {
+    public StateMachineTests()
+    {
+        Room.Managers();
+    }
+
     public class HoldingState : EmptyState
     {
         public override bool CanExitState(string nextStateTag) => false;

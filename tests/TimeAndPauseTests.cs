@@ -7,6 +7,7 @@ public class TimeAndPauseTests : EngineTest
     public TimeAndPauseTests()
     {
         Room.Managers();
+        Room.Camera();
     }
 
     [Fact]
