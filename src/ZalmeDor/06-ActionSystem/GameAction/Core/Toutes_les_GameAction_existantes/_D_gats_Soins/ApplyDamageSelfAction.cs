@@ -31,7 +31,7 @@ public class ApplyDamageSelfAction : GameAction
 
         if ( damageReceiver )
         {
-            damageReceiver.OnTouch( fightComponent?.fightCol, damage, default, fightComponent, fightComponent?.fightCol.allData.CurrentData );
+            damageReceiver.OnTouch( fightComponent?.fightCol, damage, default, fightComponent, fightComponent?.fightCol.allData.CurrentData, true );
             return;
         }
 
