@@ -86,7 +86,10 @@ namespace UnityEngine
 
         public static void Reset()
         {
-            foreach (GameObject go in gameObjects.ToArray())
+            // The scene is unloaded from its last made object back to its first: its managers go last
+            GameObject[] all = gameObjects.ToArray();
+            System.Array.Reverse(all);
+            foreach (GameObject go in all)
             {
                 if (!go.destroyed && go.transform.parent == null)
                 {
