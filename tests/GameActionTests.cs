@@ -13,6 +13,9 @@ public class GameActionTests : EngineTest
     public GameActionTests()
     {
         EngineLoop.FrameTime = 0.02f;
+        ReInput.Clear();
+        ReInput.AddAction(JumpAction, "Jump");
+        ReInput.AddPlayer("Player0");
         Room.GameplaySettings();
         Room.Managers().AddComponent<MagicInputHandlerHelper>();
         Room.Camera();
@@ -202,9 +205,6 @@ public class GameActionTests : EngineTest
     // A player of the game: input, health, movement, room detection, and colliders tagged Player
     private static (Player, UserControllableSimple) PlayerAt(Vector2 position)
     {
-        ReInput.Clear();
-        ReInput.AddAction(JumpAction, "Jump");
-        Player input = ReInput.AddPlayer("Player0");
         GameObject root = Root("Player", position);
         root.AddComponent<Rigidbody2D>().gravityScale = 0f;
         GameObject colliders = new GameObject("Colliders") { layer = PlayerLayer, tag = "Player" };
@@ -218,7 +218,7 @@ public class GameActionTests : EngineTest
         user.allData.DefaultData = Room.Data<UserControllableData>("User");
         root.AddComponent<MagicInputHandler>();
         Activate(root);
-        return (input, user);
+        return (ReInput.players.GetPlayer(0), user);
     }
 
     [Fact]
