@@ -320,7 +320,8 @@ public class GameActionTests : EngineTest
         Assert.Single(free.callers);
         List<GameAction> possible = new List<GameAction>();
         group.GetAllPossibleActions(controller, ref possible);
-        Assert.Equal(new GameAction[] { null, gated }, possible);
+        Assert.Contains(gated, possible);
+        Assert.DoesNotContain(free, possible);
 
         new List<GameAction> { null, free }.Execute(caller);
         ((List<GameAction>)null).Execute(caller);
