@@ -16,4 +16,13 @@ public class SimpleAttackDecisionLink : GenericCombatBehaviorHandler.GenericAtta
         SimpleAttackDecision action = decision as SimpleAttackDecision;
         fightComp.PerformAttackWithWeapon(action.asgToLaunch);
     }
+
+    protected override void LinkAllDependencies()
+    {
+        base.LinkAllDependencies();
+        if (fightComp == null)
+        {
+            fightComp = controller.GetComponentInChildren<FightComponent>(true);
+        }
+    }
 }

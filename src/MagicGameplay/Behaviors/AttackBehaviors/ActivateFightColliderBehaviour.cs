@@ -11,6 +11,19 @@ public class ActivateFightColliderBehaviour : OneTimeAttackBehavior
         fightCollider.gameObject.SetActive(true);
     }
 
+    // The hitbox is on during the sub behavior's timing only
+    public override void OnAtkUpdateOutTiming(float atkTime, float duration, AttackSubBehaviorData data)
+    {
+        base.OnAtkUpdateOutTiming(atkTime, duration, data);
+        fightCollider.gameObject.SetActive(false);
+    }
+
+    public override void OnAtkExit(AttackSubBehaviorData data, Flag f = null)
+    {
+        base.OnAtkExit(data, f);
+        fightCollider.gameObject.SetActive(false);
+    }
+
     protected override void LinkAllDependencies()
     {
         base.LinkAllDependencies();
