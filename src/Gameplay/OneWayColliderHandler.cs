@@ -98,7 +98,7 @@ public class OneWayColliderHandler : MagicBehavior
 
     public void OnCollisionEnter2D(Collision2D col)
     {
-        if (col.collider.gameObject.layer != (int)groundCheck.allData.CurrentData.groundLayer)
+        if ((1 << col.collider.gameObject.layer & (int)groundCheck.allData.CurrentData.groundLayer) == 0)
         {
             return;
         }

@@ -94,7 +94,6 @@ public abstract class ClassicJumpHandler : JumpController, IOnEnable, IOnAwake, 
                 {
                     gravH.RemoveGravityModifier(0);
                     lastGravModifier = null;
-                    CurrentJump = null;
                 }
             }
 
@@ -205,7 +204,7 @@ public abstract class ClassicJumpHandler : JumpController, IOnEnable, IOnAwake, 
             if (IsJumping)
             {
                 CurrentJump.FixedUpdateJump(this);
-                if (CurrentJump && CurrentJump.disableGravityDuringJump && gravH.GetTotalModifierRatio() > 0)
+                if (IsJumping && CurrentJump.disableGravityDuringJump && gravH.GetTotalModifierRatio() > 0)
                 {
                     if (lastGravModifier != null && lastGravModifier.ratio == 0)
                         gravH.RemoveGravityModifier(lastGravModifier);

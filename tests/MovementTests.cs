@@ -1,0 +1,255 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using Magic.StateMachine;
+using Rewired;
+using UnityEngine;
+using Xunit;
+
+public class MovementTests : EngineTest
+{
+    const int Ground = 8, PlayerLayer = 9, JumpAction = 1;
+
+    private Player input;
+    private MagicCustomController player;
+    private MagicJumpHandler jump;
+
+    // A room with a floor and the game's ground player on it, its prefab built as in InputTests; extra adds parts before it wakes
+    private GameObject GroundPlayer(Action<GameObject, StateMachine> extra = null, params JumpSubBehavior[] subBehaviors)
+    {
+        EngineLoop.FrameTime = 0.02f;
+        LayerMask.SetLayerName(Ground, "Ground");
+        Room.GameplaySettings();
+        ReInput.Clear();
+        ReInput.AddAction(0, "Horizontal");
+        ReInput.AddAction(JumpAction, "Jump");
+        input = ReInput.AddPlayer("Player0");
+        Room.Managers().AddComponent<MagicInputHandlerHelper>();
+        Room.Camera();
+        GameObject floor = new GameObject("Floor") { layer = Ground };
+        floor.AddComponent<BoxCollider2D>().size = new Vector2(40f, 1f);
+        floor.transform.position = new Vector3(0f, -0.5f, 0f);
+
+        GameObject root = new GameObject("Player") { layer = PlayerLayer };
+        root.SetActive(false);
+        root.transform.position = new Vector3(0f, 0.1f, 0f);
+        player = root.AddComponent<MagicCustomController>();
+        player.controllerType = CustomControllerType.Player;
+        root.AddComponent<Rigidbody2D>().gravityScale = 0f;
+        GameObject colliders = new GameObject("Colliders") { layer = PlayerLayer, tag = "Player" };
+        colliders.transform.SetParent(root.transform, false);
+        BoxCollider2D physic = colliders.AddComponent<BoxCollider2D>();
+        physic.size = new Vector2(0.8f, 1.6f);
+        physic.offset = new Vector2(0f, 0.8f);
+        GameObject feet = new GameObject("GroundCheck") { layer = PlayerLayer };
+        feet.transform.SetParent(root.transform, false);
+        CircleCollider2D feetCol = feet.AddComponent<CircleCollider2D>();
+        feetCol.radius = 0.2f;
+        feetCol.offset = new Vector2(0f, 0.1f);
+        feetCol.isTrigger = true;
+        GroundCheckData groundData = Room.Data<GroundCheckData>("GroundCheck");
+        groundData.groundLayer = 1 << Ground;
+        feet.AddComponent<GroundCheck>().allData.DefaultData = groundData;
+        root.AddComponent<OneWayColliderHandler>();
+
+        root.AddComponent<ControllerAnimation>().Animator = root.AddComponent<Animator>();
+        root.AddComponent<PatternDetector>();
+        root.AddComponent<ClassicWallCheckController>();
+        GravityHandlerData gravityData = Room.Data<GravityHandlerData>("Gravity");
+        gravityData.customGravity = 12f;
+        root.AddComponent<GenericGravityHandler>().allData.DefaultData = gravityData;
+        root.AddComponent<UturnHandler>().allData.DefaultData = Room.Data<UturnHandlerData>("Uturn");
+        GroundControllerMovementClassic move = root.AddComponent<GroundControllerMovementClassic>();
+        move.rotationHandler = root.transform;
+        move.physicColComps = new Collider2D[] { physic };
+        ControllerMovementData moveData = Room.Data<ControllerMovementData>("Move");
+        moveData.maxSpeedX = moveData.maxSpeedY = 20f;
+        moveData.speedXHandle.defaultValue = 5f;
+        move.allData.DefaultData = moveData;
+        move.allGroundData.DefaultData = Room.Data<GroundControllerMovementData>("GroundMove");
+        root.AddComponent<ClassicHealthManager>().allData.DefaultData = Room.Data<GenericHealthManagerData>("Health");
+        root.AddComponent<UserControllableSimple>().allData.DefaultData = Room.Data<UserControllableData>("User");
+        root.AddComponent<MagicInputHandler>();
+        root.AddComponent<MagicInputBuffer>().allData.DefaultData = Room.Data<InputBufferData>("InputBuffer");
+        StateMachine stateMachine = root.AddComponent<StateMachine>();
+        stateMachine.allStates[0].stateMachine = stateMachine;
+        stateMachine.initialStateTag = StateNames.NormalMovement;
+        stateMachine.allStates[0].childstatesID.Add(1);
+        stateMachine.allStates.Add(new NormalMovementState { tags = new List<string> { StateNames.NormalMovement }, parentStateID = 0, stateMachine = stateMachine });
+        ClassicJumpControllerData jumpData = Room.Data<ClassicJumpControllerData>("Jump");
+        SimpleJump simpleJump = Room.Data<SimpleJump>("SimpleJump");
+        simpleJump.type = JumpControllerData.JumpType.Normal;
+        simpleJump.jumpYForce = 3f;
+        simpleJump.jumpMinimumDuration = 0.4f;
+        simpleJump.jumpForceDuringTime = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+        simpleJump.allSubBehaviors = subBehaviors;
+        simpleJump.allActions = new GameAction[0];
+        jumpData.allJumps = new[] { simpleJump };
+        jump = root.AddComponent<MagicJumpHandler>();
+        jump.allData.DefaultData = jumpData;
+        extra?.Invoke(root, stateMachine);
+        Link(root);
+        root.SetActive(true);
+        EngineLoop.Run(0.3f);
+        return root;
+    }
+
+    // The references the prefab's inspector holds (linked in the editor, where the prefab is active)
+    private static void Link(GameObject root)
+    {
+        Component[] all = root.GetComponentsInChildren<Component>(true);
+        foreach (MagicBehavior behavior in root.GetComponentsInChildren<MagicBehavior>(true))
+        {
+            for (Type type = behavior.GetType(); type != typeof(MagicBehavior); type = type.BaseType)
+            {
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly))
+                {
+                    bool linked = typeof(MagicBehavior).IsAssignableFrom(field.FieldType) || field.FieldType == typeof(Rigidbody2D) || field.FieldType == typeof(Animator);
+                    if (linked && field.GetValue(behavior) == null)
+                    {
+                        field.SetValue(behavior, Array.Find(all, c => field.FieldType.IsInstanceOfType(c)));
+                    }
+                }
+            }
+        }
+        root.GetComponent<MagicCustomController>().GetAllMagicBehaviours();
+    }
+
+    private TeleportMoveHandler Teleporter()
+    {
+        TeleportMoveHandler teleport = null;
+        GroundPlayer((root, machine) =>
+        {
+            teleport = root.AddComponent<TeleportMoveHandler>();
+            TeleportMoveData data = Room.Data<TeleportMoveData>("Teleport");
+            data.transitionDuration = new Vector2(0.2f, 0.2f);
+            data.respawnDuration = 0.2f;
+            data.canReceiveDamage = true;
+            teleport.allData.DefaultData = data;
+            machine.allStates[0].childstatesID.Add(2);
+            machine.allStates.Add(new TeleportState { tags = new List<string> { StateNames.Teleport }, parentStateID = 0, stateMachine = machine });
+        });
+        return teleport;
+    }
+
+    [Fact]
+    public void AStartedTeleportMovesTheControllerThroughItsStateAndGivesBackTheOldState()
+    {
+        TeleportMoveHandler teleport = Teleporter();
+        StateMachine machine = player.GetComponent<StateMachine>();
+
+        teleport.DoTeleport(new Vector3(6f, 0.1f, 0f), null);
+        EngineLoop.Run(0.1f);
+        Assert.True(machine.IsStateActive(StateNames.Teleport));
+        Assert.True(player.transform.position.x < 1f);
+        EngineLoop.Run(0.5f);
+        Assert.Equal(6f, player.transform.position.x, 1);
+        Assert.Equal(StateNames.NormalMovement, machine.GetLowestActiveStateTag());
+    }
+
+    [Fact]
+    public void AHeldJumpGlidesOnceTheJumpIsOver()
+    {
+        GlideSubBehavior glide = Room.Data<GlideSubBehavior>("Glide");
+        glide.canGlide = true;
+        glide.gravityRatioDuringGliding = 0.2f;
+        GroundPlayer(null, glide);
+
+        input.SetButton(JumpAction, true);
+        EngineLoop.Run(0.3f);
+        Assert.True(jump.IsJumping);
+        Assert.False(jump.Gliding);
+        EngineLoop.Run(0.3f);
+        Assert.True(jump.Gliding);
+        input.SetButton(JumpAction, false);
+        EngineLoop.Run(0.1f);
+        Assert.False(jump.Gliding);
+    }
+
+    // A one-way platform of the ground layer, as the tilemap's platforms are made
+    private static BoxCollider2D OneWay(float y)
+    {
+        GameObject platform = new GameObject("OneWay") { layer = Ground, tag = "OneWay" };
+        platform.AddComponent<PlatformEffector2D>();
+        BoxCollider2D col = platform.AddComponent<BoxCollider2D>();
+        col.size = new Vector2(4f, 0.2f);
+        col.usedByEffector = true;
+        platform.transform.position = new Vector3(0f, y, 0f);
+        return col;
+    }
+
+    [Fact]
+    public void AJumpPassesUpThroughAOneWayPlatformThatIsGroundComingDown()
+    {
+        GroundPlayer();
+        BoxCollider2D platform = OneWay(2.2f);
+        Collider2D physic = player.GetComponent<GroundControllerMovementClassic>().physicColComps[0];
+        OneWayColliderHandler oneWay = player.GetComponent<OneWayColliderHandler>();
+
+        input.SetButton(JumpAction, true);
+        bool passing = false;
+        for (int i = 0; i < 15; i++)
+        {
+            EngineLoop.Step();
+            passing |= oneWay.ContainsCol(platform);
+        }
+        input.SetButton(JumpAction, false);
+        Assert.True(passing);
+
+        // Coming down, the feet meet it as ground (the stand-in has no collision to hold the body on it)
+        GroundCheck feet = player.GetComponentInChildren<GroundCheck>();
+        bool onOneWay = false;
+        for (int i = 0; i < 15; i++)
+        {
+            EngineLoop.Step();
+            onOneWay |= feet.IsGrounded && feet.IsOnOneWay;
+        }
+        Assert.True(onOneWay);
+        Assert.False(Physics2D.GetIgnoreCollision(platform, physic));
+    }
+
+    [Fact]
+    public void TwoDirectionMovementWavesAcrossItsDirection()
+    {
+        GameObject root = new GameObject("Wave");
+        root.SetActive(false);
+        root.AddComponent<MagicCustomController>().controllerType = CustomControllerType.GPE;
+        root.AddComponent<Rigidbody2D>().gravityScale = 0f;
+        TwoDirectionMovementBehaviour move = root.AddComponent<TwoDirectionMovementBehaviour>();
+        move.rotationHandler = root.transform;
+        ControllerMovementData moveData = Room.Data<ControllerMovementData>("Move");
+        moveData.maxSpeedX = moveData.maxSpeedY = 20f;
+        moveData.speedXHandle.defaultValue = 2f;
+        move.allData.DefaultData = moveData;
+        move.allOneDirData.DefaultData = Room.Data<OneDirectionMovementData>("OneDir");
+        TwoDirectionMovementData wave = Room.Data<TwoDirectionMovementData>("TwoDir");
+        wave.maxDuration = 0.5f;
+        wave.amplitude = 100f;
+        wave.endDurationMovement = OneDirectionMovementData.EndDurationMovement.ReverseLoop;
+        wave.curveMove = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+        move.allTwoDirData.DefaultData = wave;
+        Link(root);
+        root.SetActive(true);
+
+        EngineLoop.Run(0.5f);
+        float top = root.transform.position.y;
+        EngineLoop.Run(0.5f);
+        Assert.True(root.transform.position.x > 1f);
+        Assert.True(top > 0.5f);
+        Assert.True(root.transform.position.y < top - 0.5f);
+    }
+
+    // Teleport arrival: it waits out the transition, then reappears facing the forced side
+    [Fact]
+    public void ATeleportReappearsFacingTheForcedDirection()
+    {
+        TeleportMoveHandler teleport = Teleporter();
+        UturnHandler uturn = player.GetComponent<UturnHandler>();
+        Assert.Equal(1f, uturn.GetSpriteDirection());
+
+        teleport.DoTeleport(new Vector3(-4f, 0.1f, 0f), null, -1);
+        EngineLoop.Run(0.3f);
+        Assert.Equal(-4f, player.transform.position.x, 1);
+        Assert.Equal(-1f, uturn.GetSpriteDirection());
+    }
+}
