@@ -211,6 +211,7 @@ public class MovementTests : EngineTest
     [Fact]
     public void TwoDirectionMovementWavesAcrossItsDirection()
     {
+        Room.Managers();
         GameObject root = new GameObject("Wave");
         root.SetActive(false);
         root.AddComponent<MagicCustomController>().controllerType = CustomControllerType.GPE;
@@ -251,5 +252,69 @@ public class MovementTests : EngineTest
         EngineLoop.Run(0.3f);
         Assert.Equal(-4f, player.transform.position.x, 1);
         Assert.Equal(-1f, uturn.GetSpriteDirection());
+    }
+
+    // An enemy that sees the player everywhere and follows it with the given behaviour, as the follower prefabs are built
+    private T Follower<T>(float x, Action<T> data) where T : FollowPlayerWithInit
+    {
+        GameObject root = new GameObject("Follower");
+        root.SetActive(false);
+        root.transform.position = new Vector3(x, 0.1f, 0f);
+        root.AddComponent<MagicCustomController>().controllerType = CustomControllerType.Enemy;
+        root.AddComponent<Rigidbody2D>().gravityScale = 0f;
+        BaseControllerMovement move = root.AddComponent<BaseControllerMovement>();
+        move.rotationHandler = root.transform;
+        ControllerMovementData moveData = Room.Data<ControllerMovementData>("FollowMove");
+        moveData.maxSpeedX = moveData.maxSpeedY = 20f;
+        move.allData.DefaultData = moveData;
+        root.AddComponent<ControllerAnimation>().Animator = root.AddComponent<Animator>();
+        root.AddComponent<UturnHandler>().allData.DefaultData = Room.Data<UturnHandlerData>("FollowUturn");
+        PlayerDetectorData detect = Room.Data<PlayerDetectorData>("Detector");
+        detect.detectionType = PlayerDetectorData.DetectionType.Omniscient;
+        root.AddComponent<PlayerDetectorBehavior>().allData.DefaultData = detect;
+        T follow = root.AddComponent<T>();
+        data(follow);
+        Link(root);
+        root.SetActive(true);
+        return follow;
+    }
+
+    [Fact]
+    public void SimpleFollowPlayerBehaviorFollowsThePlayer()
+    {
+        GroundPlayer();
+        SimpleFollowPlayerBehavior follow = Follower<SimpleFollowPlayerBehavior>(-6f, f => f.allData.DefaultData = Room.Data<SimpleFollowPlayerData>("SimpleFollow"));
+        EngineLoop.Run(1f);
+        Assert.True(Mathf.Abs(follow.transform.position.x - player.transform.position.x) < 1f);
+    }
+
+    [Fact]
+    public void FollowPlayerBehaviorFollowsThePlayer()
+    {
+        GroundPlayer();
+        FollowPlayerData data = Room.Data<FollowPlayerData>("Follow");
+        data.doAlwaysMove = false;
+        FollowPlayerBehavior follow = Follower<FollowPlayerBehavior>(-6f, f => f.allData.DefaultData = data);
+        EngineLoop.Run(2f);
+        Assert.InRange(follow.transform.position.x, -1.5f, 0f);
+        Assert.Equal(player.transform.position.y, follow.transform.position.y, 0);
+    }
+
+    // The follower behind the player's back turns through the clip, whose event flips it
+    [Fact]
+    public void AnAnimatedUturnCompletesOnTheClipsFlipEvent()
+    {
+        GroundPlayer();
+        SimpleFollowPlayerBehavior follow = Follower<SimpleFollowPlayerBehavior>(6f, f => f.allData.DefaultData = Room.Data<SimpleFollowPlayerData>("SimpleFollow"));
+        UturnHandler uturn = follow.GetComponent<UturnHandler>();
+        Animator animator = follow.GetComponent<Animator>();
+        EngineLoop.Run(0.2f);
+        Assert.True(uturn.IsPerformingUturn());
+        Assert.True(animator.GetCurrentAnimatorStateInfo(0).IsName("IdleToUturn"));
+        Assert.Equal(1f, uturn.GetSpriteDirection());
+
+        animator.gameObject.SendMessage("FlipCharacter");
+        Assert.Equal(-1f, uturn.GetSpriteDirection());
+        Assert.False(uturn.IsPerformingUturn());
     }
 }

@@ -255,6 +255,7 @@ public class FollowPlayerBehavior : FollowPlayerWithInit, IFlagable, Magic.Packa
 
     public void AddTargetsTowards(Vector2 target)
     {
+        lastPos = move.GetTransformPosition();
         for (int i = 0; i < CurrentTargetBehind; i++)
         {
             AddNewCustomTarget(Vector2.Lerp(move.GetTransformPosition(), target, (float)i / (float)CurrentTargetBehind), DelayPerTarget * i);
