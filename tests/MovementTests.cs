@@ -240,20 +240,6 @@ public class MovementTests : EngineTest
         Assert.True(root.transform.position.y < top - 0.5f);
     }
 
-    // Teleport arrival: it waits out the transition, then reappears facing the forced side
-    [Fact]
-    public void ATeleportReappearsFacingTheForcedDirection()
-    {
-        TeleportMoveHandler teleport = Teleporter();
-        UturnHandler uturn = player.GetComponent<UturnHandler>();
-        Assert.Equal(1f, uturn.GetSpriteDirection());
-
-        teleport.DoTeleport(new Vector3(-4f, 0.1f, 0f), null, -1);
-        EngineLoop.Run(0.3f);
-        Assert.Equal(-4f, player.transform.position.x, 1);
-        Assert.Equal(-1f, uturn.GetSpriteDirection());
-    }
-
     // An enemy that sees the player everywhere and follows it with the given behaviour, as the follower prefabs are built
     private T Follower<T>(float x, Action<T> data) where T : FollowPlayerWithInit
     {
@@ -316,5 +302,19 @@ public class MovementTests : EngineTest
         animator.gameObject.SendMessage("FlipCharacter");
         Assert.Equal(-1f, uturn.GetSpriteDirection());
         Assert.False(uturn.IsPerformingUturn());
+    }
+
+    // The rules the jobs rest on. Teleport arrival: it reappears facing the side it was forced to
+    [Fact]
+    public void ATeleportReappearsFacingTheForcedDirection()
+    {
+        TeleportMoveHandler teleport = Teleporter();
+        UturnHandler uturn = player.GetComponent<UturnHandler>();
+        Assert.Equal(1f, uturn.GetSpriteDirection());
+
+        teleport.DoTeleport(new Vector3(-4f, 0.1f, 0f), null, -1);
+        EngineLoop.Run(0.3f);
+        Assert.Equal(-4f, player.transform.position.x, 1);
+        Assert.Equal(-1f, uturn.GetSpriteDirection());
     }
 }
