@@ -25,13 +25,14 @@ namespace Magic.Helpers
         // Signed angle from a to b, counter-clockwise positive
         public static float AngleBetweenVector2(this Vector2 a, Vector2 b)
         {
-            float angle = GetCounterClockWiseAngleBetween(a, b);
+            float angle = GetCounterClockWiseAngleBetween(b, a);
             return angle > 180f ? angle - 360f : angle;
         }
 
+        // As the homing projectiles read it: the counter-clockwise angle is the one to turn by with a negative sign
         public static float GetCounterClockWiseAngleBetween(Vector2 from, Vector2 to)
         {
-            float angle = AngleFromVector2(to) - AngleFromVector2(from);
+            float angle = AngleFromVector2(from) - AngleFromVector2(to);
             angle %= 360f;
             return angle < 0 ? angle + 360f : angle;
         }
