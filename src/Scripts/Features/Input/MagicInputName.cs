@@ -5,4 +5,7 @@ public class MagicInputName : GameplayInputName
     public const int Vertical = 2;
     public const int Jump = 3;
     public const int JumpHold = 4;
+    public const int Dash = 5;
+    public const int FastMove = 6;
+    public const int FastMoveHold = 7;
 }
