@@ -63,7 +63,7 @@ public class DashAndWallTests : EngineTest
 
         root.AddComponent<ControllerAnimation>().Animator = root.AddComponent<Animator>();
         root.AddComponent<PatternDetector>();
-        root.AddComponent<RoomChangeDetector>();
+        root.AddComponent<RoomChangeDetector>(); // else PatternDetector adds it and gathers the behaviors twice, doubling their updates
         wallCheck.controllerWallcheck = root.AddComponent<ClassicWallCheckController>();
         wallCheck.controllerWallcheck.allData.DefaultData = Room.Data<WallCheckData>("WallCheck");
         wallCheck.controllerWallcheck.frontWallCheckComp = wallCheck;
@@ -80,7 +80,6 @@ public class DashAndWallTests : EngineTest
         moveData.speedXHandle.defaultValue = 5f;
         move.allData.DefaultData = moveData;
         move.allGroundData.DefaultData = Room.Data<GroundControllerMovementData>("GroundMove");
-        root.AddComponent<ClassicHealthManager>().allData.DefaultData = Room.Data<GenericHealthManagerData>("Health");
         root.AddComponent<UserControllableSimple>().allData.DefaultData = Room.Data<UserControllableData>("User");
         root.AddComponent<MagicInputHandler>();
         root.AddComponent<MagicInputBuffer>().allData.DefaultData = Room.Data<InputBufferData>("InputBuffer");
@@ -275,7 +274,7 @@ public class DashAndWallTests : EngineTest
         Assert.Equal(new[] { true, true, true, false, true }, dashed);
     }
 
-    // The one air dash is spent until the player lands (dashing left, away from the wall, as the stick leads)
+    // The one air dash is spent until the player lands (dashing left, away from the wall)
     [Fact]
     public void AirDashesAreCountedAndRefilledOnTheGround()
     {

@@ -11,7 +11,6 @@ public class MagicDashHandler : DashHandler, IOnAwake, IOnUpdate
     public UturnHandler uturn;
     public StateMachine stateMachine;
 
-    private bool isDashing;
     private int availableAirDash;
     private int dashesInRow;
     private float cooldownLeft;
@@ -20,11 +19,7 @@ public class MagicDashHandler : DashHandler, IOnAwake, IOnUpdate
     private Vector2 direction;
     private GenericGravityHandler.GravityModifier noGravity;
 
-    public override bool IsDashing
-    {
-        get => isDashing;
-        set => isDashing = value;
-    }
+    public override bool IsDashing { get; set; }
 
     public void OnAwake()
     {
