@@ -138,6 +138,21 @@ public class InputTests : EngineTest
         Assert.True(player.transform.position.y > 0.3f);
     }
 
+    // The ground state turns the player toward the horizontal input, then runs it that way
+    [Fact]
+    public void TheHorizontalInputTurnsThePlayerAndRunsItThatWay()
+    {
+        Scene(null);
+        UturnHandler uturn = player.GetSpecificBehaviorOrNull<UturnHandler>();
+        uturn.allData.CurrentData.alwaysDirectFlip = true;
+        Assert.True(uturn.GetSpriteDirection() > 0);
+
+        input.SetAxis(HorizontalAction, -1f);
+        EngineLoop.Run(0.5f);
+        Assert.True(uturn.GetSpriteDirection() < 0);
+        Assert.True(player.transform.position.x < -1f);
+    }
+
     // The zone reads at low the jump it disables at low, so it takes the press; the jump reads at none and is refused
     [Fact]
     public void AZoneThatDisablesJumpTakesThePressAndThePlayerDoesNotJump()

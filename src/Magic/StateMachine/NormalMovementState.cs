@@ -4,7 +4,7 @@ using UnityEngine;
 
 namespace Magic.StateMachine
 {
-    // The player's ground state: runs from the horizontal input, jumps on the jump input
+    // The player's ground state: turns and runs from the horizontal input, jumps on the jump input
     [Serializable]
     public class NormalMovementState : State
     {
@@ -27,7 +27,9 @@ namespace Magic.StateMachine
             MagicCustomController c = StateMachine.CustomController;
             GroundControllerMovementClassic move = c.GetSpecificBehaviorOrNull<GroundControllerMovementClassic>();
             MagicJumpHandler jump = c.GetSpecificBehaviorOrNull<MagicJumpHandler>();
-            move.NormalMovement(c.GetSpecificBehaviorOrNull<MagicInputHandler>().GenericData.Horizontal, 0f);
+            GenericInputData input = c.GetSpecificBehaviorOrNull<MagicInputHandler>().GenericData;
+            move.uturn.MeshDirectionChoose(input.Horizontal, input.Vertical, move.Velocity.x, jump.IsJumping);
+            move.NormalMovement(input.Horizontal, 0f);
             jump.HandleShouldJumpOrWallJump(move.wallCheckController, move.uturn, StateMachine);
             jump.FixedUpdateCurrentJumpAndBehaviors();
         }
