@@ -286,6 +286,33 @@ public class MovementTests : EngineTest
         Assert.Equal(player.transform.position.y, follow.transform.position.y, 0);
     }
 
+    // A homing projectile launched away from the player turns round and closes on it
+    [Fact]
+    public void FollowTargetMovementBehaviourHomesOntoThePlayer()
+    {
+        GroundPlayer();
+        GameObject root = new GameObject("Homing");
+        root.SetActive(false);
+        root.transform.position = new Vector3(-4f, 3f, 0f);
+        root.transform.rotation = Quaternion.Euler(0f, 0f, 180f);
+        root.AddComponent<MagicCustomController>().controllerType = CustomControllerType.Enemy;
+        root.AddComponent<Rigidbody2D>().gravityScale = 0f;
+        FollowTargetMovementBehaviour homing = root.AddComponent<FollowTargetMovementBehaviour>();
+        homing.rotationHandler = root.transform;
+        ControllerMovementData moveData = Room.Data<ControllerMovementData>("HomingMove");
+        moveData.maxSpeedX = moveData.maxSpeedY = 20f;
+        moveData.speedXHandle.defaultValue = 4f;
+        homing.allData.DefaultData = moveData;
+        FollowTargetMovementData data = Room.Data<FollowTargetMovementData>("Homing");
+        data.targetSelection = FollowTargetMovementData.TargetSelectionType.Player;
+        data.slerpMagnitude = 5f;
+        homing.allFollowData.DefaultData = data;
+        Link(root);
+        root.SetActive(true);
+        EngineLoop.Run(3f);
+        Assert.True(Vector2.Distance(root.transform.position, player.transform.position) < 1f);
+    }
+
     // The follower behind the player's back turns through the clip, whose event flips it
     [Fact]
     public void AnAnimatedUturnCompletesOnTheClipsFlipEvent()
