@@ -13,6 +13,12 @@ public class Statu_GameActionOverTimeBehavior : GenericStatusBehavior
     {
     }
 
+    public override void OnStatuStart()
+    {
+        base.OnStatuStart();
+        OnStatuStartFeedbacks(Manager);
+    }
+
     public override void ApplyEffect()
     {
         base.ApplyEffect();
