@@ -39,6 +39,9 @@ public class DeflectProjectileBehavior : MagicBehavior, IOnEnable, IOnDisable
 	{
 		if (data.deflectStatusNeedtoBeActivated && !isDeflectActive)
 			return;
+		// A contact of two solid colliders is a collision, deflected once by OnDetectionCollision
+		if (!collider.isTrigger && !collidingEnumerator.MyCol.isTrigger)
+			return;
 
 		Vector2 normal = GetNormalFromControllerToController(obj.transform.position, obj.GetComponentInParent<MagicCustomController>());
 		Deflect(collider, normal);
@@ -159,7 +162,7 @@ public class DeflectProjectileBehavior : MagicBehavior, IOnEnable, IOnDisable
 			projPosition = projCollider.GetControllerCenter();
 		}
 
-		return projPosition - otherPosition;
+		return (projPosition - otherPosition).normalized;
 	}
 
 	private void DisableColliderAfterDeflect(Collider2D collider)

@@ -221,6 +221,14 @@ public class AdaptLaser : MagicBehavior, IFlagable
     }
 
 
+    private void FixedUpdate()
+    {
+        if (proj)
+        {
+            MoveLaser(proj.Dir);
+        }
+    }
+
     public void MoveLaser(Vector2 direction)
     {
         Direction = direction;
