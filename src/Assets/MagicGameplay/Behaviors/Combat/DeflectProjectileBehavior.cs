@@ -40,7 +40,7 @@ public class DeflectProjectileBehavior : MagicBehavior, IOnEnable, IOnDisable
 		if (data.deflectStatusNeedtoBeActivated && !isDeflectActive)
 			return;
 		// A contact of two solid colliders is a collision, deflected once by OnDetectionCollision
-		if (!collider.isTrigger && !collidingEnumerator.MyCol.isTrigger)
+		if (collidingEnumerator.onCollision && !collider.isTrigger && !collidingEnumerator.MyCol.isTrigger)
 			return;
 
 		Vector2 normal = GetNormalFromControllerToController(obj.transform.position, obj.GetComponentInParent<MagicCustomController>());
