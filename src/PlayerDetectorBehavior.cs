@@ -416,6 +416,11 @@ public class PlayerDetectorBehavior : MagicBehavior, IOnUpdate, IOnEnable, IOnDi
 
 	private void OnDetectNewPlayer()
 	{
+		SurprisedHandler surprised = null;
+		if (controller.TryGetSpecificBehavior(ref surprised))
+		{
+			surprised.StartSuprise();
+		}
 		if (OnDetectNewplayerEvt != null)
 		{
 			OnDetectNewplayerEvt();
