@@ -85,15 +85,8 @@ public class EnemyAITests : EngineTest
     {
         MagicCustomController controller = root.GetComponent<MagicCustomController>();
         controller.GetAllMagicBehaviours();
-        foreach (GenericCombatBehaviorHandler handler in root.GetComponentsInChildren<GenericCombatBehaviorHandler>(true))
-        {
-            handler.Init();
-        }
+        root.GetComponent<CombatBehaviorHandler>()?.Init();
         controller.GetAllMagicBehaviours();
-        foreach (GenericCombatBehaviorHandler.GenericAttackDecisionLinker link in root.GetComponentsInChildren<GenericCombatBehaviorHandler.GenericAttackDecisionLinker>(true))
-        {
-            link.Init();
-        }
         Component[] all = root.GetComponentsInChildren<Component>(true);
         foreach (MagicBehavior behavior in root.GetComponentsInChildren<MagicBehavior>(true))
         {
@@ -108,7 +101,6 @@ public class EnemyAITests : EngineTest
                 }
             }
         }
-        controller.GetAllMagicBehaviours();
         root.SetActive(true);
         return controller;
     }
@@ -173,7 +165,7 @@ public class EnemyAITests : EngineTest
     }
 
     // An enemy that stands and chooses among its decisions once it sees the player
-    static MagicCustomController Fighter(float cooldownBetweenDecisions, params GenericCombatBehaviorHandler.GenericAttackDecision[] decisions)
+    static GameObject Fighter(float cooldownBetweenDecisions, params GenericCombatBehaviorHandler.GenericAttackDecision[] decisions)
     {
         GameObject root = Enemy(0f, Detection(8f, 45f), typeof(StaticCombatBehaviour), typeof(TargetingHandler));
         root.GetComponent<StaticCombatBehaviour>().allData.DefaultData = Room.Data<StaticCombatBehaviourData>("Static");
@@ -181,7 +173,7 @@ public class EnemyAITests : EngineTest
         list.cooldownBetweenDecisions = cooldownBetweenDecisions;
         list.possibleDecisions.AddRange(decisions);
         root.GetComponent<CombatBehaviorHandler>().allDecisions.DefaultData = list;
-        return Activate(root);
+        return root;
     }
 
     [Fact]
@@ -214,7 +206,7 @@ public class EnemyAITests : EngineTest
     public void AnEnemyChoosesToAttackAPlayerInRangeAndSwitchesState()
     {
         Player(2f);
-        MagicCustomController enemy = Fighter(0f, Decision(StateNames.Attack, 3, InRange(3f)), Decision("Flee", 1, Hurt(0.5f)));
+        MagicCustomController enemy = Activate(Fighter(0f, Decision(StateNames.Attack, 3, InRange(3f)), Decision("Flee", 1, Hurt(0.5f))));
         StateMachine stateMachine = enemy.GetComponent<StateMachine>();
         EngineLoop.Step();
         Assert.True(stateMachine.IsStateActive("Idle"));
@@ -235,7 +227,7 @@ public class EnemyAITests : EngineTest
         inRadius.radius = 5f;
         targeting.findConditions = new List<TargetFindCondition> { inRadius, Room.Data<RemoveSelfFromTargetFindCondition>("RemoveSelf") };
         targeting.bestTargetChooser = Room.Data<HpTargetChooser>("LowestHp");
-        MagicCustomController healer = Fighter(0f, new GetTargetDecision { targetData = targeting });
+        MagicCustomController healer = Activate(Fighter(0f, new GetTargetDecision { targetData = targeting }));
 
         EngineLoop.Run(0.1f);
         TargetingHandler handler = healer.GetComponentInChildren<TargetingHandler>();
@@ -243,8 +235,8 @@ public class EnemyAITests : EngineTest
         Assert.Equal(3, handler.CurrentTargets.Count);
     }
 
-    [Fact]
-    public void SpawnedEnemiesAreCountedAndTheWaveClearsWhenTheLastDies()
+    // A nest that spawns bats from the pool and counts them, and the action that makes it spawn
+    static CountSpawnEnnemiesHandler Nest(SpawnEnemyAction spawn)
     {
         GameObject bat = Body("Bat", "Bat", 0f, typeof(SimpleDeathManager), typeof(DamageReceiver));
         bat.GetComponent<SimpleDeathManager>().allData.DefaultData = Room.Data<SimpleDeathManagerData>("BatDeath");
@@ -252,14 +244,27 @@ public class EnemyAITests : EngineTest
         receiver.receiveDamageCol = bat.GetComponent<BoxCollider2D>();
         receiver.allToDoOnReceiveDamage.DefaultData = receiver.allToDoOnDeath.DefaultData = Room.Data<OnReceiveDamageActionGroup>("BatOnDamage");
         receiver.allToDoOnDeath.DefaultData.AllActions = new GameAction[0];
-        bat.AddComponent<PooledObject>();
-        bat.GetComponent<MagicCustomController>().pooled = bat.GetComponent<PooledObject>();
+        bat.GetComponent<MagicCustomController>().pooled = bat.AddComponent<PooledObject>();
         Activate(bat);
         Addressables.Register("bat-guid", Room.Prefab(bat));
         GameObject nest = Body("Nest", CustomControllerType.Enemy, 0f, typeof(SpawnEnemiesBehavior), typeof(CountSpawnEnnemiesHandler));
         nest.GetComponent<SpawnEnemiesBehavior>().enemiesToSpawn = new[] { new SpawnEnemiesBehavior.EnemyToSpawn { asset = new MagicAsset("bat-guid"), toApply = new GameAction[0] } };
         nest.GetComponent<CountSpawnEnnemiesHandler>().lookProjectileInsteadOfSelf = false;
-        MagicCustomController spawner = Activate(nest);
+        CountSpawnEnnemiesHandler count = Activate(nest).GetComponentInChildren<CountSpawnEnnemiesHandler>();
+        spawn.Action(count);
+        return count;
+    }
+
+    static List<MagicCustomController> Bats()
+    {
+        List<MagicCustomController> bats = new List<MagicCustomController>();
+        SingletonMagic<RegisterControllerHandler>.singleton.GetAllControllerByTypeWithTag("Bat", new List<string>(), new List<string>(), bats);
+        return bats;
+    }
+
+    [Fact]
+    public void SpawnedEnemiesAreCountedAndTheWaveClearsWhenTheLastDies()
+    {
         SpawnEnemyAction spawn = Room.Data<SpawnEnemyAction>("SpawnBats");
         spawn.count = 2;
         spawn.spawnOffsets = new List<Vector2> { new Vector2(-2f, 0f), new Vector2(2f, 0f) };
@@ -271,12 +276,11 @@ public class EnemyAITests : EngineTest
         flag.addFlags = flag.applyOnCaller = true;
         whenCleared.toDo = new GameAction[] { flag };
 
-        CountSpawnEnnemiesHandler count = spawner.GetComponentInChildren<CountSpawnEnnemiesHandler>();
-        spawn.Action(count);
+        CountSpawnEnnemiesHandler count = Nest(spawn);
+        MagicCustomController spawner = count.controller;
         whenCleared.Action(count);
         Assert.Equal(2, count.GetNbEnnemiesSpawned());
-        List<MagicCustomController> bats = new List<MagicCustomController>();
-        SingletonMagic<RegisterControllerHandler>.singleton.GetAllControllerByTypeWithTag("Bat", new List<string>(), new List<string>(), bats);
+        List<MagicCustomController> bats = Bats();
         Assert.Equal(new[] { -2f, 2f }, bats.ConvertAll(b => b.transform.position.x));
 
         bats[0].GetComponent<DamageReceiver>().OnTouch(null, 20f, default, null, null);
@@ -287,5 +291,107 @@ public class EnemyAITests : EngineTest
         EngineLoop.Run(1f);
         Assert.Equal(0, count.GetNbEnnemiesSpawned());
         Assert.True(spawner.ContainsFlag(cleared));
+    }
+
+    // Rules of the decisions, the targeting, the detection and the spawn
+
+    static void Move(MagicCustomController controller, float x)
+    {
+        controller.transform.position = new Vector3(x, 0.1f, 0f);
+        EngineLoop.Step();
+        EngineLoop.Step();
+    }
+
+    // The lowest priority number wins; the list waits its cooldown between decisions, a chosen decision its own cooldown
+    [Fact]
+    public void DecisionsFollowPriorityTheListCooldownAndTheirOwnCooldown()
+    {
+        Player(2f);
+        ChangeStateDecision flee = Decision("Flee", 1, Hurt(0.5f));
+        flee.cooldowns.Add(new GenericCombatBehaviorHandler.GenericAttackDecision.CooldownData { cooldown = new Vector2(0.8f, 0.8f) });
+        MagicCustomController enemy = Activate(Fighter(0.5f, Decision(StateNames.Attack, 3, InRange(3f)), flee));
+        StateMachine stateMachine = enemy.GetComponent<StateMachine>();
+        EngineLoop.Run(0.1f);
+        enemy.GetComponent<ClassicHealthManager>().ApplyDamage(6f);
+
+        EngineLoop.Run(0.2f);
+        Assert.True(stateMachine.IsStateActive(StateNames.Attack));
+        EngineLoop.Run(0.5f);
+        Assert.True(stateMachine.IsStateActive("Flee"));
+        EngineLoop.Run(0.5f);
+        Assert.True(stateMachine.IsStateActive(StateNames.Attack));
+        EngineLoop.Run(0.4f);
+        Assert.True(stateMachine.IsStateActive("Flee"));
+    }
+
+    // A healer attacks until an ally in its healing area is hurt: the heal behavior then asks to interrupt, and the heal decision wins
+    [Fact]
+    public void AHurtAllyInTheHealingAreaInterruptsTheAttacksForTheHeal()
+    {
+        Player(2f);
+        MagicCustomController ally = Activate(Body("Ally", CustomControllerType.Enemy, -2f));
+        GameObject root = Fighter(0f, Decision(StateNames.Attack, 3, InRange(3f)), Decision("Heal", 1, Room.Data<HealthAlliesConditionData>("Allies")));
+        HealEnemiesBehavior heal = root.AddComponent<HealEnemiesBehavior>();
+        heal.allData.DefaultData = Room.Data<HealEnemiesBehaviorData>("Heal");
+        heal.allData.DefaultData.radius = 4f;
+        heal.healingArea = root.AddComponent<CircleCollider2D>();
+        heal.healingArea.isTrigger = true;
+        StateMachine stateMachine = Activate(root).GetComponent<StateMachine>();
+
+        EngineLoop.Run(0.1f);
+        Assert.True(stateMachine.IsStateActive(StateNames.Attack));
+        ally.GetComponent<ClassicHealthManager>().ApplyDamage(3f);
+        EngineLoop.Run(0.1f);
+        Assert.True(stateMachine.IsStateActive("Heal"));
+    }
+
+    // Seen only in front, within the angle and the distance; lost beyond the distance
+    [Fact]
+    public void APlayerIsDetectedWithinTheAngleAndTheDistanceOnly()
+    {
+        MagicCustomController player = Player(9f);
+        PlayerDetectorBehavior detector = Activate(Fighter(0f)).GetComponentInChildren<PlayerDetectorBehavior>();
+        EngineLoop.Step();
+        Assert.Equal(PlayerDetectorBehavior.State.Nobody, detector.CurrentState);
+        Move(player, -3f);
+        Assert.Equal(PlayerDetectorBehavior.State.Nobody, detector.CurrentState);
+        Move(player, 3f);
+        Assert.Equal(PlayerDetectorBehavior.State.AtLeastOne, detector.CurrentState);
+        Assert.Same(player, detector.CurrentTarget);
+        Move(player, 9f);
+        Assert.Equal(PlayerDetectorBehavior.State.Nobody, detector.CurrentState);
+    }
+
+    // Between targets of equal health, the chooser takes the closer one when told to
+    [Fact]
+    public void OnEqualHealthTheChooserTakesTheCloserTarget()
+    {
+        Activate(Body("Ally", "Ally", 4f));
+        Activate(Body("Ally", "Ally", -2f));
+        TargetingHandlerData targeting = Room.Data<TargetingHandlerData>("Targeting");
+        targeting.findConditions = new List<TargetFindCondition> { Room.Data<TargetControllerInRadiusFindCondition>("InRadius"), Room.Data<RemoveSelfFromTargetFindCondition>("RemoveSelf") };
+        HpTargetChooser chooser = Room.Data<HpTargetChooser>("Closer");
+        chooser.equalityBehaviour = HpTargetChooser.EEqualityBehaviour.CLOSER;
+        targeting.bestTargetChooser = chooser;
+        TargetingHandler handler = Activate(Fighter(0f)).GetComponentInChildren<TargetingHandler>();
+
+        handler.CollectTargets(targeting);
+        Assert.Equal(-2f, handler.BestTarget.controllerTarget.transform.position.x);
+    }
+
+    // Offsets missing for some of the count fall back to the first offset; an index without an enemy spawns none
+    [Fact]
+    public void TheSpawnCountFallsBackToTheFirstOffsetAndAnUnknownIndexSpawnsNone()
+    {
+        SpawnEnemyAction spawn = Room.Data<SpawnEnemyAction>("SpawnBats");
+        spawn.count = 3;
+        spawn.initialSpawnOffset = new Vector2(1f, 0f);
+        spawn.spawnOffsets = new List<Vector2> { new Vector2(-2f, 0f) };
+        CountSpawnEnnemiesHandler count = Nest(spawn);
+        Assert.Equal(new[] { -2f, 1f, 1f }, Bats().ConvertAll(b => b.transform.position.x));
+
+        spawn.toSpawnIndex = 1;
+        spawn.Action(count);
+        Assert.Equal(3, count.GetNbEnnemiesSpawned());
     }
 }
