@@ -63,7 +63,10 @@ public class RegistryTests : EngineTest
         platform.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
         ApplySimilarForces forces = platform.AddComponent<ApplySimilarForces>();
         RegisterControllers register = platform.AddComponent<RegisterControllers>();
-        MagicCustomController hero = Room.Controller("Hero", "Player", typeof(GroundControllerMovementClassic));
+        MagicCustomController hero = Room.Controller("Hero", "Player", typeof(GroundControllerMovementClassic), typeof(ControllerAnimation));
+        GroundControllerMovementClassic heroMove = hero.GetComponentInChildren<GroundControllerMovementClassic>(true);
+        heroMove.anim = hero.GetComponentInChildren<ControllerAnimation>(true);
+        heroMove.rigidB2D = hero.gameObject.AddComponent<Rigidbody2D>();
         hero.gameObject.SetActive(true);
         EngineLoop.Step();
         GroundControllerMovementClassic move = hero.GetSpecificBehaviorOrNull<GroundControllerMovementClassic>();
