@@ -106,9 +106,9 @@ public class UpdatableActionTests : EngineTest
         zone.stopActions = new GameAction[] { resume };
 
         Enter();
-        Assert.Contains(pause.busName, PausedBuses());
+        Assert.True(Paused(pause.busName));
         Leave();
-        Assert.DoesNotContain(pause.busName, PausedBuses());
+        Assert.False(Paused(pause.busName));
     }
 
     [Fact]
@@ -218,9 +218,10 @@ public class UpdatableActionTests : EngineTest
         return new MagicAsset("fx-guid");
     }
 
-    // MagicAudio keeps its paused buses to itself, as FMOD does
-    private static HashSet<string> PausedBuses()
+    // A bus is paused in FMOD
+    private static bool Paused(string bus)
     {
-        return (HashSet<string>)typeof(MagicAudio).GetField("pausedBuses", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+        FMODUnity.RuntimeManager.GetBus(bus).getPaused(out bool paused);
+        return paused;
     }
 }

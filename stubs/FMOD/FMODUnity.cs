@@ -1,4 +1,4 @@
-// Stand-in for FMOD for Unity's RuntimeManager and inspector attributes (Firelight Technologies).
+// Stand-in for FMOD for Unity's RuntimeManager, RuntimeUtils and inspector attributes (Firelight Technologies).
 using System;
 using FMOD.Studio;
 using UnityEngine;
@@ -13,9 +13,50 @@ namespace FMODUnity
             return EventInstance.Create(path, "bus:/");
         }
 
+        public static FMOD.Studio.System StudioSystem => default;
+
         public static Bus GetBus(string path)
         {
             return new Bus { path = path };
+        }
+
+        public static VCA GetVCA(string path)
+        {
+            return new VCA { path = path };
+        }
+
+        public static EventDescription GetEventDescription(string path)
+        {
+            return new EventDescription { path = path };
+        }
+
+        // The instance follows the object until the object is destroyed
+        public static void AttachInstanceToGameObject(EventInstance instance, Transform transform, Rigidbody2D rigidBody2D)
+        {
+            instance.Follow(last => transform ? RuntimeUtils.To3DAttributes(transform, rigidBody2D) : last);
+        }
+    }
+
+    public static class RuntimeUtils
+    {
+        public static FMOD.VECTOR ToFMODVector(this Vector3 vec)
+        {
+            return new FMOD.VECTOR { x = vec.x, y = vec.y, z = vec.z };
+        }
+
+        public static FMOD.ATTRIBUTES_3D To3DAttributes(this Vector3 pos)
+        {
+            return new FMOD.ATTRIBUTES_3D { position = pos.ToFMODVector() };
+        }
+
+        public static FMOD.ATTRIBUTES_3D To3DAttributes(Transform transform, Rigidbody2D rigidbody = null)
+        {
+            FMOD.ATTRIBUTES_3D attributes = transform.position.To3DAttributes();
+            if (rigidbody)
+            {
+                attributes.velocity = ((Vector3)rigidbody.velocity).ToFMODVector();
+            }
+            return attributes;
         }
     }
 

@@ -10,6 +10,19 @@ namespace FMOD
         ERR_INVALID_HANDLE
     }
 
+    public struct VECTOR
+    {
+        public float x;
+        public float y;
+        public float z;
+    }
+
+    public struct ATTRIBUTES_3D
+    {
+        public VECTOR position;
+        public VECTOR velocity;
+    }
+
     // A channel group is named by its path: "bus:/MASTER/sfx" has the name "sfx" and the parent "bus:/MASTER".
     public struct ChannelGroup
     {
@@ -79,6 +92,42 @@ namespace FMOD.Studio
     public struct EventDescription
     {
         internal string path;
+
+        public RESULT getInstanceList(out EventInstance[] array)
+        {
+            array = EventInstance.Live(path);
+            return RESULT.OK;
+        }
+    }
+
+    // The studio system's global parameters
+    public struct System
+    {
+        static readonly Dictionary<string, float> parameters = new Dictionary<string, float>();
+
+        public RESULT setParameterByName(string name, float value, bool ignoreseekspeed = false)
+        {
+            parameters[name] = value;
+            return RESULT.OK;
+        }
+
+        public RESULT getParameterByName(string name, out float value)
+        {
+            parameters.TryGetValue(name, out value);
+            return RESULT.OK;
+        }
+    }
+
+    public struct VCA
+    {
+        static readonly Dictionary<string, float> volumes = new Dictionary<string, float>();
+        internal string path;
+
+        public RESULT setVolume(float volume)
+        {
+            volumes[path] = volume;
+            return RESULT.OK;
+        }
     }
 
     public struct EventInstance
@@ -88,6 +137,9 @@ namespace FMOD.Studio
             public string path;
             public string busPath;
             public bool paused;
+            public bool released;
+            public ATTRIBUTES_3D attributes;
+            public Func<ATTRIBUTES_3D, ATTRIBUTES_3D> follow;
             public PLAYBACK_STATE playback = PLAYBACK_STATE.STOPPED;
             public readonly Dictionary<string, float> parameters = new Dictionary<string, float>();
         }
@@ -106,6 +158,25 @@ namespace FMOD.Studio
 
         State state => live.TryGetValue(handle, out var s) ? s : null;
 
+        internal static EventInstance[] Live(string path)
+        {
+            var found = new List<EventInstance>();
+            foreach (var pair in live)
+            {
+                if (pair.Value.path == path)
+                {
+                    found.Add(new EventInstance { handle = pair.Key });
+                }
+            }
+            return found.ToArray();
+        }
+
+        // What FMOD for Unity sets each frame on an instance attached to an object
+        internal void Follow(Func<ATTRIBUTES_3D, ATTRIBUTES_3D> attributes)
+        {
+            Do(s => s.follow = attributes);
+        }
+
         public bool hasHandle()
         {
             return handle != IntPtr.Zero;
@@ -121,14 +192,63 @@ namespace FMOD.Studio
             return Do(s => s.playback = PLAYBACK_STATE.PLAYING);
         }
 
+        // A released instance is destroyed once it has stopped
         public RESULT stop(STOP_MODE mode)
         {
-            return Do(s => s.playback = PLAYBACK_STATE.STOPPED);
+            var result = Do(s => s.playback = PLAYBACK_STATE.STOPPED);
+            if (state != null && state.released)
+            {
+                live.Remove(handle);
+            }
+            return result;
         }
 
         public RESULT release()
         {
-            return live.Remove(handle) ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
+            var result = Do(s => s.released = true);
+            if (state != null && state.playback == PLAYBACK_STATE.STOPPED)
+            {
+                live.Remove(handle);
+            }
+            return result;
+        }
+
+        public RESULT getPlaybackState(out PLAYBACK_STATE playbackState)
+        {
+            var s = state;
+            playbackState = s == null ? PLAYBACK_STATE.STOPPED : s.playback;
+            return s == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
+        }
+
+        public RESULT getPaused(out bool paused)
+        {
+            var s = state;
+            paused = s != null && s.paused;
+            return s == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
+        }
+
+        public RESULT set3DAttributes(ATTRIBUTES_3D attributes)
+        {
+            return Do(s => s.attributes = attributes);
+        }
+
+        public RESULT get3DAttributes(out ATTRIBUTES_3D attributes)
+        {
+            var s = state;
+            if (s != null && s.follow != null)
+            {
+                s.attributes = s.follow(s.attributes);
+            }
+            attributes = s == null ? default : s.attributes;
+            return s == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
+        }
+
+        public RESULT getParameterByName(string name, out float value)
+        {
+            var s = state;
+            value = 0f;
+            s?.parameters.TryGetValue(name, out value);
+            return s == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
         }
 
         public RESULT setPaused(bool paused)
@@ -170,7 +290,27 @@ namespace FMOD.Studio
 
     public struct Bus
     {
+        static readonly HashSet<string> paused = new HashSet<string>();
         internal string path;
+
+        public RESULT setPaused(bool pause)
+        {
+            if (pause)
+            {
+                paused.Add(path);
+            }
+            else
+            {
+                paused.Remove(path);
+            }
+            return RESULT.OK;
+        }
+
+        public RESULT getPaused(out bool pause)
+        {
+            pause = paused.Contains(path);
+            return RESULT.OK;
+        }
 
         public RESULT getChannelGroup(out ChannelGroup group)
         {

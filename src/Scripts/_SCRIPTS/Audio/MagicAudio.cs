@@ -3,7 +3,7 @@ using FMOD.Studio;
 using FMODUnity;
 using UnityEngine;
 
-// Plays the game's FMOD events and keeps those started on a target, the global parameters, VCA volumes and paused buses
+// Plays the game's FMOD events through FMOD and keeps those started to be stopped; global parameters, VCAs and buses are FMOD's
 public class MagicAudio : SingletonNoEdit<MagicAudio>
 {
     public enum ControllerType { None, Player, Enemy, GPE }
@@ -19,33 +19,68 @@ public class MagicAudio : SingletonNoEdit<MagicAudio>
     public bool canSendSoundSubBehavior = true;
 
     private static readonly List<AudioEventInstance> startedEvents = new List<AudioEventInstance>();
-    private static readonly Dictionary<string, float> globalParameters = new Dictionary<string, float>();
-    private static readonly Dictionary<string, float> vcaVolumes = new Dictionary<string, float>();
-    private static readonly HashSet<string> pausedBuses = new HashSet<string>();
 
-    private static EventInstance Play(string evt, string param = null, float value = 0f)
+    // Starts the event on its target (attached, or only at its position), unless the scene's sound filters keep it silent; a one-shot is released at once
+    private static AudioEventInstance Play(string evt, Transform target, Rigidbody2D rb, bool onlySpawnAtPos, bool oneShot, string param = null, float value = 0f)
     {
         if (string.IsNullOrEmpty(evt))
         {
-            return default;
+            return new AudioEventInstance();
         }
-        EventInstance instance = RuntimeManager.CreateInstance(evt);
+        AudioEventInstance played = new AudioEventInstance { evtName = evt, fmodEvtInstance = RuntimeManager.CreateInstance(evt), target = target };
+        if (!Filter(played))
+        {
+            played.fmodEvtInstance.release();
+            return played;
+        }
+        if (target != null && onlySpawnAtPos)
+        {
+            played.fmodEvtInstance.set3DAttributes(RuntimeUtils.To3DAttributes(target, rb));
+        }
+        else if (target != null)
+        {
+            RuntimeManager.AttachInstanceToGameObject(played.fmodEvtInstance, target, rb);
+        }
         if (!string.IsNullOrEmpty(param))
         {
-            instance.setParameterByName(param, value);
+            played.fmodEvtInstance.setParameterByName(param, value);
         }
-        instance.start();
-        return instance;
+        played.fmodEvtInstance.start();
+        if (oneShot)
+        {
+            played.fmodEvtInstance.release();
+        }
+        return played;
+    }
+
+    // The GameplaySoundParamsManager's filters: an event plays when one of them passes it (or all of them, with "and")
+    private static bool Filter(AudioEventInstance evt)
+    {
+        GameplaySoundParamsManager manager = GameplaySoundParamsManager.singleton;
+        if (manager == null || manager.audioEventFilltersAll.Length == 0)
+        {
+            return true;
+        }
+        bool all = manager.filterType == GameplaySoundParamsManager.FilterType.and;
+        foreach (AudioEventFilterAll filter in manager.audioEventFilltersAll)
+        {
+            if (filter.Filter(evt) != all)
+            {
+                return !all;
+            }
+        }
+        return all;
     }
 
     public static EventInstance StartEventOnTarget(string evt, Transform target, Rigidbody2D rb = null, bool addToList = true, bool onlySpawnAtPos = false)
     {
-        EventInstance instance = Play(evt);
-        if (addToList && instance.isValid())
+        AudioEventInstance started = Play(evt, target, rb, onlySpawnAtPos, false);
+        if (addToList && started.fmodEvtInstance.isValid())
         {
-            startedEvents.Add(new AudioEventInstance { evtName = evt, fmodEvtInstance = instance, target = onlySpawnAtPos ? null : target });
+            started.target = onlySpawnAtPos ? null : target;
+            startedEvents.Add(started);
         }
-        return instance;
+        return started.fmodEvtInstance;
     }
 
     public static EventInstance StartGlobalEvent(string evt, bool addToList)
@@ -55,32 +90,39 @@ public class MagicAudio : SingletonNoEdit<MagicAudio>
 
     public static EventInstance PlayOneshotAtPosition(string evt, Vector3 position, Rigidbody2D rb)
     {
-        return Play(evt);
+        EventInstance instance = Play(evt, null, null, false, true).fmodEvtInstance;
+        FMOD.ATTRIBUTES_3D attributes = position.To3DAttributes();
+        if (rb)
+        {
+            attributes.velocity = ((Vector3)rb.velocity).ToFMODVector();
+        }
+        instance.set3DAttributes(attributes);
+        return instance;
     }
 
     public static EventInstance SendEventOneShot(string evt, Transform target, string context = "")
     {
-        return Play(evt);
+        return Play(evt, target, null, false, true).fmodEvtInstance;
     }
 
     public static EventInstance SendEventOneShot2D(string evt, Transform target, Rigidbody2D rb)
     {
-        return Play(evt);
+        return Play(evt, target, rb, false, true).fmodEvtInstance;
     }
 
     public static EventInstance SendEventOneShotAndChangeParam(string evt, Transform target, string param, float value, bool onlySpawnAtPos, Rigidbody2D rb)
     {
-        return Play(evt, param, value);
+        return Play(evt, target, rb, onlySpawnAtPos, true, param, value).fmodEvtInstance;
     }
 
     public static EventInstance SendGlobalEventOneShot(string evt)
     {
-        return Play(evt);
+        return Play(evt, null, null, false, true).fmodEvtInstance;
     }
 
     public static EventInstance SendGlobalEventOneShotAndChangeParam(string evt, string param, float value)
     {
-        return Play(evt, param, value);
+        return Play(evt, null, null, false, true, param, value).fmodEvtInstance;
     }
 
     public static void StopEvent(EventInstance instance, STOP_MODE mode, bool release)
@@ -111,26 +153,27 @@ public class MagicAudio : SingletonNoEdit<MagicAudio>
 
     public static void SetGlobalParameterValue(string param, float value)
     {
-        globalParameters[param] = value;
+        RuntimeManager.StudioSystem.setParameterByName(param, value);
     }
 
     public static float GetGlobalParameterValue(string param)
     {
-        return globalParameters.TryGetValue(param, out float value) ? value : 0f;
+        RuntimeManager.StudioSystem.getParameterByName(param, out float value);
+        return value;
     }
 
     public static void SetVCA(string vca, float volume)
     {
-        vcaVolumes[vca] = volume;
+        RuntimeManager.GetVCA(vca).setVolume(volume);
     }
 
     public static void PauseBus(string bus)
     {
-        pausedBuses.Add(bus);
+        RuntimeManager.GetBus(bus).setPaused(true);
     }
 
     public static void ResumeBus(string bus)
     {
-        pausedBuses.Remove(bus);
+        RuntimeManager.GetBus(bus).setPaused(false);
     }
 }

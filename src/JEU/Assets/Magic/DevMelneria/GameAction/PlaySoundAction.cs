@@ -42,7 +42,7 @@ public class PlaySoundAction : GameAction
 
             if (addToStoppableList)
             {
-                var inst = MagicAudio.StartEventOnTarget(eventRefGuid, toAttach, rb, true, onlySpawnAtPosNoAttach);
+                var inst = instance = MagicAudio.StartEventOnTarget(eventRefGuid, toAttach, rb, true, onlySpawnAtPosNoAttach);
                 if(setLocalParam)
                     inst.setParameterByName(paramToChange, GameplaySoundParamsManager.GetCustomParamValue(paramToChange, ValueToSet));
                 CheckHandle(inst);
@@ -66,7 +66,7 @@ public class PlaySoundAction : GameAction
         {
             if (addToStoppableList)
             {
-                var inst = MagicAudio.StartGlobalEvent(eventRefGuid, true);
+                var inst = instance = MagicAudio.StartGlobalEvent(eventRefGuid, true);
                 if (setLocalParam)
                     inst.setParameterByName(paramToChange, GameplaySoundParamsManager.GetCustomParamValue(paramToChange, ValueToSet));
                 CheckHandle(inst);
