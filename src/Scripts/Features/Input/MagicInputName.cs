@@ -8,4 +8,6 @@ public class MagicInputName : GameplayInputName
     public const int Dash = 5;
     public const int FastMove = 6;
     public const int FastMoveHold = 7;
+    public const int Skill = 8;
+    public const int SkillHold = 9;
 }
