@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Magic.Gameplay.GameRunEvents;
 using UnityEngine;
 
 // The game's player data: collectibles and bought items of each player, kept between scenes and saved with the slot
@@ -53,11 +54,13 @@ public class MagicPlayerData : PlayerData
     public override void IncrementCollectibleCount(int playerIndex, int collectibleType, int incrementValue = 1)
     {
         GetCollectible(playerIndex, collectibleType).val += incrementValue;
+        if (GameRunManager.singleton) GameRunManager.singleton.SendGameRunEvent(new CurrencyCollectedGameRunEvent(incrementValue, collectibleType));
     }
 
     public override void SpendCollectible(int playerIndex, int collectibleType, int spendValue)
     {
         GetCollectible(playerIndex, collectibleType).val -= spendValue;
+        if (GameRunManager.singleton) GameRunManager.singleton.SendGameRunEvent(new SpendCurrencyGameRunEvent(spendValue, collectibleType));
     }
 
     public override int GetCollectibleCount(int playerIndex, int collectibleType)
