@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using DefaultNamespace.General;
 using Magic.Gameplay.GameRun;
@@ -114,26 +115,14 @@ public class RunEventTests : EngineTest, IDisposable
     static RandomList Loot(params (MagicAsset, float)[] assets)
     {
         RandomList loot = Room.Data<RandomList>("Loot");
-        List<ObjectContainer> all = new List<ObjectContainer>();
-        foreach ((MagicAsset asset, float weight) in assets)
-        {
-            all.Add(new AssetAndWeight { asset = asset, weight = weight });
-        }
-        loot.allAssets = new AndOrObjectList { type = AndOrObjectList.Type.Or, allAssets = all };
+        loot.allAssets = new AndOrObjectList { type = AndOrObjectList.Type.Or, allAssets = assets.Select(a => (ObjectContainer)new AssetAndWeight { asset = a.Item1, weight = a.Item2 }).ToList() };
         return loot;
     }
 
-    static void Set(object target, Type owner, string field, object value)
-    {
-        owner.GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
-    }
-
     static GameRunEventToListen Listen<T>(params GameRunEventFilterData[] filters) where T : GameRunEvent
-    {
-        return new GameRunEventToListen { eventName = typeof(T).FullName, eventFilters = new List<GameRunEventFilterData>(filters) };
-    }
+        => new GameRunEventToListen { eventName = typeof(T).FullName, eventFilters = new List<GameRunEventFilterData>(filters) };
 
-    static GenericGameRunEventFilterData Generic(GenericGameRunEventFilterData.ECheckBehavior check, int genericEvent)
+    static GenericGameRunEventFilterData Generic(int genericEvent, GenericGameRunEventFilterData.ECheckBehavior check = GenericGameRunEventFilterData.ECheckBehavior.ONE_OF)
     {
         GenericGameRunEventFilterData filter = Room.Data<GenericGameRunEventFilterData>("Generic" + genericEvent);
         filter.checkBehavior = check;
@@ -202,8 +191,8 @@ public class RunEventTests : EngineTest, IDisposable
         List<GameRunEventFilterData> filters = new List<GameRunEventFilterData>
         {
             Room.Data<CurrencyGameRunEventFilterData>("AnyCurrency"),
-            Generic(GenericGameRunEventFilterData.ECheckBehavior.ONE_OF, 1),
-            Generic(GenericGameRunEventFilterData.ECheckBehavior.NONE_OF, 2)
+            Generic(1),
+            Generic(2, GenericGameRunEventFilterData.ECheckBehavior.NONE_OF)
         };
         GameRunEvent evt = SendGeneric(genericEvent).eventCreator.CreateGameRunEvent(1, null, null);
 
@@ -214,8 +203,8 @@ public class RunEventTests : EngineTest, IDisposable
     [Fact]
     public void AGroupedChallengeStartsWithTheRunNoticesEachChildCompletedAndKeepsTheBestWhenTheRunEnds()
     {
-        EventBasedEndOfGameRunChallengeData ones = Challenge(1, Listen<GenericGameRunEvent>(Generic(GenericGameRunEventFilterData.ECheckBehavior.ONE_OF, 1)));
-        EventBasedEndOfGameRunChallengeData twos = Challenge(2, Listen<GenericGameRunEvent>(Generic(GenericGameRunEventFilterData.ECheckBehavior.ONE_OF, 2)));
+        EventBasedEndOfGameRunChallengeData ones = Challenge(1, Listen<GenericGameRunEvent>(Generic(1)));
+        EventBasedEndOfGameRunChallengeData twos = Challenge(2, Listen<GenericGameRunEvent>(Generic(2)));
         GroupedEndOfGameRunChallengeData best = Room.Data<GroupedEndOfGameRunChallengeData>("Best");
         best.challenges.AddRange(new[] { ones, twos });
         run.endOfRunData.Challenges.Add(best);
@@ -237,7 +226,7 @@ public class RunEventTests : EngineTest, IDisposable
     public void TheCoinQuestCountsCollectedCoinsTheCheckQuestReadsLifeAndCoinsAndTheTimerQuestEndsWithRunTime()
     {
         EventBasedGenericQuestContractData threeCoins = Room.Data<EventBasedGenericQuestContractData>("ThreeCoins");
-        Set(threeCoins, typeof(GenericQuestContractData), "limitNumber", 3);
+        typeof(GenericQuestContractData).GetField("limitNumber", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(threeCoins, 3);
         threeCoins.EventsToListen.Add(Listen<CurrencyCollectedGameRunEvent>());
         TimerGenericQuestContractData inOneSecond = Room.Data<TimerGenericQuestContractData>("InOneSecond");
         inOneSecond.time = 1f;
