@@ -122,9 +122,10 @@ namespace Magic.RoomEditor
 
         public TileData GetGroundTileAtCoords(int x, int y)
         {
+            // Outside its bounds a room is solid ground, as its walkers and path finders expect
             if (!IsInside(x, y))
             {
-                return null;
+                return new TileData { type = TileType.Ground };
             }
             if (groundTileMap.Length != mapSize.x * mapSize.y)
             {

@@ -211,9 +211,10 @@ public abstract class InputNeeded : MonoBehaviour
 
                         }
 
+                        List<UserControllableSimple> playersAtPress = new List<UserControllableSimple>(currentPlayersInZone);
                         Magic.Helpers.MagicUtility.RunNextFrame( () =>
                         {
-                            ReEnableInputForAllPlayers();
+                            playersAtPress.ForEach(p => p.inputHandler.SetDisabledInputValue(inputType, DisabledType.none));
                         });
 
                         if (!enterAndExitTriggerIngoreInputCooldown)
