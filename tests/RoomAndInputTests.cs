@@ -44,20 +44,16 @@ public class RoomAndInputTests : EngineTest
         player = root.AddComponent<MagicCustomController>();
         player.controllerType = CustomControllerType.Player;
         root.AddComponent<Rigidbody2D>().gravityScale = 0f;
-        GameObject colliders = new GameObject("Colliders") { layer = PlayerLayer, tag = "Player" };
-        colliders.transform.SetParent(root.transform, false);
-        BoxCollider2D physic = colliders.AddComponent<BoxCollider2D>();
-        physic.size = new Vector2(0.8f, 1.6f);
-        physic.offset = new Vector2(0f, 0.8f);
-        GameObject feet = new GameObject("GroundCheck") { layer = PlayerLayer };
+        BoxCollider2D physic = Box(new GameObject("Colliders") { layer = PlayerLayer, tag = "Player" }, new Vector2(0f, 0.8f), new Vector2(0.8f, 1.6f), false);
+        physic.transform.SetParent(root.transform, false);
+        CircleCollider2D feet = new GameObject("GroundCheck") { layer = PlayerLayer }.AddComponent<CircleCollider2D>();
         feet.transform.SetParent(root.transform, false);
-        CircleCollider2D feetCol = feet.AddComponent<CircleCollider2D>();
-        feetCol.radius = 0.2f;
-        feetCol.offset = new Vector2(0f, 0.1f);
-        feetCol.isTrigger = true;
+        feet.radius = 0.2f;
+        feet.offset = new Vector2(0f, 0.1f);
+        feet.isTrigger = true;
         GroundCheckData groundData = Room.Data<GroundCheckData>("GroundCheck");
         groundData.groundLayer = 1 << Ground;
-        feet.AddComponent<GroundCheck>().allData.DefaultData = groundData;
+        feet.gameObject.AddComponent<GroundCheck>().allData.DefaultData = groundData;
 
         root.AddComponent<ControllerAnimation>().Animator = root.AddComponent<Animator>();
         root.AddComponent<PatternDetector>();
@@ -126,28 +122,35 @@ public class RoomAndInputTests : EngineTest
     private static RoomData RoomAt(string name, Vector2 position)
     {
         GameObject roomObject = new GameObject(name);
-        roomObject.SetActive(false);
         roomObject.transform.position = position;
         RoomData data = roomObject.AddComponent<RoomData>();
         data.mapSize = new Vector2Int(20, 10);
-        roomObject.SetActive(true);
         return data;
+    }
+
+    private static BoxCollider2D Box(GameObject owner, Vector2 offset, Vector2 size, bool trigger)
+    {
+        BoxCollider2D box = owner.AddComponent<BoxCollider2D>();
+        box.offset = offset;
+        box.size = size;
+        box.isTrigger = trigger;
+        return box;
     }
 
     private static GameObject Block(string name, Vector2 position, Vector2 size)
     {
         GameObject block = new GameObject(name) { layer = Ground };
-        block.AddComponent<BoxCollider2D>().size = size;
         block.transform.position = position;
-        return block;
+        return Box(block, Vector2.zero, size, false).gameObject;
     }
 
-    private bool PressJump(int frames)
+    // Holds jump for some frames, then steps on a few more; answers whether the player jumped meanwhile
+    private bool PressJump(int frames, int thenFrames = 0)
     {
-        input.SetButton(JumpAction, true);
         bool jumped = false;
-        for (int i = 0; i < frames; i++)
+        for (int i = 0; i < frames + thenFrames; i++)
         {
+            input.SetButton(JumpAction, i < frames);
             EngineLoop.Step();
             jumped |= jump.IsJumping;
         }
@@ -161,8 +164,7 @@ public class RoomAndInputTests : EngineTest
         GameObject zone = new GameObject("Zone");
         zone.SetActive(false);
         zone.transform.position = new Vector3(3f, 1f, 0f);
-        zone.AddComponent<BoxCollider2D>().isTrigger = true;
-        zone.GetComponent<BoxCollider2D>().size = new Vector2(4f, 4f);
+        Box(zone, Vector2.zero, new Vector2(4f, 4f), true);
         InputListener listener = zone.AddComponent<InputListener>();
         listener.inputNeeded = MagicInputName.Jump;
         listener.showIcon = false;
@@ -289,9 +291,7 @@ public class RoomAndInputTests : EngineTest
         Block("Ledge", new Vector2(7f, 2f), new Vector2(2f, 2f));
         GameObject corner = new GameObject("CornerTrigger");
         corner.transform.position = new Vector3(5.6f, 2f, 0f);
-        BoxCollider2D zone = corner.AddComponent<BoxCollider2D>();
-        zone.isTrigger = true;
-        zone.size = new Vector2(0.6f, 1f);
+        Box(corner, Vector2.zero, new Vector2(0.6f, 1f), true);
         GameObject target = new GameObject("Target");
         target.transform.SetParent(corner.transform, false);
         target.transform.localPosition = new Vector3(0.7f, 1.1f, 0f);
@@ -333,15 +333,8 @@ public class RoomAndInputTests : EngineTest
     public void AJumpPressedShortlyBeforeLandingIsMadeOnLanding()
     {
         Scene(new Vector2(3f, 6.1f));
-        PressJump(1);
-        Assert.False(jump.IsJumping);
-        bool jumped = false;
-        for (int i = 0; i < 20; i++)
-        {
-            EngineLoop.Step();
-            jumped |= jump.IsJumping;
-        }
-        Assert.True(jumped);
+        Assert.False(PressJump(1));
+        Assert.True(PressJump(0, 20));
     }
 
     // Out of every room the detector keeps the last room it was in
