@@ -65,16 +65,29 @@ public static class Program
         MagicGameRunManager run = managers.AddComponent<MagicGameRunManager>();
         run.endOfRunData = Data<GameRunManagerData>("GameRunData");
         managers.SetActive(true);
+        // The camera rig as the game's scene holds it: the player camera over its zoom handlers, the fight zoom's
+        // and the shake's handlers, then the camera that CameraSwitching blends; follow curves as its inspector holds them;
+        // the camera reads the pause manager
+        managers.AddComponent<PauseManager>();
         GameObject cameraRoot = new GameObject("PlayerCamera");
         cameraRoot.SetActive(false);
+        cameraRoot.transform.position = new Vector3(0f, 1f, -20f);
         ClassicPlayerCamera playerCamera = cameraRoot.AddComponent<ClassicPlayerCamera>();
-        GameObject cameraObject = new GameObject("Camera");
-        cameraObject.transform.SetParent(cameraRoot.transform, false);
+        playerCamera.zoomDezoomHandler = CameraHandler("ZoomDezoom", cameraRoot.transform);
+        playerCamera.multiPlayerEffectsHandler = CameraHandler("MultiPlayerEffects", playerCamera.zoomDezoomHandler);
+        playerCamera.cameraZoomHandler = CameraHandler("CameraFrameZoom", playerCamera.multiPlayerEffectsHandler);
+        Transform fightEffects = CameraHandler("FightCameraEffects", playerCamera.cameraZoomHandler);
+        Transform shake = CameraHandler("Shake", fightEffects);
+        shake.gameObject.AddComponent<ShakeCam>().settings = Data<ShakeCamSettingData>("ShakeCamSettings");
+        GameObject cameraObject = CameraHandler("Camera", shake).gameObject;
         playerCamera.cameraComp = cameraObject.AddComponent<Camera>();
-        playerCamera.cameraCompPlayground = cameraObject.AddComponent<Camera>();
+        playerCamera.cameraCompPlayground = playerCamera.cameraComp;
+        cameraObject.AddComponent<CameraSwitching>().gameCamera = playerCamera.cameraComp;
+        cameraRoot.AddComponent<FightZoom>().fightCameraEffectHandler = fightEffects.gameObject;
         playerCamera.allData.DefaultData = Data<ClassicPlayerCameraData>("PlayerCameraData");
-        playerCamera.zoomDezoomHandler = cameraRoot.transform;
-        playerCamera.cameraZoomHandler = cameraObject.transform;
+        playerCamera.speedDependingOnDistX = AnimationCurve.Linear(0f, 0.2f, 1f, 1f);
+        playerCamera.speedDependingOnDistY = AnimationCurve.Linear(0f, 0.2f, 1f, 1f);
+        playerCamera.speedDependingOnDistZ = AnimationCurve.Linear(0f, 0.2f, 1f, 1f);
         cameraRoot.SetActive(true);
 
         // The room: a floor on the Ground layer
@@ -125,10 +138,17 @@ public static class Program
             if (frame % 25 == 0)
             {
                 Vector3 p = player.transform.position;
-                Log($"player at ({p.x:0.00}, {p.y:0.00}) velocity ({move.Velocity.x:0.00}, {move.Velocity.y:0.00}) grounded={groundCheck.IsGrounded}");
+                Log($"player at ({p.x:0.00}, {p.y:0.00}) velocity ({move.Velocity.x:0.00}, {move.Velocity.y:0.00}) grounded={groundCheck.IsGrounded} camera x={playerCamera.GetPosition().x:0.00}");
             }
         }
         Log($"done: run timer {run.GetCurrentFormatedRunTimer()}");
+    }
+
+    static Transform CameraHandler(string name, Transform parent)
+    {
+        Transform handler = new GameObject(name).transform;
+        handler.SetParent(parent, false);
+        return handler;
     }
 
     static void Log(string line) => Console.WriteLine($"{Time.time,5:0.00}s {line}");

@@ -68,11 +68,12 @@ namespace UnityEngine
             public string name;
             public AnimationClip clip;
             public int tag;
+            public readonly List<StateMachineBehaviour> behaviours = new List<StateMachineBehaviour>();
         }
 
         internal readonly Dictionary<int, State> states = new Dictionary<int, State>();
         internal readonly List<AnimatorControllerParameter> declared = new List<AnimatorControllerParameter>();
-        internal readonly List<StateMachineBehaviour> behaviours = new List<StateMachineBehaviour>();
+        internal int defaultState;
 
         // Outside Unity's runtime names: what the controller asset would hold, declared in code.
         public void AddParameter(string name, AnimatorControllerParameterType type)
@@ -80,12 +81,14 @@ namespace UnityEngine
             declared.Add(new AnimatorControllerParameter { name = name, type = type });
         }
 
+        // The first state added is the layer's default state, as in Unity's editor.
         public void AddState(string name, AnimationClip clip = null, string tag = null)
         {
+            defaultState = states.Count == 0 ? Animator.StringToHash(name) : defaultState;
             states[Animator.StringToHash(name)] = new State { name = name, clip = clip, tag = tag == null ? 0 : Animator.StringToHash(tag) };
         }
 
-        public void AddStateMachineBehaviour(StateMachineBehaviour behaviour) => behaviours.Add(behaviour);
+        public void AddStateMachineBehaviour(string state, StateMachineBehaviour behaviour) => states[Animator.StringToHash(state)].behaviours.Add(behaviour);
 
         internal virtual RuntimeAnimatorController Source => this;
 
@@ -217,6 +220,8 @@ namespace UnityEngine
                 values.Clear();
                 if (value != null)
                 {
+                    layers[0].state = value.Source.defaultState;
+                    layers[0].start = Time.time;
                     foreach (AnimatorControllerParameter p in value.Source.declared)
                     {
                         parameterByHash[p.nameHash] = p;
@@ -309,12 +314,13 @@ namespace UnityEngine
 
         void Notify(int layer, Action<StateMachineBehaviour, AnimatorStateInfo> call)
         {
-            if (controller == null || layers[layer].state == 0)
+            RuntimeAnimatorController.State state = FindState(layers[layer].state);
+            if (state == null)
             {
                 return;
             }
             AnimatorStateInfo info = GetCurrentAnimatorStateInfo(layer);
-            foreach (StateMachineBehaviour b in controller.Source.behaviours.ToArray())
+            foreach (StateMachineBehaviour b in state.behaviours.ToArray())
             {
                 call(b, info);
             }
@@ -366,9 +372,9 @@ namespace UnityEngine
 
         public void Rebind()
         {
-            runtimeAnimatorController = controller;
             layers.Clear();
             layers.Add(new Layer { start = Time.time });
+            runtimeAnimatorController = controller;
         }
     }
 }
