@@ -10,6 +10,7 @@ using Spine.Unity;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using Xunit;
+using Change = ControllerAnimation.ControllerAnimationParameterChange;
 
 // FX spawned through the pools, the controllers' animation, and the player camera with its rig
 public class FxAnimationCameraTests : EngineTest
@@ -25,22 +26,29 @@ public class FxAnimationCameraTests : EngineTest
 
     private readonly ClassicPlayerCamera camera;
 
-    private static MagicAsset Fx(string guid, float timeBeforeDestroy)
+    // An FX prefab released 0.3 s after its spawn, and the action that spawns it
+    private static SpawnFxAction SpawnFx(string guid)
     {
         CharacterFX fx = new GameObject(guid).AddComponent<CharacterFX>();
         fx.scales = new SerializableStringFloatDictionary();
         fx.offsets = new SerializableStringVector2Dictionary();
         fx.applyTimeDestroy = true;
-        fx.timeBeforeDestroy = timeBeforeDestroy;
+        fx.timeBeforeDestroy = 0.3f;
         Addressables.Register(guid, Room.Prefab(fx.gameObject));
-        return new MagicAsset(guid);
+        SpawnFxAction spawn = ScriptableObject.CreateInstance<SpawnFxAction>();
+        spawn.fxToSpawn = new MagicAsset(guid);
+        return spawn;
     }
 
-    private static SpawnFxAction SpawnFx(MagicAsset fx)
+    // A controller animated by the given animator controller
+    private static T Animated<T>(RuntimeAnimatorController states) where T : ControllerAnimation
     {
-        SpawnFxAction spawn = ScriptableObject.CreateInstance<SpawnFxAction>();
-        spawn.fxToSpawn = fx;
-        return spawn;
+        MagicCustomController controller = Room.Controller("Knight", "None");
+        T anim = controller.gameObject.AddComponent<T>();
+        anim.Animator = controller.gameObject.AddComponent<Animator>();
+        anim.Animator.runtimeAnimatorController = states;
+        controller.GetAllMagicBehaviours();
+        return anim;
     }
 
     // A player as its prefab holds it: body, animation, movement, health, input and state machine, linked as the editor did
@@ -60,8 +68,6 @@ public class FxAnimationCameraTests : EngineTest
         animator.runtimeAnimatorController = animatorController;
         root.AddComponent<ControllerAnimation>().Animator = animator;
         root.AddComponent<PatternDetector>();
-        root.AddComponent<ClassicWallCheckController>();
-        root.AddComponent<GenericGravityHandler>().allData.DefaultData = Room.Data<GravityHandlerData>("Gravity");
         root.AddComponent<UturnHandler>().allData.DefaultData = Room.Data<UturnHandlerData>("Uturn");
         GroundControllerMovementClassic move = root.AddComponent<GroundControllerMovementClassic>();
         move.rotationHandler = root.transform;
@@ -140,7 +146,7 @@ public class FxAnimationCameraTests : EngineTest
     [Fact]
     public void AnFxSpawnedThroughThePoolTakesItsOptionsOnPrePoolIsReleasedAfterItsTimeAndSpawnedAgain()
     {
-        SpawnFxAction spawn = SpawnFx(Fx("spark", 0.3f));
+        SpawnFxAction spawn = SpawnFx("spark");
         Transform caller = new GameObject("Caller").transform;
 
         spawn.Action(caller);
@@ -160,11 +166,10 @@ public class FxAnimationCameraTests : EngineTest
     [Fact]
     public void TheFxLimitHoldsPerTypeUntilASpawnedFxIsReleased()
     {
-        MagicAsset spark = Fx("spark", 0.3f), smoke = Fx("smoke", 0.3f);
+        SpawnFxAction sparks = SpawnFx("spark"), smokes = SpawnFx("smoke");
         FXLimitManagerData limits = Room.Data<FXLimitManagerData>("FxLimits");
-        limits.fxLimits.Add(new FXLimitManagerData.FXLimitData { fxAsset = spark, maxSimultaneousLimit = 1 });
+        limits.fxLimits.Add(new FXLimitManagerData.FXLimitData { fxAsset = sparks.fxToSpawn, maxSimultaneousLimit = 1 });
         new GameObject("FXLimitManager").AddComponent<FXLimitManager>().data = limits;
-        SpawnFxAction sparks = SpawnFx(spark), smokes = SpawnFx(smoke);
         Transform caller = new GameObject("Caller").transform;
 
         sparks.Action(caller);
@@ -193,19 +198,13 @@ public class FxAnimationCameraTests : EngineTest
         states.AddState("Run");
         states.AddState("Attack");
         ChangeAnimParameters change = ScriptableObject.CreateInstance<ChangeAnimParameters>();
-        ControllerAnimation.ControllerAnimationParameterChange Attacking(bool value) => new ControllerAnimation.ControllerAnimationParameterChange
-        {
-            parameterType = ControllerAnimation.ControllerAnimationParameterChange.ParamType.Bool, paramName = "Attacking", boolParam = value
-        };
-        change.ChangeOnEnter = new List<ControllerAnimation.ControllerAnimationParameterChange> { Attacking(true) };
-        change.ChangeOnExit = new List<ControllerAnimation.ControllerAnimationParameterChange> { Attacking(false) };
+        Change Attacking(bool value) => new Change { parameterType = Change.ParamType.Bool, paramName = "Attacking", boolParam = value };
+        change.ChangeOnEnter = new List<Change> { Attacking(true) };
+        change.ChangeOnExit = new List<Change> { Attacking(false) };
         states.AddStateMachineBehaviour("Attack", change);
-        MagicCustomController controller = Room.Controller("Knight", "None");
-        Animator animator = controller.gameObject.AddComponent<Animator>();
-        animator.runtimeAnimatorController = states;
-        ControllerAnimation anim = controller.gameObject.AddComponent<ControllerAnimation>();
-        anim.Animator = animator;
-        controller.gameObject.SetActive(true);
+        ControllerAnimation anim = Animated<ControllerAnimation>(states);
+        Animator animator = anim.Animator;
+        anim.gameObject.SetActive(true);
         EngineLoop.Step();
 
         anim.PlayAnim("Run");
@@ -247,23 +246,19 @@ public class FxAnimationCameraTests : EngineTest
         RuntimeAnimatorController states = new RuntimeAnimatorController();
         states.AddState("Idle", new AnimationClip { name = "idle", wrapMode = WrapMode.Loop });
         states.AddState("Run", new AnimationClip { name = "run" });
-        MagicCustomController controller = Room.Controller("Knight", "None");
-        Animator animator = controller.gameObject.AddComponent<Animator>();
-        animator.runtimeAnimatorController = states;
+        SpineControllerAnimation anim = Animated<SpineControllerAnimation>(states);
         GameObject graphics = new GameObject("Graphics");
-        graphics.transform.SetParent(controller.transform, false);
-        SpineControllerAnimation anim = controller.gameObject.AddComponent<SpineControllerAnimation>();
-        anim.Animator = animator;
+        graphics.transform.SetParent(anim.transform, false);
         anim.customAnimatorClassic = graphics.AddComponent<CustomAnimatorClassic>();
         anim.customAnimatorClassic.skeletonAnim = graphics.AddComponent<SkeletonAnimation>();
-        controller.GetAllMagicBehaviours();
-        controller.gameObject.SetActive(true);
+        anim.gameObject.SetActive(true);
         EngineLoop.Step();
 
         Spine.TrackEntry track = anim.customAnimatorClassic.skeletonAnim.AnimationState.Tracks.Items[0];
         Assert.Equal("idle", track.AnimationName);
         Assert.True(track.Loop);
     }
+
     [Fact]
     public void IkLegsStandOnTheRoomsGroundTilesAndTheVisualOverThem()
     {
