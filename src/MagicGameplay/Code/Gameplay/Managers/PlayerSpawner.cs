@@ -243,10 +243,13 @@ public static class PlayerSpawner
     {
         int prevCount = spawnedPlayers.Count;
         spawnedPlayers.AddUniqueList(controllable);
-        // The player's controller slot holds it, as EffectiveDestroyPlayer empties it
-        int id = controllable.PlayerInput.id;
-        PlayerHardwareHandler.hardwareController[id] ??= new PlayerHardwareHandler.HardwareControllerAndInfo { index = id };
-        PlayerHardwareHandler.hardwareController[id].spawnedPlayer = controllable;
+        // The slot of the player's controller holds it, as EffectiveDestroyPlayer empties it
+        if (controllable.PlayerInput != null)
+        {
+            int id = controllable.PlayerInput.id;
+            PlayerHardwareHandler.hardwareController[id] ??= new PlayerHardwareHandler.HardwareControllerAndInfo { index = id };
+            PlayerHardwareHandler.hardwareController[id].spawnedPlayer = controllable;
+        }
         if (prevCount <= 0 && SpawnedPlayers.Count > 0)
         {
             SingletonNoEdit<LoadScheduler>.singleton.AtLeastOnePlayerInLoadedScenes = true;
