@@ -54,6 +54,10 @@ public class StatusFeedbackHandler : MagicBehavior, IOnAwake, IOnEnable, IOnDisa
 
     //Evenement de status
     void OnStatusAdded(GenericStatusBehavior status) {
+        if (!UIManager && PlayerSpawner.IsSpawnedPlayer(controller))
+        {
+            UIManager = FindObjectOfType<EffectFeedbackUIManager>();
+        }
         if (status.MyStatuData.displayHUDFeedback && UIManager)
         {
             UIManager.RegisterStatuEffect(status.MyStatuData, status);

@@ -41,6 +41,12 @@ namespace Magic.Helpers
             return DelayableManager.AddDelayable(new DelayedAction { action = action }, delay, null, false, unscaled, id);
         }
 
+        // A whole number counts frames, as the dialog box waits one frame after a line
+        public static Coroutine RunAfter(Action action, int frames)
+        {
+            return SingletonMagic<CoroutineHandler>.singleton.StartCoroutine(WaitThen(null, frames > 1 ? () => RunAfter(action, frames - 1) : action));
+        }
+
         public static Coroutine RunNextFrame(Action action)
         {
             return SingletonMagic<CoroutineHandler>.singleton.StartCoroutine(WaitThen(null, action));

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Playables (Unity engine, not rebuilt): a director keeps its asset, bindings, play state and time; while it plays, the player loop advances its time and evaluates the playables its asset created, as clips spanning the play.
+// Stand-in for UnityEngine.Playables (Unity engine, not rebuilt): a director keeps its asset, bindings, play state and time; while it plays, the player loop advances its time and evaluates the playables its asset created, as clips spanning the play, until the end of its asset where its wrap mode holds or stops it.
 using System;
 using System.Collections.Generic;
 
@@ -29,6 +29,22 @@ namespace UnityEngine.Playables
 
     public interface IExposedPropertyTable
     {
+    }
+
+    public enum DirectorWrapMode
+    {
+        Hold,
+        Loop,
+        None
+    }
+
+    public interface INotification
+    {
+    }
+
+    public interface INotificationReceiver
+    {
+        void OnNotify(Playable origin, INotification notification, object context);
     }
 
     internal class PlayableNode
@@ -139,6 +155,7 @@ namespace UnityEngine.Playables
         public PlayableGraph playableGraph => graph;
         public event Action<PlayableDirector> stopped;
         public double time { get; set; }
+        public DirectorWrapMode extrapolationMode { get; set; } = DirectorWrapMode.Hold;
 
         public void Play()
         {
@@ -167,6 +184,17 @@ namespace UnityEngine.Playables
                     node.behaviour.OnBehaviourPlay(new Playable { node = node }, new FrameData { weight = 1f });
                 }
                 node.behaviour?.ProcessFrame(new Playable { node = node }, new FrameData { weight = 1f }, null);
+            }
+            if (playableAsset.duration > 0d && time >= playableAsset.duration)
+            {
+                if (extrapolationMode == DirectorWrapMode.None)
+                {
+                    Stop();
+                }
+                else if (extrapolationMode == DirectorWrapMode.Hold)
+                {
+                    time = playableAsset.duration;
+                }
             }
         }
 
@@ -200,6 +228,8 @@ namespace UnityEngine.Playables
                 bindings[key] = value;
             }
         }
+
+        public Object GetGenericBinding(Object key) => !ReferenceEquals(key, null) && bindings.TryGetValue(key, out Object value) ? value : null;
 
     }
 }

@@ -25,7 +25,7 @@ public class InGameShopItemUI : InGameBuyableItemUI
 
                         BuyableItem.ItemPrice p = new BuyableItem.ItemPrice();
                         p.currencyType = a.collectibleType;
-                        p.currencyType = a.value;
+                        p.costHandle.defaultValue = a.value;
                         itemPrices.Add(p);
                     }
                 }

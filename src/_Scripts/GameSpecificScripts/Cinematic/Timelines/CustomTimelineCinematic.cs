@@ -37,7 +37,7 @@ public class CustomTimelineCinematic : MonoBehaviour, CinematicManager.ICustomCi
             playableDirectors[i].stopped += CineStop;
         }
 
-        activeDirector = playableDirectors.Length;
+        activeDirector = Array.FindAll(playableDirectors, director => director != null).Length;
 
         if (hideUI)
         {
