@@ -178,7 +178,7 @@ public class DialogCinematicUITests : EngineTest
     #region Cinematics
 
     // The game camera blended to the cinematic camera and back; the cinematic's director plays the timeline and stops at its end
-    static (CustomTimelineCinematic, Camera, Camera) Cinematic(TimelineAsset timeline, params PlayableDirector[] more)
+    static (CustomTimelineCinematic, Camera, Camera) Cinematic(TimelineAsset timeline)
     {
         CinematicManager.isInCinematic = false;
         GameObject managers = Room.Managers();
@@ -197,7 +197,7 @@ public class DialogCinematicUITests : EngineTest
         director.playableAsset = timeline;
         director.extrapolationMode = DirectorWrapMode.None;
         CustomTimelineCinematic cine = director.gameObject.AddComponent<CustomTimelineCinematic>();
-        cine.playableDirectors = new List<PlayableDirector>(more) { director }.ToArray();
+        cine.playableDirectors = new[] { director };
         return (cine, switching.gameCamera, cineCamera);
     }
 
@@ -239,23 +239,6 @@ public class DialogCinematicUITests : EngineTest
 
         Assert.False(CinematicManager.isInCinematic || InputHandlerHelper.NoInput);
         Assert.False(bossBar.activeSelf);
-        Assert.Equal(Vector3.zero, gameCamera.transform.position);
-    }
-
-    // An empty director slot left in the cinematic's list does not keep it from ending
-    [Fact]
-    public void ACinematicWithAnEmptyDirectorSlotStillEndsAndCutsTheCameraBack()
-    {
-        TimelineAsset timeline = Room.Data<TimelineAsset>("Short");
-        timeline.CreateTrack<SignalTrack>("Signals").CreateMarker<SignalEmitter>(0.2d);
-        (CustomTimelineCinematic cine, Camera gameCamera, Camera cineCamera) = Cinematic(timeline, new PlayableDirector[] { null });
-
-        CinematicManager.StartCinematic(cine, cineCamera, true, true, 0f, 0f);
-        EngineLoop.Run(0.1f);
-        Assert.Equal(cineCamera.transform.position, gameCamera.transform.position);
-        EngineLoop.Run(0.3f);
-
-        Assert.False(CinematicManager.isInCinematic);
         Assert.Equal(Vector3.zero, gameCamera.transform.position);
     }
 

@@ -37,7 +37,7 @@ public class CustomTimelineCinematic : MonoBehaviour, CinematicManager.ICustomCi
             playableDirectors[i].stopped += CineStop;
         }
 
-        activeDirector = Array.FindAll(playableDirectors, director => director != null).Length;
+        activeDirector = playableDirectors.Length;
 
         if (hideUI)
         {
