@@ -1,6 +1,4 @@
 using System;
-using System.Collections.Generic;
-using System.Reflection;
 using Magic.StateMachine;
 using Rewired;
 using UnityEngine;
@@ -8,7 +6,7 @@ using Xunit;
 
 public class DashAndWallTests : EngineTest
 {
-    const int Ground = 8, PlayerLayer = 9, HorizontalAction = 0, JumpAction = 1, DashAction = 2, FastMoveAction = 3;
+    const int HorizontalAction = 0, JumpAction = 1, DashAction = 2, FastMoveAction = 3;
 
     private Player input;
     private MagicCustomController player;
@@ -23,82 +21,38 @@ public class DashAndWallTests : EngineTest
     // A room with a floor and a wall from x=2.5, the player on the floor, built as the game's prefab with its dash, wall and fast move
     private void Scene(Action configure = null)
     {
-        EngineLoop.FrameTime = 0.02f;
-        LayerMask.SetLayerName(Ground, "Ground");
-        Room.GameplaySettings();
-        ReInput.Clear();
-        ReInput.AddAction(HorizontalAction, "Horizontal");
-        ReInput.AddAction(JumpAction, "Jump");
-        ReInput.AddAction(DashAction, "Dash");
-        ReInput.AddAction(FastMoveAction, "FastMove");
-        input = ReInput.AddPlayer("Player0");
-        Room.Managers().AddComponent<MagicInputHandlerHelper>();
-        Room.Camera();
+        input = Room.InputScene("Horizontal", "Jump", "Dash", "FastMove");
         Block("Floor", new Vector2(0f, -0.5f), new Vector2(40f, 1f));
         Block("Wall", new Vector2(3f, 5f), new Vector2(1f, 10f));
 
-        GameObject root = new GameObject("Player") { layer = PlayerLayer };
-        root.SetActive(false);
-        root.transform.position = new Vector3(0f, 0.1f, 0f);
-        player = root.AddComponent<MagicCustomController>();
-        player.controllerType = CustomControllerType.Player;
-        root.AddComponent<Rigidbody2D>().gravityScale = 0f;
-        BoxCollider2D physic = Child(root, "Colliders", Vector2.zero).AddComponent<BoxCollider2D>();
-        physic.size = new Vector2(0.8f, 1.6f);
-        physic.offset = new Vector2(0f, 0.8f);
-        CircleCollider2D feet = Child(root, "GroundCheck", Vector2.zero).AddComponent<CircleCollider2D>();
-        feet.radius = 0.2f;
-        feet.offset = new Vector2(0f, 0.1f);
-        feet.isTrigger = true;
-        GroundCheckData groundData = Room.Data<GroundCheckData>("GroundCheck");
-        groundData.groundLayer = 1 << Ground;
-        feet.gameObject.AddComponent<GroundCheck>().allData.DefaultData = groundData;
-        GameObject wallCheckObject = Child(root, "WallCheck", new Vector2(0f, 0.8f));
+        player = Room.GroundPlayer(new Vector2(0f, 0.1f));
+        GameObject root = player.gameObject;
+        GameObject wallCheckObject = new GameObject("WallCheck") { layer = Room.PlayerLayer };
+        wallCheckObject.transform.SetParent(root.transform, false);
+        wallCheckObject.transform.localPosition = new Vector2(0f, 0.8f);
         WallCheck wallCheck = wallCheckObject.AddComponent<WallCheck>();
         wallCheck.boxCol = wallCheckObject.AddComponent<BoxCollider2D>();
         wallCheck.boxCol.size = new Vector2(0.3f, 0.6f);
         wallCheck.boxCol.offset = new Vector2(0.5f, 0f);
         wallCheck.boxCol.isTrigger = true;
-        wallCheck.groundLayers = 1 << Ground;
-
-        root.AddComponent<ControllerAnimation>().Animator = root.AddComponent<Animator>();
-        root.AddComponent<PatternDetector>();
+        wallCheck.groundLayers = 1 << Room.Ground;
         root.AddComponent<RoomChangeDetector>(); // else PatternDetector adds it and gathers the behaviors twice, doubling their updates
-        wallCheck.controllerWallcheck = root.AddComponent<ClassicWallCheckController>();
+        wallCheck.controllerWallcheck = root.GetComponent<ClassicWallCheckController>();
         wallCheck.controllerWallcheck.allData.DefaultData = Room.Data<WallCheckData>("WallCheck");
         wallCheck.controllerWallcheck.frontWallCheckComp = wallCheck;
-        GravityHandlerData gravityData = Room.Data<GravityHandlerData>("Gravity");
-        gravityData.customGravity = 12f;
-        root.AddComponent<GenericGravityHandler>().allData.DefaultData = gravityData;
-        wallCheck.uturnH = root.AddComponent<UturnHandler>();
-        wallCheck.uturnH.allData.DefaultData = Room.Data<UturnHandlerData>("Uturn");
-        GroundControllerMovementClassic move = root.AddComponent<GroundControllerMovementClassic>();
-        move.rotationHandler = root.transform;
-        move.physicColComps = new Collider2D[] { physic };
-        ControllerMovementData moveData = Room.Data<ControllerMovementData>("Move");
-        moveData.maxSpeedX = moveData.maxSpeedY = 20f;
-        moveData.speedXHandle.defaultValue = 5f;
-        move.allData.DefaultData = moveData;
-        move.allGroundData.DefaultData = Room.Data<GroundControllerMovementData>("GroundMove");
-        root.AddComponent<UserControllableSimple>().allData.DefaultData = Room.Data<UserControllableData>("User");
-        root.AddComponent<MagicInputHandler>();
-        root.AddComponent<MagicInputBuffer>().allData.DefaultData = Room.Data<InputBufferData>("InputBuffer");
+        wallCheck.uturnH = root.GetComponent<UturnHandler>();
 
-        states = root.AddComponent<StateMachine>();
-        states.allStates[0].stateMachine = states;
-        states.initialStateTag = StateNames.NormalMovement;
-        AddState(new NormalMovementState(), StateNames.NormalMovement);
-        AddState(new DashState(), StateNames.Dash);
-        AddState(new StickOnWallState(), StateNames.StickOnWall);
+        states = root.GetComponent<StateMachine>();
+        Room.AddState(states, new DashState(), StateNames.Dash);
+        Room.AddState(states, new StickOnWallState(), StateNames.StickOnWall);
 
-        jumpData = Room.Data<ClassicJumpControllerData>("Jump");
+        jump = root.GetComponent<MagicJumpHandler>();
+        jumpData = (ClassicJumpControllerData)jump.allData.DefaultData;
         jumpData.maxPossibleJumps.defaultValue = 2;
         WallJumpSubBehavior wallPush = Room.Data<WallJumpSubBehavior>("WallPush");
         wallPush.wallJumpXForce = 2f;
         wallPush.wallJumpForceXDuringTime = AnimationCurve.Linear(0f, 0f, 1f, 1f);
-        jumpData.allJumps = new[] { Jump(JumpControllerData.JumpType.Normal), Jump(JumpControllerData.JumpType.Double), Jump(JumpControllerData.JumpType.WallJump, wallPush) };
-        jump = root.AddComponent<MagicJumpHandler>();
-        jump.allData.DefaultData = jumpData;
+        jumpData.allJumps = new[] { jumpData.allJumps[0], Room.Jump(JumpControllerData.JumpType.Double), Room.Jump(JumpControllerData.JumpType.WallJump, wallPush) };
 
         dashData = Room.Data<DashHandlerData>("Dash");
         dashData.dashMove = AnimationCurve.Linear(0f, 1f, 1f, 1f);
@@ -120,24 +74,8 @@ public class DashAndWallTests : EngineTest
         fastData.durationTime = 0.2f;
         fastMove = root.AddComponent<MagicFastMoveBehavior>();
         fastMove.allData.DefaultData = fastData;
-
-        // The references the prefab's inspector holds (linked in the editor, where the prefab is active)
-        Component[] all = root.GetComponentsInChildren<Component>(true);
-        foreach (MagicBehavior behavior in root.GetComponentsInChildren<MagicBehavior>(true))
-        {
-            for (Type type = behavior.GetType(); type != typeof(MagicBehavior); type = type.BaseType)
-            {
-                foreach (FieldInfo field in type.GetFields(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly))
-                {
-                    bool linked = typeof(MagicBehavior).IsAssignableFrom(field.FieldType) || field.FieldType == typeof(Rigidbody2D) || field.FieldType == typeof(Animator);
-                    if (linked && field.GetValue(behavior) == null)
-                    {
-                        field.SetValue(behavior, Array.Find(all, c => field.FieldType.IsInstanceOfType(c)));
-                    }
-                }
-            }
-        }
         configure?.Invoke();
+        Room.LinkAsTheEditorDid(root);
         player.GetAllMagicBehaviours();
         root.SetActive(true);
         EngineLoop.Run(0.3f);
@@ -145,37 +83,9 @@ public class DashAndWallTests : EngineTest
 
     private static void Block(string name, Vector2 position, Vector2 size)
     {
-        GameObject block = new GameObject(name) { layer = Ground };
+        GameObject block = new GameObject(name) { layer = Room.Ground };
         block.AddComponent<BoxCollider2D>().size = size;
         block.transform.position = position;
-    }
-
-    private static GameObject Child(GameObject root, string name, Vector2 position)
-    {
-        GameObject child = new GameObject(name) { layer = PlayerLayer };
-        child.transform.SetParent(root.transform, false);
-        child.transform.localPosition = position;
-        return child;
-    }
-
-    private void AddState(State state, string tag)
-    {
-        state.tags = new List<string> { tag };
-        state.stateMachine = states;
-        states.allStates[0].childstatesID.Add(states.allStates.Count);
-        states.allStates.Add(state);
-    }
-
-    private static SimpleJump Jump(JumpControllerData.JumpType type, params JumpSubBehavior[] subBehaviors)
-    {
-        SimpleJump simpleJump = Room.Data<SimpleJump>(type + "Jump");
-        simpleJump.type = type;
-        simpleJump.jumpYForce = 3f;
-        simpleJump.jumpMinimumDuration = 0.4f;
-        simpleJump.jumpForceDuringTime = AnimationCurve.Linear(0f, 0f, 1f, 1f);
-        simpleJump.allSubBehaviors = subBehaviors;
-        simpleJump.allActions = new GameAction[0];
-        return simpleJump;
     }
 
     private void Press(int action)

@@ -1,9 +1,19 @@
+using System;
 using System.Collections.Generic;
+using System.Reflection;
+using Magic.Gameplay.GameRun;
+using Magic.Gameplay.GameRunEvents;
+using Magic.Packages.MagicLoading.Runtime.Loading;
+using Magic.StateMachine;
+using Magic.UI;
+using Rewired;
 using UnityEngine;
 
 // What a scene of the game holds around its controllers, built as its prefabs would be
 public static class Room
 {
+    public const int Ground = 8, PlayerLayer = 9;
+
     // The game's camera: the flags handler refreshes it. The tests do not film, so it does not update.
     public static ClassicPlayerCamera Camera()
     {
@@ -44,13 +54,13 @@ public static class Room
     }
 
     // A controller prefab: its behaviors gathered as the editor does, then the object activated
-    public static MagicCustomController Controller(string name, string controllerType, params System.Type[] behaviors)
+    public static MagicCustomController Controller(string name, string controllerType, params Type[] behaviors)
     {
         GameObject root = new GameObject(name);
         root.SetActive(false);
         MagicCustomController controller = root.AddComponent<MagicCustomController>();
         controller.controllerType = controllerType;
-        foreach (System.Type behavior in behaviors)
+        foreach (Type behavior in behaviors)
         {
             GameObject child = new GameObject(behavior.Name);
             child.transform.SetParent(root.transform);
@@ -58,6 +68,155 @@ public static class Room
         }
         controller.GetAllMagicBehaviours();
         return controller;
+    }
+
+    // The references the prefab's inspector holds (linked in the editor, where the prefab is active): the behaviors', rigidbody's and animator's
+    public static void LinkAsTheEditorDid(GameObject root)
+    {
+        Component[] all = root.GetComponentsInChildren<Component>(true);
+        foreach (MagicBehavior behavior in root.GetComponentsInChildren<MagicBehavior>(true))
+        {
+            for (Type type = behavior.GetType(); type != typeof(MagicBehavior); type = type.BaseType)
+            {
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly))
+                {
+                    bool linked = typeof(MagicBehavior).IsAssignableFrom(field.FieldType) || field.FieldType == typeof(Rigidbody2D) || field.FieldType == typeof(Animator);
+                    if (linked && field.GetValue(behavior) == null)
+                    {
+                        field.SetValue(behavior, Array.Find(all, c => field.FieldType.IsInstanceOfType(c)));
+                    }
+                }
+            }
+        }
+    }
+
+    // A scene played through Rewired: its actions numbered in the order given (null leaves a number free), the first player, the managers with the input helper, the camera
+    public static Player InputScene(params string[] actions)
+    {
+        EngineLoop.FrameTime = 0.02f;
+        LayerMask.SetLayerName(Ground, "Ground");
+        GameplaySettings();
+        ReInput.Clear();
+        for (int i = 0; i < actions.Length; i++)
+        {
+            if (actions[i] != null)
+            {
+                ReInput.AddAction(i, actions[i]);
+            }
+        }
+        Player input = ReInput.AddPlayer("Player0");
+        Managers().AddComponent<MagicInputHandlerHelper>();
+        Camera();
+        return input;
+    }
+
+    // The game's ground player prefab, inactive: body, colliders, ground check, animation, walls, gravity, u-turn, movement, health,
+    // input, the state machine in NormalMovement and one simple jump. The caller adds its extras, links it and activates it
+    public static MagicCustomController GroundPlayer(Vector2 position, params JumpSubBehavior[] subBehaviors)
+    {
+        GameObject root = new GameObject("Player") { layer = PlayerLayer };
+        root.SetActive(false);
+        root.transform.position = position;
+        MagicCustomController player = root.AddComponent<MagicCustomController>();
+        player.controllerType = CustomControllerType.Player;
+        root.AddComponent<Rigidbody2D>().gravityScale = 0f;
+        GameObject colliders = new GameObject("Colliders") { layer = PlayerLayer, tag = "Player" };
+        colliders.transform.SetParent(root.transform, false);
+        BoxCollider2D physic = colliders.AddComponent<BoxCollider2D>();
+        physic.size = new Vector2(0.8f, 1.6f);
+        physic.offset = new Vector2(0f, 0.8f);
+        GameObject feet = new GameObject("GroundCheck") { layer = PlayerLayer };
+        feet.transform.SetParent(root.transform, false);
+        CircleCollider2D feetCol = feet.AddComponent<CircleCollider2D>();
+        feetCol.radius = 0.2f;
+        feetCol.offset = new Vector2(0f, 0.1f);
+        feetCol.isTrigger = true;
+        GroundCheckData groundData = Data<GroundCheckData>("GroundCheck");
+        groundData.groundLayer = 1 << Ground;
+        feet.AddComponent<GroundCheck>().allData.DefaultData = groundData;
+
+        root.AddComponent<ControllerAnimation>().Animator = root.AddComponent<Animator>();
+        root.AddComponent<PatternDetector>();
+        root.AddComponent<ClassicWallCheckController>();
+        GravityHandlerData gravityData = Data<GravityHandlerData>("Gravity");
+        gravityData.customGravity = 12f;
+        root.AddComponent<GenericGravityHandler>().allData.DefaultData = gravityData;
+        root.AddComponent<UturnHandler>().allData.DefaultData = Data<UturnHandlerData>("Uturn");
+        GroundControllerMovementClassic move = root.AddComponent<GroundControllerMovementClassic>();
+        move.rotationHandler = root.transform;
+        move.physicColComps = new Collider2D[] { physic };
+        ControllerMovementData moveData = Data<ControllerMovementData>("Move");
+        moveData.maxSpeedX = moveData.maxSpeedY = 20f;
+        moveData.speedXHandle.defaultValue = 5f;
+        move.allData.DefaultData = moveData;
+        move.allGroundData.DefaultData = Data<GroundControllerMovementData>("GroundMove");
+        root.AddComponent<ClassicHealthManager>().allData.DefaultData = Data<GenericHealthManagerData>("Health");
+        root.AddComponent<UserControllableSimple>().allData.DefaultData = Data<UserControllableData>("User");
+        root.AddComponent<MagicInputHandler>();
+        root.AddComponent<MagicInputBuffer>().allData.DefaultData = Data<InputBufferData>("InputBuffer");
+        StateMachine stateMachine = root.AddComponent<StateMachine>();
+        stateMachine.allStates[0].stateMachine = stateMachine;
+        stateMachine.initialStateTag = StateNames.NormalMovement;
+        AddState(stateMachine, new NormalMovementState(), StateNames.NormalMovement);
+        ClassicJumpControllerData jumpData = Data<ClassicJumpControllerData>("Jump");
+        jumpData.allJumps = new[] { Jump(JumpControllerData.JumpType.Normal, subBehaviors) };
+        root.AddComponent<MagicJumpHandler>().allData.DefaultData = jumpData;
+        return player;
+    }
+
+    // A child state of the base state, under the given tag
+    public static void AddState(StateMachine stateMachine, State state, string tag)
+    {
+        state.tags = new List<string> { tag };
+        state.parentStateID = 0;
+        state.stateMachine = stateMachine;
+        stateMachine.allStates[0].childstatesID.Add(stateMachine.allStates.Count);
+        stateMachine.allStates.Add(state);
+    }
+
+    // The player's jump of the given type, as its asset holds it
+    public static SimpleJump Jump(JumpControllerData.JumpType type, params JumpSubBehavior[] subBehaviors)
+    {
+        SimpleJump simpleJump = Data<SimpleJump>(type + "Jump");
+        simpleJump.type = type;
+        simpleJump.jumpYForce = 3f;
+        simpleJump.jumpMinimumDuration = 0.4f;
+        simpleJump.jumpForceDuringTime = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+        simpleJump.allSubBehaviors = subBehaviors;
+        simpleJump.allActions = new GameAction[0];
+        return simpleJump;
+    }
+
+    // The managers of a game scene with the given more, the dialog box with its story-text prefab and the run manager with its data; the run not started yet
+    public static MagicGameRunManager RunManagers(params Type[] more)
+    {
+        GameObject storyText = new GameObject("StoryText");
+        storyText.SetActive(false);
+        DialogTextUI text = storyText.AddComponent<DialogTextUI>();
+        text.dialogCanvasGroup = storyText.AddComponent<CanvasGroup>();
+        text.nextDialogIndicatorRef = storyText.AddComponent<Animator>();
+        Camera();
+        GameplaySettings();
+        GameObject managers = Managers();
+        managers.SetActive(false);
+        managers.AddComponent<ResourceLoader>();
+        foreach (Type manager in more)
+        {
+            managers.AddComponent(manager);
+        }
+        managers.AddComponent<DialogManagerUI>().storyTextPrefab = Prefab(storyText);
+        MagicGameRunManager run = managers.AddComponent<MagicGameRunManager>();
+        run.endOfRunData = Data<GameRunManagerData>("RunData");
+        managers.SetActive(true);
+        return run;
+    }
+
+    // The same scene with the run started, as the menus do (damage, statuses and collectibles read the run)
+    public static MagicGameRunManager StartedRun(params Type[] more)
+    {
+        MagicGameRunManager run = RunManagers(more);
+        run.StartRun();
+        return run;
     }
 
     // A prefab asset: active itself, but kept under an inactive holder so that it does not run in the scene

@@ -1,6 +1,4 @@
 using System;
-using System.Collections.Generic;
-using System.Reflection;
 using Magic.NanoSystem;
 using Magic.RoomEditor;
 using Magic.StateMachine;
@@ -10,7 +8,7 @@ using Xunit;
 
 public class RoomAndInputTests : EngineTest
 {
-    const int Ground = 8, PlayerLayer = 9, HorizontalAction = 0, VerticalAction = 1, JumpAction = 2;
+    const int Ground = Room.Ground, HorizontalAction = 0, VerticalAction = 1, JumpAction = 2;
 
     private Player input;
     private MagicCustomController player;
@@ -21,16 +19,7 @@ public class RoomAndInputTests : EngineTest
     // A room of 20x10 cells at the origin with its floor row, the player standing on it, built as the game's prefab is
     private void Scene(Vector2 start, Action<GameObject> configure = null)
     {
-        EngineLoop.FrameTime = 0.02f;
-        LayerMask.SetLayerName(Ground, "Ground");
-        Room.GameplaySettings();
-        ReInput.Clear();
-        ReInput.AddAction(HorizontalAction, "Horizontal");
-        ReInput.AddAction(VerticalAction, "Vertical");
-        ReInput.AddAction(JumpAction, "Jump");
-        input = ReInput.AddPlayer("Player0");
-        Room.Managers().AddComponent<MagicInputHandlerHelper>();
-        Room.Camera();
+        input = Room.InputScene("Horizontal", "Vertical", "Jump");
         room = RoomAt("Room0", Vector2.zero);
         for (int x = 0; x < 20; x++)
         {
@@ -38,82 +27,15 @@ public class RoomAndInputTests : EngineTest
         }
         Block("Floor", new Vector2(10f, 0.5f), new Vector2(60f, 1f));
 
-        GameObject root = new GameObject("Player") { layer = PlayerLayer };
-        root.SetActive(false);
-        root.transform.position = start;
-        player = root.AddComponent<MagicCustomController>();
-        player.controllerType = CustomControllerType.Player;
-        root.AddComponent<Rigidbody2D>().gravityScale = 0f;
-        BoxCollider2D physic = Box(new GameObject("Colliders") { layer = PlayerLayer, tag = "Player" }, new Vector2(0f, 0.8f), new Vector2(0.8f, 1.6f), false);
-        physic.transform.SetParent(root.transform, false);
-        CircleCollider2D feet = new GameObject("GroundCheck") { layer = PlayerLayer }.AddComponent<CircleCollider2D>();
-        feet.transform.SetParent(root.transform, false);
-        feet.radius = 0.2f;
-        feet.offset = new Vector2(0f, 0.1f);
-        feet.isTrigger = true;
-        GroundCheckData groundData = Room.Data<GroundCheckData>("GroundCheck");
-        groundData.groundLayer = 1 << Ground;
-        feet.gameObject.AddComponent<GroundCheck>().allData.DefaultData = groundData;
-
-        root.AddComponent<ControllerAnimation>().Animator = root.AddComponent<Animator>();
-        root.AddComponent<PatternDetector>();
+        player = Room.GroundPlayer(start);
+        GameObject root = player.gameObject;
+        jump = root.GetComponent<MagicJumpHandler>();
+        inputHandler = root.GetComponent<MagicInputHandler>();
         root.AddComponent<RoomChangeDetector>();
-        root.AddComponent<ClassicWallCheckController>().allData.DefaultData = Room.Data<WallCheckData>("WallCheck");
-        GravityHandlerData gravityData = Room.Data<GravityHandlerData>("Gravity");
-        gravityData.customGravity = 12f;
-        root.AddComponent<GenericGravityHandler>().allData.DefaultData = gravityData;
-        root.AddComponent<UturnHandler>().allData.DefaultData = Room.Data<UturnHandlerData>("Uturn");
-        GroundControllerMovementClassic move = root.AddComponent<GroundControllerMovementClassic>();
-        move.rotationHandler = root.transform;
-        move.physicColComps = new Collider2D[] { physic };
-        ControllerMovementData moveData = Room.Data<ControllerMovementData>("Move");
-        moveData.maxSpeedX = moveData.maxSpeedY = 20f;
-        moveData.speedXHandle.defaultValue = 5f;
-        move.allData.DefaultData = moveData;
-        move.allGroundData.DefaultData = Room.Data<GroundControllerMovementData>("GroundMove");
-        root.AddComponent<ClassicHealthManager>().allData.DefaultData = Room.Data<GenericHealthManagerData>("Health");
-        root.AddComponent<UserControllableSimple>().allData.DefaultData = Room.Data<UserControllableData>("User");
-        inputHandler = root.AddComponent<MagicInputHandler>();
-        root.AddComponent<MagicInputBuffer>().allData.DefaultData = Room.Data<InputBufferData>("InputBuffer");
-        StateMachine states = root.AddComponent<StateMachine>();
-        states.allStates[0].stateMachine = states;
-        states.initialStateTag = StateNames.NormalMovement;
-        foreach (State state in new State[] { new NormalMovementState(), new GrabCornerState() })
-        {
-            state.tags = new List<string> { state is GrabCornerState ? StateNames.GrabCorner : StateNames.NormalMovement };
-            state.stateMachine = states;
-            states.allStates[0].childstatesID.Add(states.allStates.Count);
-            states.allStates.Add(state);
-        }
-        ClassicJumpControllerData jumpData = Room.Data<ClassicJumpControllerData>("Jump");
-        SimpleJump simpleJump = Room.Data<SimpleJump>("SimpleJump");
-        simpleJump.type = JumpControllerData.JumpType.Normal;
-        simpleJump.jumpYForce = 3f;
-        simpleJump.jumpMinimumDuration = 0.4f;
-        simpleJump.jumpForceDuringTime = AnimationCurve.Linear(0f, 0f, 1f, 1f);
-        simpleJump.allSubBehaviors = new JumpSubBehavior[0];
-        simpleJump.allActions = new GameAction[0];
-        jumpData.allJumps = new[] { simpleJump };
-        jump = root.AddComponent<MagicJumpHandler>();
-        jump.allData.DefaultData = jumpData;
+        root.GetComponent<ClassicWallCheckController>().allData.DefaultData = Room.Data<WallCheckData>("WallCheck");
+        Room.AddState(root.GetComponent<StateMachine>(), new GrabCornerState(), StateNames.GrabCorner);
         configure?.Invoke(root);
-
-        // The references the prefab's inspector holds (linked in the editor, where the prefab is active)
-        Component[] all = root.GetComponentsInChildren<Component>(true);
-        foreach (MagicBehavior behavior in root.GetComponentsInChildren<MagicBehavior>(true))
-        {
-            for (Type type = behavior.GetType(); type != typeof(MagicBehavior); type = type.BaseType)
-            {
-                foreach (FieldInfo field in type.GetFields(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly))
-                {
-                    bool linked = typeof(MagicBehavior).IsAssignableFrom(field.FieldType) || field.FieldType == typeof(Rigidbody2D) || field.FieldType == typeof(Animator);
-                    if (linked && field.GetValue(behavior) == null)
-                    {
-                        field.SetValue(behavior, Array.Find(all, c => field.FieldType.IsInstanceOfType(c)));
-                    }
-                }
-            }
-        }
+        Room.LinkAsTheEditorDid(root);
         player.GetAllMagicBehaviours();
         root.SetActive(true);
         EngineLoop.Run(0.3f);
