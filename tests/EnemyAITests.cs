@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using Magic.Gameplay.GameRun;
 using Magic.Gameplay.GameRunEvents;
 using Magic.Packages.MagicLoading.Runtime.Loading;
@@ -87,20 +86,7 @@ public class EnemyAITests : EngineTest
         controller.GetAllMagicBehaviours();
         root.GetComponent<CombatBehaviorHandler>()?.Init();
         controller.GetAllMagicBehaviours();
-        Component[] all = root.GetComponentsInChildren<Component>(true);
-        foreach (MagicBehavior behavior in root.GetComponentsInChildren<MagicBehavior>(true))
-        {
-            for (Type type = behavior.GetType(); type != typeof(MagicBehavior); type = type.BaseType)
-            {
-                foreach (FieldInfo field in type.GetFields(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly))
-                {
-                    if ((typeof(MagicBehavior).IsAssignableFrom(field.FieldType) || field.FieldType == typeof(Animator) || field.FieldType == typeof(Rigidbody2D)) && field.GetValue(behavior) == null)
-                    {
-                        field.SetValue(behavior, Array.Find(all, c => field.FieldType.IsInstanceOfType(c)));
-                    }
-                }
-            }
-        }
+        Room.LinkAsTheEditorDid(root);
         root.SetActive(true);
         return controller;
     }

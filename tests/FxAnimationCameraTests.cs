@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using Magic.Helpers;
 using Magic.Packages.MagicLoading.Runtime.Loading;
 using Magic.RoomEditor;
@@ -81,20 +80,7 @@ public class FxAnimationCameraTests : EngineTest
         StateMachine stateMachine = root.AddComponent<StateMachine>();
         stateMachine.allStates[0].stateMachine = stateMachine;
         Array.ForEach(behaviors, behavior => root.AddComponent(behavior));
-        Component[] all = root.GetComponentsInChildren<Component>(true);
-        foreach (MagicBehavior behavior in root.GetComponentsInChildren<MagicBehavior>(true))
-        {
-            for (Type type = behavior.GetType(); type != typeof(MagicBehavior); type = type.BaseType)
-            {
-                foreach (FieldInfo field in type.GetFields(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly))
-                {
-                    if ((typeof(MagicBehavior).IsAssignableFrom(field.FieldType) || field.FieldType == typeof(Rigidbody2D)) && field.GetValue(behavior) == null)
-                    {
-                        field.SetValue(behavior, Array.Find(all, c => field.FieldType.IsInstanceOfType(c)));
-                    }
-                }
-            }
-        }
+        Room.LinkAsTheEditorDid(root);
         player.GetAllMagicBehaviours();
         return user;
     }

@@ -12,13 +12,7 @@ public class GameActionTests : EngineTest
 
     public GameActionTests()
     {
-        EngineLoop.FrameTime = 0.02f;
-        ReInput.Clear();
-        ReInput.AddAction(JumpAction, "Jump");
-        ReInput.AddPlayer("Player0");
-        Room.GameplaySettings();
-        Room.Managers().AddComponent<MagicInputHandlerHelper>();
-        Room.Camera();
+        Room.InputScene(null, "Jump");
     }
 
     // An action that notes who ran it

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using Magic.Helpers;
 using Magic.StateMachine;
 using Rewired;
@@ -9,7 +8,7 @@ using Xunit;
 
 public class ModifierAndSkillTests : EngineTest
 {
-    const int Ground = 8, SkillAction = 0;
+    const int Ground = Room.Ground, SkillAction = 0;
 
     private Player input;
     private MagicCustomController player;
@@ -22,13 +21,7 @@ public class ModifierAndSkillTests : EngineTest
     // A player built as the game's prefab with its skills: a flag skill by default, the hook when its flag is on; a ceiling up and right
     private void Scene()
     {
-        EngineLoop.FrameTime = 0.02f;
-        LayerMask.SetLayerName(Ground, "Ground");
-        ReInput.Clear();
-        ReInput.AddAction(SkillAction, "Skill");
-        input = ReInput.AddPlayer("Player0");
-        Room.Managers().AddComponent<MagicInputHandlerHelper>();
-        Room.Camera();
+        input = Room.InputScene("Skill");
         GameObject ceiling = new GameObject("Ceiling") { layer = Ground };
         ceiling.AddComponent<BoxCollider2D>().size = new Vector2(4f, 1f);
         ceiling.transform.position = new Vector3(2f, 3f, 0f);
@@ -51,9 +44,9 @@ public class ModifierAndSkillTests : EngineTest
         states = root.AddComponent<StateMachine>();
         states.allStates[0].stateMachine = states;
         states.initialStateTag = StateNames.NormalMovement;
-        AddState(new EmptyState(), StateNames.NormalMovement);
-        AddState(new HookState(), StateNames.Hook);
-        AddState(new EmptyState(), StateNames.Stun);
+        Room.AddState(states, new EmptyState(), StateNames.NormalMovement);
+        Room.AddState(states, new HookState(), StateNames.Hook);
+        Room.AddState(states, new EmptyState(), StateNames.Stun);
 
         shield = Room.Flag("FLAG_SHIELD");
         AddFlagSkillData flagData = Room.Data<AddFlagSkillData>("Shield");
@@ -83,34 +76,10 @@ public class ModifierAndSkillTests : EngineTest
         skills.allData.DefaultData = flagSkill;
         skills.allData.flagToDataCouples = new[] { new SkillsManager.Couple { flag = hookFlag, data = hook } };
 
-        // The references the prefab's inspector holds (linked in the editor, where the prefab is active)
-        Component[] all = root.GetComponentsInChildren<Component>(true);
-        foreach (MagicBehavior behavior in root.GetComponentsInChildren<MagicBehavior>(true))
-        {
-            for (Type type = behavior.GetType(); type != typeof(MagicBehavior); type = type.BaseType)
-            {
-                foreach (FieldInfo field in type.GetFields(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly))
-                {
-                    bool linked = typeof(MagicBehavior).IsAssignableFrom(field.FieldType) || field.FieldType == typeof(Rigidbody2D);
-                    if (linked && field.GetValue(behavior) == null)
-                    {
-                        field.SetValue(behavior, Array.Find(all, c => field.FieldType.IsInstanceOfType(c)));
-                    }
-                }
-            }
-        }
+        Room.LinkAsTheEditorDid(root);
         player.GetAllMagicBehaviours();
         root.SetActive(true);
         EngineLoop.Run(0.1f);
-    }
-
-    private void AddState(State state, string tag)
-    {
-        state.tags = new List<string> { tag };
-        state.stateMachine = states;
-        state.parentStateID = 0;
-        states.allStates[0].childstatesID.Add(states.allStates.Count);
-        states.allStates.Add(state);
     }
 
     // Holds the skill button for the given time, then tells whether the skill's flag is still on
