@@ -1,9 +1,6 @@
 using System.Collections.Generic;
 using DefaultNamespace.General;
-using Magic.Gameplay.GameRun;
 using Magic.Gameplay.GameRunEvents;
-using Magic.Packages.MagicLoading.Runtime.Loading;
-using Magic.UI;
 using UnityEngine;
 using Xunit;
 
@@ -13,20 +10,7 @@ public class AttackTests : EngineTest
     // The scene's managers with a run manager, and the run started as the menus do
     static void StartedRun()
     {
-        GameObject storyText = new GameObject("StoryText");
-        storyText.SetActive(false);
-        DialogTextUI text = storyText.AddComponent<DialogTextUI>();
-        text.dialogCanvasGroup = storyText.AddComponent<CanvasGroup>();
-        text.nextDialogIndicatorRef = storyText.AddComponent<Animator>();
-        Room.Camera();
-        GameObject managers = Room.Managers();
-        managers.SetActive(false);
-        managers.AddComponent<ResourceLoader>();
-        managers.AddComponent<LevelManager>();
-        managers.AddComponent<DialogManagerUI>().storyTextPrefab = Room.Prefab(storyText);
-        MagicGameRunManager run = managers.AddComponent<MagicGameRunManager>();
-        run.endOfRunData = Room.Data<GameRunManagerData>("RunData");
-        managers.SetActive(true);
+        MagicGameRunManager run = Room.RunManagers(typeof(LevelManager));
         AttackSetTypeList types = Room.Data<AttackSetTypeList>("AttackSetTypeList");
         types.allCategories = new[] { "Normal" };
         Resources.Register("AttackSetTypeList", types);

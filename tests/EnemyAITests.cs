@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
-using Magic.Gameplay.GameRun;
-using Magic.Gameplay.GameRunEvents;
 using Magic.Packages.MagicLoading.Runtime.Loading;
 using Magic.StateMachine;
-using Magic.UI;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using Xunit;
@@ -18,21 +15,7 @@ public class EnemyAITests : EngineTest
     {
         EngineLoop.FrameTime = 0.02f;
         LayerMask.SetLayerName(Ground, "Ground");
-        Room.GameplaySettings();
-        GameObject storyText = new GameObject("StoryText");
-        storyText.SetActive(false);
-        DialogTextUI text = storyText.AddComponent<DialogTextUI>();
-        text.dialogCanvasGroup = storyText.AddComponent<CanvasGroup>();
-        text.nextDialogIndicatorRef = storyText.AddComponent<Animator>();
-        GameObject managers = Room.Managers();
-        managers.SetActive(false);
-        managers.AddComponent<ResourceLoader>();
-        managers.AddComponent<DialogManagerUI>().storyTextPrefab = Room.Prefab(storyText);
-        MagicGameRunManager run = managers.AddComponent<MagicGameRunManager>();
-        run.endOfRunData = Room.Data<GameRunManagerData>("RunData");
-        managers.SetActive(true);
-        run.StartRun();
-        Room.Camera();
+        Room.StartedRun();
         GameObject floor = new GameObject("Floor") { layer = Ground };
         floor.AddComponent<BoxCollider2D>().size = new Vector2(60f, 1f);
         floor.transform.position = new Vector3(0f, -0.5f, 0f);

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using DefaultNamespace.General;
-using Magic.Gameplay.GameRun;
 using Magic.Gameplay.GameRun.Challenges;
 using Magic.Gameplay.GameRunEvents;
-using Magic.UI;
 using Rewired;
 using UnityEngine;
 using Xunit;
@@ -23,22 +21,10 @@ public class GameRunTests : EngineTest
     // The managers of a game scene; the run's data as the inspector fills it: one challenge won by clearing a room
     static MagicGameRunManager Managers()
     {
-        GameObject storyText = new GameObject("StoryText");
-        storyText.SetActive(false);
-        DialogTextUI text = storyText.AddComponent<DialogTextUI>();
-        text.dialogCanvasGroup = storyText.AddComponent<CanvasGroup>();
-        text.nextDialogIndicatorRef = storyText.AddComponent<Animator>();
-        Room.Camera();
-        GameObject managers = Room.Managers();
-        managers.SetActive(false);
-        managers.AddComponent<LevelManager>();
-        managers.AddComponent<DialogManagerUI>().storyTextPrefab = Room.Prefab(storyText);
-        MagicGameRunManager run = managers.AddComponent<MagicGameRunManager>();
+        MagicGameRunManager run = Room.RunManagers(typeof(LevelManager));
         EventBasedEndOfGameRunChallengeData challenge = Room.Data<EventBasedEndOfGameRunChallengeData>("ClearOneRoom");
         challenge.listenedEvents.Add(new GameRunEventToListen { eventName = typeof(ClearRunGameRunEvent).FullName });
-        run.endOfRunData = Room.Data<GameRunManagerData>("RunData");
         run.endOfRunData.Challenges.Add(challenge);
-        managers.SetActive(true);
         return run;
     }
 

@@ -1,8 +1,4 @@
 using System.Reflection;
-using Magic.Gameplay.GameRun;
-using Magic.Gameplay.GameRunEvents;
-using Magic.Packages.MagicLoading.Runtime.Loading;
-using Magic.UI;
 using UnityEngine;
 using Xunit;
 using ColType = FightColliderIgnoreManager.ColType;
@@ -14,21 +10,7 @@ public class HealthTests : EngineTest
 
     public HealthTests()
     {
-        GameObject storyText = new GameObject("StoryText");
-        storyText.SetActive(false);
-        DialogTextUI text = storyText.AddComponent<DialogTextUI>();
-        text.dialogCanvasGroup = storyText.AddComponent<CanvasGroup>();
-        text.nextDialogIndicatorRef = storyText.AddComponent<Animator>();
-        Room.Camera();
-        Room.GameplaySettings();
-        GameObject managers = Room.Managers();
-        managers.SetActive(false);
-        managers.AddComponent<ResourceLoader>();
-        managers.AddComponent<DialogManagerUI>().storyTextPrefab = Room.Prefab(storyText);
-        MagicGameRunManager run = managers.AddComponent<MagicGameRunManager>();
-        run.endOfRunData = Room.Data<GameRunManagerData>("RunData");
-        managers.SetActive(true);
-        run.StartRun();
+        Room.StartedRun();
     }
 
     // A controller as the game's prefabs hold it: a body, health, a death manager, a damage receiver on the body's collider

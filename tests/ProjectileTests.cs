@@ -1,8 +1,5 @@
 using System.Reflection;
-using Magic.Gameplay.GameRun;
-using Magic.Gameplay.GameRunEvents;
 using Magic.Packages.MagicLoading.Runtime.Loading;
-using Magic.UI;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using Xunit;
@@ -18,21 +15,7 @@ public class ProjectileTests : EngineTest
     {
         LayerMask.SetLayerName(Ground, "Ground");
         LayerMask.SetLayerName(Receiver, "Receiver");
-        GameObject storyText = new GameObject("StoryText");
-        storyText.SetActive(false);
-        DialogTextUI text = storyText.AddComponent<DialogTextUI>();
-        text.dialogCanvasGroup = storyText.AddComponent<CanvasGroup>();
-        text.nextDialogIndicatorRef = storyText.AddComponent<Animator>();
-        Room.Camera();
-        Room.GameplaySettings();
-        GameObject managers = Room.Managers();
-        managers.SetActive(false);
-        managers.AddComponent<ResourceLoader>();
-        managers.AddComponent<DialogManagerUI>().storyTextPrefab = Room.Prefab(storyText);
-        MagicGameRunManager run = managers.AddComponent<MagicGameRunManager>();
-        run.endOfRunData = Room.Data<GameRunManagerData>("RunData");
-        managers.SetActive(true);
-        run.StartRun();
+        Room.StartedRun();
     }
 
     // A bullet prefab as the game's: a body flying one way, a fight collider, destroyed after its life or on what it hits

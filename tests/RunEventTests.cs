@@ -8,7 +8,6 @@ using Magic.Gameplay.GameRun.Challenges;
 using Magic.Gameplay.GameRunEvents;
 using Magic.Gameplay.Quests;
 using Magic.Packages.MagicLoading.Runtime.Loading;
-using Magic.UI;
 using Rewired;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
@@ -32,22 +31,7 @@ public class RunEventTests : EngineTest, IDisposable
         ReInput.Clear();
         ReInput.AddAction(JumpAction, "Jump");
         ReInput.AddPlayer("Player0");
-        Room.GameplaySettings();
-        Room.Camera();
-        GameObject storyText = new GameObject("StoryText");
-        storyText.SetActive(false);
-        DialogTextUI text = storyText.AddComponent<DialogTextUI>();
-        text.dialogCanvasGroup = storyText.AddComponent<CanvasGroup>();
-        text.nextDialogIndicatorRef = storyText.AddComponent<Animator>();
-        GameObject managers = Room.Managers();
-        managers.SetActive(false);
-        managers.AddComponent<MagicInputHandlerHelper>();
-        managers.AddComponent<LevelManager>();
-        managers.AddComponent<ResourceLoader>();
-        managers.AddComponent<DialogManagerUI>().storyTextPrefab = Room.Prefab(storyText);
-        run = managers.AddComponent<MagicGameRunManager>();
-        run.endOfRunData = Room.Data<GameRunManagerData>("RunData");
-        managers.SetActive(true);
+        run = Room.RunManagers(typeof(MagicInputHandlerHelper), typeof(LevelManager));
     }
 
     // Spawners ask the RandomListMapper asset: the one made here is not the one that other tests load

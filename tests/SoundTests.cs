@@ -1,7 +1,5 @@
 using FMOD.Studio;
 using FMODUnity;
-using Magic.Gameplay.GameRun;
-using Magic.Gameplay.GameRunEvents;
 using UnityEngine;
 using Xunit;
 
@@ -12,13 +10,7 @@ public class SoundTests : EngineTest
 
     public SoundTests()
     {
-        Room.Camera();
-        GameObject managers = Room.Managers();
-        managers.SetActive(false);
-        managers.AddComponent<MagicAudio>();
-        managers.AddComponent<MagicGameRunManager>().endOfRunData = Room.Data<GameRunManagerData>("RunData");
-        soundParams = managers.AddComponent<GameplaySoundParamsManager>();
-        managers.SetActive(true);
+        soundParams = Room.RunManagers(typeof(MagicAudio), typeof(GameplaySoundParamsManager)).GetComponent<GameplaySoundParamsManager>();
         GameplaySoundParamsList.Instance.allCustomParams = new[]
         {
             new GameplaySoundParamsList.GameplaySoundParam { paramName = "Surface", possibleValues = new[] { "Flesh", "Metal", "Stone" } },

@@ -1,10 +1,8 @@
 using System.Collections.Generic;
 using System.Reflection;
-using Magic.Gameplay.GameRun;
 using Magic.Gameplay.GameRunEvents;
 using Magic.Packages.MagicLoading.Runtime.Loading;
 using Magic.StateMachine;
-using Magic.UI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
@@ -17,22 +15,7 @@ public class StatusTests : EngineTest
 
     public StatusTests()
     {
-        GameObject storyText = new GameObject("StoryText");
-        storyText.SetActive(false);
-        DialogTextUI text = storyText.AddComponent<DialogTextUI>();
-        text.dialogCanvasGroup = storyText.AddComponent<CanvasGroup>();
-        text.nextDialogIndicatorRef = storyText.AddComponent<Animator>();
-        Room.Camera();
-        Room.GameplaySettings();
-        GameObject managers = Room.Managers();
-        managers.SetActive(false);
-        managers.AddComponent<ResourceLoader>();
-        managers.AddComponent<GlobalStatusManager>();
-        managers.AddComponent<DialogManagerUI>().storyTextPrefab = Room.Prefab(storyText);
-        run = managers.AddComponent<MagicGameRunManager>();
-        run.endOfRunData = Room.Data<GameRunManagerData>("RunData");
-        managers.SetActive(true);
-        run.StartRun();
+        run = Room.StartedRun(typeof(GlobalStatusManager));
 
         // The damage text and the status feedbacks, as the project ships them
         GameObject damageText = new GameObject("DamageText");
