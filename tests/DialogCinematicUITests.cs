@@ -77,21 +77,9 @@ public class DialogCinematicUITests : EngineTest
         root.SetActive(false);
         root.transform.position = new Vector3(3f, 1f, 0f);
         MagicCustomController controller = root.AddComponent<MagicCustomController>();
-        ClassicHealthManager health = root.AddComponent<ClassicHealthManager>();
-        health.allData.DefaultData = Room.Data<GenericHealthManagerData>(name + "Health");
-        health.allData.DefaultData.maxLifeHandle.defaultValue = 20f;
-        SimpleDeathManager death = root.AddComponent<SimpleDeathManager>();
-        death.allData.DefaultData = Room.Data<SimpleDeathManagerData>(name + "Death");
-        DamageReceiver receiver = root.AddComponent<DamageReceiver>();
-        receiver.receiveDamageCol = root.AddComponent<BoxCollider2D>();
-        receiver.allToDoOnReceiveDamage.DefaultData = Room.Data<OnReceiveDamageActionGroup>(name + "OnReceiveDamage");
-        receiver.allToDoOnReceiveDamage.DefaultData.AllActions = new GameAction[0];
-        receiver.allToDoOnDeath.DefaultData = receiver.allToDoOnReceiveDamage.DefaultData;
-        health.deathManager = death;
-        death.healthManager = receiver.healthManager = health;
-        death.damageReceiver = receiver;
+        DamageReceiver receiver = Room.Damageable(root, name, 20f);
         StatusBehavior statuses = root.AddComponent<StatusBehavior>();
-        statuses.deathManager = death;
+        statuses.deathManager = receiver.healthManager.deathManager;
         root.AddComponent<StatusFeedbackHandler>().statusManager = statuses;
         return controller;
     }

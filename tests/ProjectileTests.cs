@@ -84,21 +84,11 @@ public class ProjectileTests : EngineTest
         root.transform.position = new Vector3(x, 0f, 0f);
         controller.controllerType = "Enemy";
         root.AddComponent<Rigidbody2D>().gravityScale = 0f;
-        ClassicHealthManager health = root.AddComponent<ClassicHealthManager>();
-        health.allData.DefaultData = Room.Data<GenericHealthManagerData>("TargetHealth");
-        health.allData.DefaultData.maxLifeHandle.defaultValue = life;
-        SimpleDeathManager death = root.AddComponent<SimpleDeathManager>();
-        death.allData.DefaultData = Room.Data<SimpleDeathManagerData>("TargetDeath");
-        DamageReceiver receiver = root.AddComponent<DamageReceiver>();
-        receiver.receiveDamageCol = root.AddComponent<BoxCollider2D>();
-        receiver.allToDoOnReceiveDamage.DefaultData = Room.Data<OnReceiveDamageActionGroup>("TargetOnReceiveDamage");
-        receiver.allToDoOnReceiveDamage.DefaultData.AllActions = new GameAction[0];
-        receiver.allToDoOnDeath.DefaultData = receiver.allToDoOnReceiveDamage.DefaultData;
+        DamageReceiver receiver = Room.Damageable(root, "Target", life);
         typeof(DamageReceiver).GetField("colliderType", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(receiver, ColType.Enemy);
-        (health.deathManager, death.healthManager, death.damageReceiver, receiver.healthManager) = (death, health, receiver, health);
         controller.GetAllMagicBehaviours();
         root.SetActive(true);
-        return health;
+        return receiver.healthManager;
     }
 
     // A shooter whose attack picks its bullet and shoots it from its weapon, as an enemy's attack set holds it

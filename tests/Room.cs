@@ -219,6 +219,23 @@ public static class Room
         return run;
     }
 
+    // What takes damage on a controller's prefab: health of the given life, the simple death, the damage receiver on a box collider, linked to each other
+    public static DamageReceiver Damageable(GameObject root, string name, float life)
+    {
+        ClassicHealthManager health = root.AddComponent<ClassicHealthManager>();
+        health.allData.DefaultData = Data<GenericHealthManagerData>(name + "Health");
+        health.allData.DefaultData.maxLifeHandle.defaultValue = life;
+        SimpleDeathManager death = root.AddComponent<SimpleDeathManager>();
+        death.allData.DefaultData = Data<SimpleDeathManagerData>(name + "Death");
+        DamageReceiver receiver = root.AddComponent<DamageReceiver>();
+        receiver.receiveDamageCol = root.AddComponent<BoxCollider2D>();
+        receiver.allToDoOnReceiveDamage.DefaultData = Data<OnReceiveDamageActionGroup>(name + "OnReceiveDamage");
+        receiver.allToDoOnReceiveDamage.DefaultData.AllActions = new GameAction[0];
+        receiver.allToDoOnDeath.DefaultData = receiver.allToDoOnReceiveDamage.DefaultData;
+        (health.deathManager, death.healthManager, death.damageReceiver, receiver.healthManager) = (death, health, receiver, health);
+        return receiver;
+    }
+
     // A prefab asset: active itself, but kept under an inactive holder so that it does not run in the scene
     public static GameObject Prefab(GameObject root)
     {
