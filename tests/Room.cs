@@ -12,6 +12,7 @@ using UnityEngine;
 // What a scene of the game holds around its controllers, built as its prefabs would be
 public static class Room
 {
+    // The layers of the ground and of the player
     public const int Ground = 8, PlayerLayer = 9;
 
     // The game's camera: the flags handler refreshes it. The tests do not film, so it does not update.
