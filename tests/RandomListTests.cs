@@ -125,6 +125,8 @@ public class RandomListTests : EngineTest
     [Fact]
     public void TheMapperFindsTheListOfASpawner()
     {
+        // A mapper that an earlier scene's spawner loaded is not this test's asset
+        Object.DestroyImmediate(RandomListMapper.Instance);
         RandomListMapperAsset mapper = ScriptableObject.CreateInstance<RandomListMapperAsset>();
         RandomList list = List(AndOrObjectList.Type.Or, Asset("imp", 1f));
         mapper.Map(new MagicAsset("spawner-room-1"), list);
