@@ -3,7 +3,7 @@ using FMODUnity;
 using UnityEngine;
 using Xunit;
 
-// The game's sound actions played through MagicAudio into FMOD, read back through FMOD's own calls
+// The game's sound actions played through MagicAudio into FMOD, read back from what the FMOD stand-in keeps
 public class SoundTests : EngineTest
 {
     private readonly GameplaySoundParamsManager soundParams;
@@ -32,8 +32,7 @@ public class SoundTests : EngineTest
 
     static EventInstance[] Instances(string evt)
     {
-        RuntimeManager.GetEventDescription(evt).getInstanceList(out EventInstance[] instances);
-        return instances;
+        return EventInstance.Live(evt);
     }
 
     static Vector3 Position(EventInstance instance)
@@ -50,8 +49,7 @@ public class SoundTests : EngineTest
 
     static float GlobalParameter(string name)
     {
-        RuntimeManager.StudioSystem.getParameterByName(name, out float value);
-        return value;
+        return MagicAudio.GetGlobalParameterValue(name);
     }
 
     static PlaySoundOnHit HitSound(string evt)

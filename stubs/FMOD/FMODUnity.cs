@@ -25,11 +25,6 @@ namespace FMODUnity
             return new VCA { path = path };
         }
 
-        public static EventDescription GetEventDescription(string path)
-        {
-            return new EventDescription { path = path };
-        }
-
         // The instance follows the object until the object is destroyed
         public static void AttachInstanceToGameObject(EventInstance instance, Transform transform, Rigidbody2D rigidBody2D)
         {

@@ -1,6 +1,9 @@
 // Stand-in for FMOD's Studio API (Firelight Technologies): event instances, buses and channel groups as plain state; nothing is heard.
 using System;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+
+[assembly: InternalsVisibleTo("Tests")]
 
 namespace FMOD
 {
@@ -92,12 +95,6 @@ namespace FMOD.Studio
     public struct EventDescription
     {
         internal string path;
-
-        public RESULT getInstanceList(out EventInstance[] array)
-        {
-            array = EventInstance.Live(path);
-            return RESULT.OK;
-        }
     }
 
     // The studio system's global parameters
@@ -213,14 +210,8 @@ namespace FMOD.Studio
             return result;
         }
 
-        public RESULT getPlaybackState(out PLAYBACK_STATE playbackState)
-        {
-            var s = state;
-            playbackState = s == null ? PLAYBACK_STATE.STOPPED : s.playback;
-            return s == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
-        }
-
-        public RESULT getPaused(out bool paused)
+        // Read back by the tests: the game only sets it
+        internal RESULT getPaused(out bool paused)
         {
             var s = state;
             paused = s != null && s.paused;
@@ -232,7 +223,8 @@ namespace FMOD.Studio
             return Do(s => s.attributes = attributes);
         }
 
-        public RESULT get3DAttributes(out ATTRIBUTES_3D attributes)
+        // Read back by the tests: the game only sets it
+        internal RESULT get3DAttributes(out ATTRIBUTES_3D attributes)
         {
             var s = state;
             if (s != null && s.follow != null)
@@ -243,7 +235,8 @@ namespace FMOD.Studio
             return s == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
         }
 
-        public RESULT getParameterByName(string name, out float value)
+        // Read back by the tests: the game only sets it
+        internal RESULT getParameterByName(string name, out float value)
         {
             var s = state;
             value = 0f;
@@ -306,7 +299,8 @@ namespace FMOD.Studio
             return RESULT.OK;
         }
 
-        public RESULT getPaused(out bool pause)
+        // Read back by the tests: the game only sets it
+        internal RESULT getPaused(out bool pause)
         {
             pause = paused.Contains(path);
             return RESULT.OK;

@@ -34,7 +34,6 @@ namespace UnityEngine.Playables
     public enum DirectorWrapMode
     {
         Hold,
-        Loop,
         None
     }
 
@@ -229,7 +228,7 @@ namespace UnityEngine.Playables
             }
         }
 
-        public Object GetGenericBinding(Object key) => !ReferenceEquals(key, null) && bindings.TryGetValue(key, out Object value) ? value : null;
+        internal Object GetGenericBinding(Object key) => !ReferenceEquals(key, null) && bindings.TryGetValue(key, out Object value) ? value : null;
 
     }
 }
