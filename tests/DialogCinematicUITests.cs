@@ -20,33 +20,9 @@ public class DialogCinematicUITests : EngineTest
     // The dialog box of the game's UI scene, its text prefab as the UI artists build it
     static DialogManagerUI Dialogs(GameObject managers)
     {
-        GameObject text = new GameObject("StoryText");
-        text.SetActive(false);
-        DialogTextUI ui = text.AddComponent<DialogTextUI>();
-        ui.dialogCanvasGroup = text.AddComponent<CanvasGroup>();
-        ui.textMeshProRef = text.AddComponent<TMP_Text>();
-        ui.testTextTyper = text.AddComponent<TextTyper>();
-        ui.textScrollRect = text.AddComponent<ScrollRect>();
-        GameObject next = new GameObject("Next");
-        next.transform.SetParent(text.transform);
-        ui.nextDialogIndicatorRef = next.AddComponent<Animator>();
-        next.AddComponent<CanvasGroup>();
         DialogManagerUI manager = managers.AddComponent<DialogManagerUI>();
-        manager.storyTextPrefab = Room.Prefab(text);
+        manager.storyTextPrefab = Room.StoryTextPrefab();
         return manager;
-    }
-
-    static DialogLinesData Lines(params string[] texts)
-    {
-        DialogLinesData lines = Room.Data<DialogLinesData>("Lines");
-        foreach (string text in texts)
-        {
-            I2.Loc.LocalizationManager.AddTerm(text, "English", text);
-            DialogLine line = new DialogLine { line = text };
-            line.speaker.speakerPortrait = new AssetReferenceSprite("");
-            lines.dialogLines.Add(line);
-        }
-        return lines;
     }
 
     // A scene whose run has started, as statuses, damage and collectibles need; jump is Rewired's action 1
@@ -125,7 +101,7 @@ public class DialogCinematicUITests : EngineTest
         List<string> completed = new List<string>();
         dialogs.onLineCompleted += line => completed.Add(line.line + "/" + typer.CurrentText);
 
-        dialogs.LaunchDialog(Lines("Hello", "Goodbye").dialogLines, false, 0.5f);
+        dialogs.LaunchDialog(Room.DialogLines("Hello", "Goodbye").dialogLines, false, 0.5f);
         EngineLoop.Run(3f);
 
         Assert.Equal(new[] { "Hello/Hello", "Goodbye/Goodbye" }, completed);
@@ -136,7 +112,7 @@ public class DialogCinematicUITests : EngineTest
     [Fact]
     public void LinesAreTakenByIndexAndASelectedDialogRestsForItsRuns()
     {
-        DialogLinesData lines = Lines("One", "Two", "Three");
+        DialogLinesData lines = Room.DialogLines("One", "Two", "Three");
         DialogLineSelector selector = new DialogLineSelector { type = DialogLineSelector.EType.LINE_DATA, dialogLines = lines, indexList = new List<int> { 2, 0 } };
         Assert.Equal(new[] { "Three", "One" }, selector.GetLines().ConvertAll(l => l.line));
         selector.type = DialogLineSelector.EType.DIALOG_DATA;

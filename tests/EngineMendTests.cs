@@ -1,12 +1,8 @@
 using System.Collections.Generic;
 using Magic.Packages.MagicLoading.Runtime.Loading;
 using Magic.UI;
-using RedBlueGames.Tools.TextTyper;
-using TMPro;
 using UnityEngine;
-using UnityEngine.AddressableAssets;
 using UnityEngine.Playables;
-using UnityEngine.UI;
 using Xunit;
 
 // What the game's jobs need of the stand-in engine
@@ -123,7 +119,7 @@ public class EngineMendTests : EngineTest
         DialogManagerUI dialogs = DialogUI();
         TimelineDialogClip clip = Room.Data<TimelineDialogClip>("Dialog");
         clip.dialogParameters.dialogSelector.type = DialogLineSelector.EType.LINE_DATA;
-        clip.dialogParameters.dialogSelector.dialogLines = Lines();
+        clip.dialogParameters.dialogSelector.dialogLines = Room.DialogLines("Hello");
         clip.dialogParameters.dialogSelector.indexList.Add(0);
         PlayableDirector director = new GameObject("Cutscene").AddComponent<PlayableDirector>();
         director.playableAsset = clip;
@@ -139,7 +135,7 @@ public class EngineMendTests : EngineTest
     public void AKeyPressedBetweenFramesClosesTheDialogThatWaitsForIt()
     {
         DialogManagerUI dialogs = DialogUI();
-        dialogs.LaunchDialog(Lines().dialogLines, true);
+        dialogs.LaunchDialog(Room.DialogLines("Hello").dialogLines, true);
         EngineLoop.Run(0.5f);
         Assert.True(dialogs.IsDialogActive());
 
@@ -154,33 +150,12 @@ public class EngineMendTests : EngineTest
     {
         Room.Managers().AddComponent<MagicAudio>();
         Room.Camera();
-        GameObject text = new GameObject("StoryText");
-        text.SetActive(false);
-        DialogTextUI ui = text.AddComponent<DialogTextUI>();
-        ui.dialogCanvasGroup = text.AddComponent<CanvasGroup>();
-        ui.textMeshProRef = text.AddComponent<TMP_Text>();
-        ui.testTextTyper = text.AddComponent<TextTyper>();
-        ui.textScrollRect = text.AddComponent<ScrollRect>();
-        GameObject next = new GameObject("Next");
-        next.transform.SetParent(text.transform);
-        ui.nextDialogIndicatorRef = next.AddComponent<Animator>();
-        next.AddComponent<CanvasGroup>();
         GameObject managerObject = new GameObject("Dialogs");
         managerObject.SetActive(false);
         DialogManagerUI manager = managerObject.AddComponent<DialogManagerUI>();
-        manager.storyTextPrefab = Room.Prefab(text);
+        manager.storyTextPrefab = Room.StoryTextPrefab();
         managerObject.SetActive(true);
         return manager;
-    }
-
-    static DialogLinesData Lines()
-    {
-        I2.Loc.LocalizationManager.AddTerm("Hello", "English", "Hello");
-        DialogLinesData lines = Room.Data<DialogLinesData>("Greeting");
-        DialogLine line = new DialogLine { line = "Hello" };
-        line.speaker.speakerPortrait = new AssetReferenceSprite("");
-        lines.dialogLines.Add(line);
-        return lines;
     }
 
     #endregion

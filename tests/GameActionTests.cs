@@ -1,6 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.Reflection;
 using Magic.RoomEditor;
 using Rewired;
 using UnityEngine;
@@ -33,26 +31,6 @@ public class GameActionTests : EngineTest
         root.transform.position = position;
         root.AddComponent<MagicCustomController>();
         return root;
-    }
-
-    // The references the prefab's inspector holds (linked in the editor, where the prefab is active), then the prefab placed
-    private static MagicCustomController Activate(GameObject root)
-    {
-        Component[] all = root.GetComponentsInChildren<Component>(true);
-        foreach (MagicBehavior behavior in root.GetComponentsInChildren<MagicBehavior>(true))
-        {
-            foreach (FieldInfo field in behavior.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
-            {
-                if ((typeof(MonoBehaviour).IsAssignableFrom(field.FieldType) || field.FieldType == typeof(Rigidbody2D)) && field.GetValue(behavior) == null)
-                {
-                    field.SetValue(behavior, Array.Find(all, c => field.FieldType.IsInstanceOfType(c)));
-                }
-            }
-        }
-        MagicCustomController controller = root.GetComponent<MagicCustomController>();
-        controller.GetAllMagicBehaviours();
-        root.SetActive(true);
-        return controller;
     }
 
     // A body on the player's layer, moved by the physics from the left through the zones at x = 0
@@ -100,7 +78,7 @@ public class GameActionTests : EngineTest
         show.gameObjectName = "Light";
         tester.AddComponent<ActionsTest>().actions = new GameAction[] { open, Room.Data<DoUturnAction>("Turn"), null, flag, show };
 
-        MagicCustomController controller = Activate(root);
+        MagicCustomController controller = Room.Activate(root);
 
         Assert.True(animator.GetBool("Open"));
         Assert.Equal(-1f, root.transform.localScale.x);
@@ -113,7 +91,7 @@ public class GameActionTests : EngineTest
     {
         GameObject root = Root("Chest", Vector2.zero);
         ActionsTest caller = root.AddComponent<ActionsTest>();
-        MagicCustomController controller = Activate(root);
+        MagicCustomController controller = Room.Activate(root);
         Flag power = Room.Flag("FLAG_POWER");
         controller.AddFlags(new List<Flag> { power });
         Probe first = NewProbe(), second = NewProbe(), refused = NewProbe();
@@ -184,7 +162,7 @@ public class GameActionTests : EngineTest
         plain.toListen = enumerator;
         plain.startCollidingEventActions = new GameAction[] { enter };
         plain.exitCollidingEventActions = new GameAction[] { exit };
-        Activate(root);
+        Room.Activate(root);
 
         Body("Untagged", 0f);
         EngineLoop.Run(0.5f);
@@ -211,7 +189,7 @@ public class GameActionTests : EngineTest
         UserControllableSimple user = root.AddComponent<UserControllableSimple>();
         user.allData.DefaultData = Room.Data<UserControllableData>("User");
         root.AddComponent<MagicInputHandler>();
-        Activate(root);
+        Room.Activate(root);
         return (ReInput.players.GetPlayer(0), user);
     }
 
@@ -227,7 +205,7 @@ public class GameActionTests : EngineTest
         input.showIcon = false;
         Probe probe = NewProbe();
         root.AddComponent<ActionOnInputListener>().toDoOnPress = new GameAction[] { probe };
-        Activate(root);
+        Room.Activate(root);
         (Player pad, UserControllableSimple player) = PlayerAt(Vector2.zero);
         EngineLoop.Run(0.1f);
 
@@ -253,7 +231,7 @@ public class GameActionTests : EngineTest
         Probe enter = NewProbe(), exit = NewProbe();
         onRoom.toDoOnEnter = new GameAction[] { null, enter };
         onRoom.toDoOnExit = new GameAction[] { exit };
-        Activate(root);
+        Room.Activate(root);
         UserControllableSimple player = PlayerAt(new Vector2(5f, 5f)).Item2;
         EngineLoop.Run(0.5f);
         Assert.Empty(enter.callers);
@@ -280,7 +258,7 @@ public class GameActionTests : EngineTest
         Probe start = NewProbe(), stop = NewProbe();
         onMove.onStartMovementActions.Add(start);
         onMove.onStopMovementActions.Add(stop);
-        Activate(root);
+        Room.Activate(root);
         EngineLoop.Run(0.1f);
 
         move.SetMovement(new Vector2(2f, 0f));
@@ -298,7 +276,7 @@ public class GameActionTests : EngineTest
     {
         GameObject root = Root("Chest", Vector2.zero);
         ActionsTest caller = root.AddComponent<ActionsTest>();
-        MagicCustomController controller = Activate(root);
+        MagicCustomController controller = Room.Activate(root);
         Flag held = Room.Flag("FLAG_HELD");
         controller.AddFlags(new List<Flag> { held });
         Probe free = NewProbe(), gated = NewProbe();
@@ -332,7 +310,7 @@ public class GameActionTests : EngineTest
         typed.acceptedControllerType = new List<string> { "Enemy" };
         GameObject enemy = Root("Enemy", new Vector2(-4f, 10.5f));
         enemy.GetComponent<MagicCustomController>().controllerType = "Enemy";
-        Activate(enemy);
+        Room.Activate(enemy);
         Body("Enemy", 0f);
         Body("Player", 10f);
         Body("Player", 10.5f).transform.SetParent(enemy.transform);

@@ -54,6 +54,37 @@ public static class Room
         return managers;
     }
 
+    // The dialog box's text prefab as the UI artists build it: typed text, scroll, the next-line indicator
+    public static GameObject StoryTextPrefab()
+    {
+        GameObject text = new GameObject("StoryText");
+        text.SetActive(false);
+        DialogTextUI ui = text.AddComponent<DialogTextUI>();
+        ui.dialogCanvasGroup = text.AddComponent<CanvasGroup>();
+        ui.textMeshProRef = text.AddComponent<TMPro.TMP_Text>();
+        ui.testTextTyper = text.AddComponent<RedBlueGames.Tools.TextTyper.TextTyper>();
+        ui.textScrollRect = text.AddComponent<UnityEngine.UI.ScrollRect>();
+        GameObject next = new GameObject("Next");
+        next.transform.SetParent(text.transform);
+        ui.nextDialogIndicatorRef = next.AddComponent<Animator>();
+        next.AddComponent<CanvasGroup>();
+        return Prefab(text);
+    }
+
+    // Dialog lines of the texts given, each a localized term
+    public static DialogLinesData DialogLines(params string[] texts)
+    {
+        DialogLinesData lines = Data<DialogLinesData>("Lines");
+        foreach (string text in texts)
+        {
+            I2.Loc.LocalizationManager.AddTerm(text, "English", text);
+            DialogLine line = new DialogLine { line = text };
+            line.speaker.speakerPortrait = new UnityEngine.AddressableAssets.AssetReferenceSprite("");
+            lines.dialogLines.Add(line);
+        }
+        return lines;
+    }
+
     // A controller prefab: its behaviors gathered as the editor does, then the object activated
     public static MagicCustomController Controller(string name, string controllerType, params Type[] behaviors)
     {
@@ -89,6 +120,26 @@ public static class Room
                 }
             }
         }
+    }
+
+    // A prefab placed in the scene: every behavior and body reference of its behaviors linked, inherited ones too, then activated
+    public static MagicCustomController Activate(GameObject root)
+    {
+        Component[] all = root.GetComponentsInChildren<Component>(true);
+        foreach (MagicBehavior behavior in root.GetComponentsInChildren<MagicBehavior>(true))
+        {
+            foreach (FieldInfo field in behavior.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
+            {
+                if ((typeof(MonoBehaviour).IsAssignableFrom(field.FieldType) || field.FieldType == typeof(Rigidbody2D)) && field.GetValue(behavior) == null)
+                {
+                    field.SetValue(behavior, Array.Find(all, c => field.FieldType.IsInstanceOfType(c)));
+                }
+            }
+        }
+        MagicCustomController controller = root.GetComponent<MagicCustomController>();
+        controller.GetAllMagicBehaviours();
+        root.SetActive(true);
+        return controller;
     }
 
     // A scene played through Rewired: its actions numbered in the order given (null leaves a number free), the first player, the managers with the input helper, the camera

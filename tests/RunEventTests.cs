@@ -51,26 +51,6 @@ public class RunEventTests : EngineTest, IDisposable
         return root;
     }
 
-    // The references the prefab's inspector holds, then the prefab placed
-    static MagicCustomController Activate(GameObject root)
-    {
-        Component[] all = root.GetComponentsInChildren<Component>(true);
-        foreach (MagicBehavior behavior in root.GetComponentsInChildren<MagicBehavior>(true))
-        {
-            foreach (FieldInfo field in behavior.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
-            {
-                if ((typeof(MonoBehaviour).IsAssignableFrom(field.FieldType) || field.FieldType == typeof(Rigidbody2D)) && field.GetValue(behavior) == null)
-                {
-                    field.SetValue(behavior, Array.Find(all, c => field.FieldType.IsInstanceOfType(c)));
-                }
-            }
-        }
-        MagicCustomController controller = root.GetComponent<MagicCustomController>();
-        controller.GetAllMagicBehaviours();
-        root.SetActive(true);
-        return controller;
-    }
-
     static (Player, UserControllableSimple) PlayerAt(Vector2 position)
     {
         GameObject root = Root("Player", position);
@@ -86,7 +66,7 @@ public class RunEventTests : EngineTest, IDisposable
         UserControllableSimple user = root.AddComponent<UserControllableSimple>();
         user.allData.DefaultData = Room.Data<UserControllableData>("User");
         root.AddComponent<MagicInputHandler>();
-        Activate(root);
+        Room.Activate(root);
         return (ReInput.players.GetPlayer(0), user);
     }
 
@@ -312,7 +292,7 @@ public class RunEventTests : EngineTest, IDisposable
         collectible.takeCol.isTrigger = true;
         collectible.allData.DefaultData = Room.Data<CollectibleBehaviorData>("CoinData");
         collectible.allData.DefaultData.timeBeforeBeingTakable = 0.1f;
-        MagicAsset coin = Asset("coin-guid", Activate(root).gameObject);
+        MagicAsset coin = Asset("coin-guid", Room.Activate(root).gameObject);
         PlayerAt(new Vector2(5f, 0f));
 
         GameObject spawned = PoolManager.InstantiateAtPos(coin, new Vector3(5f, 0f, 0f)).Item1;
@@ -340,7 +320,7 @@ public class RunEventTests : EngineTest, IDisposable
         chest.data.actionOnActivate.Add(Room.Data<DoLootAction>("DoLoot"));
         LootBehavior loot = root.AddComponent<LootBehavior>();
         loot.loot = Loot((coin, 1f));
-        Activate(root);
+        Room.Activate(root);
         (Player pad, _) = PlayerAt(Vector2.zero);
         EngineLoop.Run(0.1f);
 
@@ -375,7 +355,7 @@ public class RunEventTests : EngineTest, IDisposable
         shop.chooseAssociatedItem = true;
         shop.SetBuyableItem(BuyableItemList.BuyableList.allCategories[0].allItems[0]);
         shop.uiInfo = root.AddComponent<InGameShopItemUI>();
-        Activate(root);
+        Room.Activate(root);
 
         shop.ForceActivate(player);
 
