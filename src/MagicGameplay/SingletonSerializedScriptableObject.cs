@@ -1,24 +1,11 @@
 using Sirenix.OdinInspector;
 using UnityEngine;
 
-// A SingletonScriptableObject serialized by Odin
+// A SingletonScriptableObject serialized by Odin: the same one asset of its type
 public class SingletonSerializedScriptableObject<T> : SerializedScriptableObject where T : ScriptableObject
 {
-    private static T instance;
-
     public static T Instance
     {
-        get
-        {
-            if (!instance)
-            {
-                instance = Resources.Load(typeof(T).Name) as T;
-            }
-            if (!instance && !typeof(T).IsAbstract)
-            {
-                instance = CreateInstance<T>();
-            }
-            return instance;
-        }
+        get { return SingletonScriptableObject<T>.Instance; }
     }
 }
