@@ -1,28 +1,15 @@
 using Sirenix.OdinInspector;
 using UnityEngine;
 
-// A SingletonMagic serialized by Odin
+// A SingletonMagic serialized by Odin: found in the scene the same way
 public class SerializedSingletonMagic<T> : SerializedMonoBehaviour where T : MonoBehaviour
 {
-    private static T instance;
-
     public static T singleton
     {
-        get
-        {
-            if (!instance)
-            {
-                instance = FindObjectOfType<T>();
-            }
-            return instance;
-        }
+        get { return SingletonMagic<T>.singleton; }
     }
 
     public virtual void Awake()
     {
-        if (!instance)
-        {
-            instance = this as T;
-        }
     }
 }
