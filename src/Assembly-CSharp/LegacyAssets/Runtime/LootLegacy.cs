@@ -584,7 +584,7 @@ public class RandomFlagBehaviour : MagicBehavior, ILootable, IDynamicReferenceHo
         if (needToInit)
         {
             randomFlags = GetChosenOnes(ID);
-            if (SingletonSerializedScriptableObject<FlagToPooledList>.Instance)
+            if (randomFlags != null && SingletonSerializedScriptableObject<FlagToPooledList>.Instance)
             {
 
 
@@ -684,7 +684,7 @@ public abstract class ObjectAndWeight : ObjectContainer
         }
         if (modifier.changeMaxCount)
         {
-            CurrentMaxCount = modifier.minCountChangeParameters.ApplyOperation(maxCount, CurrentMaxCount);
+            CurrentMaxCount = modifier.maxCountChangeParameters.ApplyOperation(maxCount, CurrentMaxCount);
 
         }
         if (modifier.changeChancesToBeZero)
