@@ -154,11 +154,13 @@ public class OnHitCollidersBehavior : MagicBehavior, IFlagable, IOnEnable, IOnDi
         {
             case OnHitCollidersData.DestroyOnHitBehavior.Ground:
                 willNeedDestroy = IsGround(col);
-                PlayAction(allData.CurrentData.actionOnDestroyOnGround, collision);
+                if (willNeedDestroy)
+                    PlayAction(allData.CurrentData.actionOnDestroyOnGround, collision);
                 break;
             case OnHitCollidersData.DestroyOnHitBehavior.Enemies:
                 willNeedDestroy = IsEnemy(col);
-                PlayAction(allData.CurrentData.actionOnDestroyOnEnemy, collision);
+                if (willNeedDestroy)
+                    PlayAction(allData.CurrentData.actionOnDestroyOnEnemy, collision);
                 break;
             case OnHitCollidersData.DestroyOnHitBehavior.Both:
             case OnHitCollidersData.DestroyOnHitBehavior.BothAndYourself:
