@@ -73,6 +73,12 @@ public class OverlapRepulsorBehaviour : MagicBehavior, IOnEnable, IOnDisable, IO
 
             otherController.TryGetSpecificBehavior(out info.repulser);
 
+            if (info.repulser == null)
+            {
+                controllerInfoPool.PutBackAvailableSimple(info);
+                return;
+            }
+
             controllerList.Add(info);
 
             if (info.repulser.AssociatedControllerIsDead() || NeedToSetSmallRepulse(info))
@@ -175,6 +181,8 @@ public class OverlapRepulsorBehaviour : MagicBehavior, IOnEnable, IOnDisable, IO
             {
                 loopIteration++;
                 info = GetClosestController(excludeControllersBuffer);
+                if (info == null)
+                    break;
                 excludeControllersBuffer.Add(info);
 
                 if (!CanApplyRepulsion(info) || info.repulser.AssociatedControllerIsDead()) 
