@@ -157,6 +157,7 @@ public class MoveToTargetBehaviour : MagicBehavior
             stateMachine.TransitionTo(stateMachine.GetPreviousStateName());
         }
         updateTargetPos = false;
+        refreshTargetDuringMove = false;
         forcePositionAfterMove = 0;
         isMotionless = false;
     }
