@@ -22,7 +22,7 @@ public class PlayerPath : MonoBehaviour
             pathPoints = edgeCollider.points.Select(pt => pt + (Vector2)transform.position).ToArray();
             Magic.Helpers.MagicGameObject.Destroy(edgeCollider);
 
-            poly.SetPointsLocalSpace2D(pathPoints);
+            poly.SetPointsLocalSpace2D(pathPoints.Select(pt => pt - (Vector2)transform.position).ToArray());
         }
         else
         {
