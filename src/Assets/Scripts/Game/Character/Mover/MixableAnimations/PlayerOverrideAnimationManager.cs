@@ -231,7 +231,7 @@ public class PlayerOverrideAnimationManager : SingletonNoEdit<PlayerOverrideAnim
                 AnimationClip newClip = animToOverride.GetInitialAnimationForPlayerType(playerType);
                 if (newClip == null)
                 {
-                    return;
+                    continue;
                 }
 
                 int listIndex = currentList.FindIndex(a => a.Key.name.Equals(animToOverride.animationName.name));
