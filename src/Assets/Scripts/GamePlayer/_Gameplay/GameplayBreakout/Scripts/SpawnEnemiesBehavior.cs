@@ -113,7 +113,7 @@ public class SpawnEnemiesBehavior : MagicBehavior, IOnAwake
                                 enemiesToSpawn[index].toApply[i].Action(ejectionManager, damageR && damageR.lastFightCollider ? damageR.lastFightCollider.CurrentFightComponent : null);
                             }
                         }
-                        else
+                        else if (enemiesToSpawn[index].toApply[i])
                             enemiesToSpawn[index].toApply[i].Action(magicCustomController);
                     }
                 }
