@@ -58,7 +58,7 @@ public abstract class InputBuffer : MagicBehavior, IOnFixedUpdate
     {
         foreach (InputData data in inputBuffer)
         {
-            if (data.inputType != inputType)
+            if (data.inputType != inputType || data.IsRelease)
                 continue;
 
             data.releaseTime = Time.time;
