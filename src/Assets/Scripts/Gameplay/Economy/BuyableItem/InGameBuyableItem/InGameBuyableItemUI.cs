@@ -93,7 +93,7 @@ public class InGameBuyableItemUI : UIModule
             {
                 if (collectibleActionsPrices != null)
                 {
-                    for (int i = 0; i < collectibleActionsPrices.Count; i++)
+                    for (int i = 0; i < collectibleActionsPrices.Count && i < valueText.Length && i < currencyValueImage.Length; i++)
                     {
                         valueText[i].enabled = true;
                         currencyValueImage[i].enabled = true;
