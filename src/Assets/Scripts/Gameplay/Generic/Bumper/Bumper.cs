@@ -63,9 +63,10 @@ public class Bumper : MagicBehavior, IFlagable, IOnEnable, IOnDisable, IOnFixedU
         }else if (c)
         {
             int i = IndexContains(c);
-            BumperUser newBuser = currentUsers[i];
+            BumperUser oldBuser = currentUsers[i];
             RemoveUser(i);
-            InitUser(ref newBuser, newBuser.move, newBuser.patternDetector, c);
+            BumperUser newBuser = bumperUserPool.GetNextAvailable();
+            InitUser(ref newBuser, oldBuser.move, oldBuser.patternDetector, c);
             currentUsers.Add(newBuser);
         }
     }
@@ -78,7 +79,7 @@ public class Bumper : MagicBehavior, IFlagable, IOnEnable, IOnDisable, IOnFixedU
         {
             newBuser.direction = (Vector2)move.GetControllerTop(true) - (Vector2)listener.transform.position - listener.GetComponent<Collider2D>().offset;
             if (Mathf.Abs(newBuser.direction.x) < 0.2f)
-                newBuser.direction.x *= (1 / newBuser.direction.x);
+                newBuser.direction.x = Mathf.Sign(newBuser.direction.x);
             newBuser.direction.y = Mathf.Clamp(newBuser.direction.y, 0.05f, 1);
 
         }
