@@ -175,14 +175,16 @@ public class IkManager : MagicBehavior
                 {
                     if ((legs[i].desiredTargetPos - legs[i].oppositeLeg.currentTargetPosition).sqrMagnitude < 0.3f)
                     {
-                        break;
+                        legs[i].desiredTargetPos = targetPos;
+                        continue;
                     }
 
                     if (
                         (legs[i].desiredTargetPos - legs[i].currentTargetPosition).sqrMagnitude <
                         (legs[i].desiredTargetPos - legs[i].oppositeLeg.currentTargetPosition).sqrMagnitude)
                     {
-                        break;
+                        legs[i].desiredTargetPos = targetPos;
+                        continue;
                     }
 
                     //if desired target pos is higher (Cliffy) => would look weird going down
