@@ -161,6 +161,30 @@ public class MagicSpriteAnimation : MagicCustomAnimation, IOnAwake, IOnStart, IO
 
             timeSinceAnimBegin += Time.deltaTime;
         }
+        else
+        {
+            AnimationEnd(GetAnimName(animation), animation.wrapMode);
+        }
+    }
+
+    private string GetAnimName(SpriteAnimationData animData)
+    {
+        for (int i = 0; i < spriteAnimation.Length; i++)
+        {
+            var anim = spriteAnimation[i];
+            if (anim == null)
+            {
+                continue;
+            }
+            for (int j = 0; j < anim.magicAnimationDatas.Count; j++)
+            {
+                if (anim.magicAnimationDatas[j] == animData)
+                {
+                    return anim.animName;
+                }
+            }
+        }
+        return null;
     }
 
     private void AnimationEnd(string spriteAnimationName, WrapMode animationWrapMode)
@@ -180,6 +204,7 @@ public class MagicSpriteAnimation : MagicCustomAnimation, IOnAwake, IOnStart, IO
 
     public override void StopCurrentAnim()
     {
+        currentAnim = null;
         spriteIndex = 0; timeSinceAnimBegin = 0;
         lastSpriteSwitchTime = 0;
     }
