@@ -1151,7 +1151,7 @@ public class ClassicPlayerCamera : SerializedSingletonMagic<ClassicPlayerCamera>
 
     private float GetNextVerticalMove(float current, float targetY, float ratioMax)
     {
-        float strengthToApply = OverrideCameraSpringStrength ? OverrideCameraSpringStrengthValue.x : springStrength.y;
+        float strengthToApply = OverrideCameraSpringStrength ? OverrideCameraSpringStrengthValue.y : springStrength.y;
         switch (movementType)
         {
             case MovementType.Simple:
@@ -1649,7 +1649,7 @@ public class ClassicPlayerCamera : SerializedSingletonMagic<ClassicPlayerCamera>
         Vector2 newTopRight = new Vector2(ViewportSize.x * scale * 0.5f + cameraCompPlayground.transform.position.x, ViewportSize.y * scale * 0.5f + cameraCompPlayground.transform.position.y);
         Vector2 newUpLeft = new Vector2(cameraCompPlayground.transform.position.x - ViewportSize.x * scale * 0.5f, ViewportSize.y * scale * 0.5f + cameraCompPlayground.transform.position.y);
         Vector2 newBottomRight = new Vector2(ViewportSize.x * scale * 0.5f + cameraCompPlayground.transform.position.x, cameraCompPlayground.transform.position.y - ViewportSize.y * scale * 0.5f);
-        return MagicGeometry.isInsideSquareV2(ViewportUpRight, ViewportUpLeft, ViewportBottomRight, pointToTest);
+        return MagicGeometry.isInsideSquareV2(newTopRight, newUpLeft, newBottomRight, pointToTest);
     }
 
     public void InitializeCamera(object obj = null)
@@ -2150,6 +2150,7 @@ public class ClassicPlayerCamera : SerializedSingletonMagic<ClassicPlayerCamera>
     private float followXValueWhenLerpStarted;
     public void LerpFollowXToFull(float time)
     {
+        time = Mathf.Max(Mathf.Epsilon, time);
         timeSinceStartedLerpFollowX = 0;
         startedLerpFollowX = true;
         totalTimeLerpFollowX = time;
@@ -2222,6 +2223,14 @@ public class ClassicPlayerCamera : SerializedSingletonMagic<ClassicPlayerCamera>
         if (SerializedSingletonMagic<ClassicPlayerCamera>.singleton.changeEnabledMovement != null)
         {
             SerializedSingletonMagic<ClassicPlayerCamera>.singleton.StopCoroutine(SerializedSingletonMagic<ClassicPlayerCamera>.singleton.changeEnabledMovement);
+        }
+        if (SerializedSingletonMagic<ClassicPlayerCamera>.singleton.changeAllMovementX != null)
+        {
+            SerializedSingletonMagic<ClassicPlayerCamera>.singleton.StopCoroutine(SerializedSingletonMagic<ClassicPlayerCamera>.singleton.changeAllMovementX);
+        }
+        if (SerializedSingletonMagic<ClassicPlayerCamera>.singleton.changeAllMovementY != null)
+        {
+            SerializedSingletonMagic<ClassicPlayerCamera>.singleton.StopCoroutine(SerializedSingletonMagic<ClassicPlayerCamera>.singleton.changeAllMovementY);
         }
         DisableMoveMultiplierCoroutine(AllMov.both);
         DisableMoveMultiplierCoroutine(AllMov.x);
