@@ -25,7 +25,7 @@ namespace Magic.Gameplay.GameRun.Challenges
             return new EventBasedEndOfGameRunChallenge(Data)
             {
                 totalValue = totalValue,
-                nbReceived = nbReceived,
+                nbReceived = new List<int>(nbReceived),
             };
         }
 
