@@ -46,7 +46,8 @@ public class ASG_Group : GameData, IFlagable
             allData.DefaultData.Refresh();
         foreach (ASG_GroupCouple data in allData.flagToDataCouples)
         {
-            data.data.Refresh();
+            if (data != null && data.data != null)
+                data.data.Refresh();
         }
     }
 }
