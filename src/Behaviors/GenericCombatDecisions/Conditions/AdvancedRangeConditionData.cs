@@ -122,7 +122,7 @@ public class AdvancedRangeConditionData : GenericCombatDecisionConditionData
         }
 
         Vector2 controllerPos = GetControllerCenterPoint(data.ownerMove);
-        Vector2 targetPos = GetControllerCenterPoint(data.targetMove);
+        Vector2 targetPos = GetPoint(data.targetMove, targetCenterPoint);
 
         Vector2 xRange;
 
@@ -180,6 +180,17 @@ public class AdvancedRangeConditionData : GenericCombatDecisionConditionData
     private Vector3 GetControllerCenterPoint(ControllerMovement controller)
     {
         switch (controllerCenterPoint)
+        {
+            case ControllerCenter.CenterTop:    return controller.GetControllerTop(true);
+            case ControllerCenter.CenterBottom: return controller.GetControllerBottom(true);
+            case ControllerCenter.Center:
+            default:                            return controller.GetControllerCenter();
+        }
+    }
+
+    private Vector3 GetPoint(ControllerMovement controller, ControllerCenter point)
+    {
+        switch (point)
         {
             case ControllerCenter.CenterTop:    return controller.GetControllerTop(true);
             case ControllerCenter.CenterBottom: return controller.GetControllerBottom(true);
