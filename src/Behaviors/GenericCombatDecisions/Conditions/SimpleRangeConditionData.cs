@@ -82,8 +82,8 @@ public class SimpleRangeConditionData : GenericCombatDecisionConditionData
         {
             if ((type == RangeType.CircleRange && Vector2.Distance((simpleRangeData.ownerMove.GetControllerCenter() + offsetStartCheckPoint), simpleRangeData.targetMove.GetControllerCenter()) < range)
                 || (type == RangeType.Xy 
-                && (Mathf.Abs((simpleRangeData.ownerMove.GetControllerCenter().x  + offsetStartCheckPoint.x) - simpleRangeData.targetMove.GetControllerCenter().x) < rangeX.y) 
-                && (Mathf.Abs((simpleRangeData.ownerMove.GetControllerCenter().y + offsetStartCheckPoint.y) - simpleRangeData.targetMove.GetControllerCenter().y) < rangeY.y)))
+                && (Mathf.Abs((simpleRangeData.ownerMove.GetControllerCenter().x  + offsetStartCheckPoint.x) - simpleRangeData.targetMove.GetControllerCenter().x) < simpleRangeData.currentRangeX) 
+                && (Mathf.Abs((simpleRangeData.ownerMove.GetControllerCenter().y + offsetStartCheckPoint.y) - simpleRangeData.targetMove.GetControllerCenter().y) < simpleRangeData.currentRangeY)))
             {
                 return true;
             }
