@@ -43,7 +43,7 @@ public class ClassicFightComponent : FightComponent, IOnUpdate, IOnFixedUpdate, 
 		}
 		if (IsInAtk)
 		{
-			IsInAtk = false;
+			OnAtkExit();
 		}
 		IsInAtk = true;
 		currentAtkSet = GetAttackSetOfType(usedSet, GetCurrentAttackSetType(heavy));
@@ -59,7 +59,7 @@ public class ClassicFightComponent : FightComponent, IOnUpdate, IOnFixedUpdate, 
 	{
 		if (IsInAtk)
 		{
-			IsInAtk = false;
+			OnAtkExit();
 		}
 		IsInAtk = true;
 		currentAtkSet = GetAttackSetOfType(GetCurrentAttackSetType(heavy));
