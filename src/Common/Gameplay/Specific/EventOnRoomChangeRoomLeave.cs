@@ -27,6 +27,12 @@ public class EventOnRoomChangeRoomLeave : MagicBehavior {
         StartCoroutine(MagicUtility.RunWhenTrue(RegisterToEvent,CheckPlayerNotNull));
     }
 
+    private void OnDisable() {
+        if (playerRoomChange != null) {
+            playerRoomChange.OnRoomChanged -= PlayerRoomChanged;
+        }
+    }
+
     private bool CheckPlayerNotNull() {
         return PlayerSpawner.GetFirstPlayer() != null;
     }
