@@ -54,7 +54,7 @@ public class CharacterFXManager : ScriptableObject {
 	}
 
 	public void OnValidate() {
-		foreach (string key in characterTypes.Keys) {
+		foreach (string key in characterTypes.Keys.ToList()) {
             if (characterTypes[key] == null) {
 				characterTypes[key] = new CharacterFXList();
 			}
@@ -68,7 +68,7 @@ public class CharacterFXManager : ScriptableObject {
 
 	void OnRename(string oldName, string newName) {
         foreach (CharacterFXList characterFx in characterTypes.Values) {
-            foreach (string characterEvent in characterFx.eventPrefabNames.Keys) {
+            foreach (string characterEvent in characterFx.eventPrefabNames.Keys.ToList()) {
                 if (characterFx.eventPrefabNames[characterEvent] == oldName) {
                     characterFx.eventPrefabNames[characterEvent] = newName;
                 }
@@ -76,7 +76,7 @@ public class CharacterFXManager : ScriptableObject {
 
             foreach(GroundFXList groundFx in characterFx.groundTypes.Values) {
                 SerializableStringDictionary dico = groundFx.eventPrefabNames;
-                foreach (string groundEvent in dico.Keys) {
+                foreach (string groundEvent in dico.Keys.ToList()) {
                     if (dico[groundEvent] == oldName) {
                         dico[groundEvent] = newName;
                     }
