@@ -102,6 +102,7 @@ public class FxList : ScriptableObject {
             foreach (FxGameObject fxGameObject in tab.fxTab.Reverse()) {
                 if (fxGameObjectParam != fxGameObject && fxGameObjectParam.Name == fxGameObject.Name) {
                     fxGameObjectParam.Name += "_Copy";
+                    CheckSameName(fxGameObjectParam);
                     return;
                 }
             }
