@@ -214,7 +214,7 @@ public class ClassicHealthManager : GenericControllerHealthManager, IOnEnable, I
 
         if (allData.CurrentData.minHP)
         {
-            currentLife = Mathf.Max(CurrentLife, allData.CurrentData.minHpPossibleHandle.GetValue(controller));
+            currentLife = Mathf.Max(currentLife, allData.CurrentData.minHpPossibleHandle.GetValue(controller));
         }
 
         LastDamageTaken = damageToApply;
@@ -426,6 +426,7 @@ public class ClassicHealthManager : GenericControllerHealthManager, IOnEnable, I
             RefreshLifeBar(true, true);
         }
 
+        allData.CurrentData.maxLifeHandle.OnValueChanged -= OnMaxLifeChange;
         allData.CurrentData.maxLifeHandle.OnValueChanged += OnMaxLifeChange;
     }
 
@@ -448,6 +449,7 @@ public class ClassicHealthManager : GenericControllerHealthManager, IOnEnable, I
         if (allData.RefreshCurrentDataFromFlags(flags))
         {
             previousMaxLifeHandle.OnValueChanged -= OnMaxLifeChange;
+            allData.CurrentData.maxLifeHandle.OnValueChanged += OnMaxLifeChange;
 
             InitLife();
 
