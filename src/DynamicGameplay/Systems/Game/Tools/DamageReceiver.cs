@@ -482,27 +482,24 @@ public class DamageReceiver : MagicBehavior, IFlagable, IOnEnable, IOnDisable, I
     {
         for (int i = 0; i < specificColliderReactions.Length; i++)
         {
-            if (specificColliderReactions[i].neededFlag != null)
+            if (specificColliderReactions[i].neededFlag != null && !specificColliderReactions[i].neededFlag.ExistInList(controller.CurrentActiveFlags))
             {
-                if (!specificColliderReactions[i].neededFlag.ExistInList(controller.CurrentActiveFlags))
+                continue;
+            }
+
+            if (specificColliderReactions[i].targetCollider != null)
+            {
+                if (lastContact.collider != specificColliderReactions[i].targetCollider)
                 {
                     continue;
                 }
+            }
 
-                if (specificColliderReactions[i].targetCollider != null)
+            if (specificColliderReactions[i].TimeSinceLastReaction != 0)
+            {
+                if (Time.time <= specificColliderReactions[i].TimeSinceLastReaction + specificColliderReactions[i].timeBetweenReactions.GetValue(controller))
                 {
-                    if (lastContact.collider != specificColliderReactions[i].targetCollider)
-                    {
-                        continue;
-                    }
-                }
-
-                if (specificColliderReactions[i].TimeSinceLastReaction != 0)
-                {
-                    if (Time.time <= specificColliderReactions[i].TimeSinceLastReaction + specificColliderReactions[i].timeBetweenReactions.GetValue(controller))
-                    {
-                        continue;
-                    }
+                    continue;
                 }
             }
 
@@ -776,7 +773,19 @@ public class DamageReceiver : MagicBehavior, IFlagable, IOnEnable, IOnDisable, I
     public void RemoveInvincibleSource(InvincibleSource source)
     {
         if(invincibleSources.Remove(source))
+        {
+            if (source.shouldFlash)
+            {
+                ControllerAnimation flashAnimation = null;
+                controller.TryGetSpecificBehavior(ref flashAnimation);
+                var rendererObject = flashAnimation != null ? flashAnimation.GetCurrentRendererObject() : null;
+                if (rendererObject)
+                {
+                    rendererObject.SetActive(true);
+                }
+            }
             invincibleSourcesPool.PutBackAvailable(source);
+        }
     }
 
     public class InvincibleSource
