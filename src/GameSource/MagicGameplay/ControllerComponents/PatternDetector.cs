@@ -659,7 +659,7 @@ public class PatternDetector : MagicBehavior
                     return frontInCell.x >= frontPos.x;
                 }
 
-                cellPos.x -= distance * (int) dir;
+                cellPos.x -= (int) dir * Mathf.Min(distance, Mathf.Abs(cellPos.x - cellPosBack.x));
             }
 
             var cellDataBack = room.myRoom.GetGroundTileAtCoords(cellPos.x, cellPos.y - 1);
@@ -754,7 +754,7 @@ public class PatternDetector : MagicBehavior
                 Magic.RoomEditor.TileData currentData = room.myRoom.GetGroundTileAtCoords(cellPos.x, cellPos.y);
                 Magic.RoomEditor.TileData downData = room.myRoom.GetGroundTileAtCoords(cellPos.x, cellPos.y - 1);
                 var cellData = room.myRoom.GetGroundTileAtCoords(cellPos.x + -1 * frontDir.x, cellPos.y + -1 * frontDir.y);
-                var downDataNext = room.myRoom.GetGroundTileAtCoords(cellPos.x + -1 * frontDir.x, cellPos.y + -1 * frontDir.y);
+                var downDataNext = room.myRoom.GetGroundTileAtCoords(cellPos.x + -1 * frontDir.x, cellPos.y - 1 + -1 * frontDir.y);
                 if (currentData != null && cellData != null && downDataNext != null && downData != null 
                                         && !IsAnyGround(currentData.type) && IsAnyGround(downData.type) && !IsAnyGround(cellData.type) && !IsAnyGround(downDataNext.type))
                 {
