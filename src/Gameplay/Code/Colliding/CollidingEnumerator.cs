@@ -71,8 +71,15 @@ public class CollidingEnumerator : MonoBehaviour
                 if (objectsCollidingCol[i] == null || !objectsCollidingCol[i].gameObject.activeInHierarchy || !objectsCollidingCol[i].enabled || !MyCol.IsTouching(objectsCollidingCol[i]))
                 {
                     var removedCol = objectsCollidingCol[i];
-                    objectsCollidingCol.RemoveAt(i);
                     OnTriggerExit2D(removedCol);
+                    if (i < objectsCollidingCol.Count && ReferenceEquals(objectsCollidingCol[i], removedCol))
+                    {
+                        objectsCollidingCol.RemoveAt(i);
+                        if (alsoGetMoveBehavior && objectsMovementBehaviors.Count > i)
+                        {
+                            objectsMovementBehaviors.RemoveAt(i);
+                        }
+                    }
                     i--;
                 }
             }
@@ -94,6 +101,7 @@ public class CollidingEnumerator : MonoBehaviour
 
     private void OnDisable()
     {
+        checking = false;
         Clear();
     }
 
@@ -203,16 +211,17 @@ public class CollidingEnumerator : MonoBehaviour
     {
         if (!onCollision)
             return;
+        bool removed;
         if (testRootObject)
         {
-            objectsColliding.Remove(col.transform.root.gameObject);
+            removed = objectsColliding.Remove(col.transform.root.gameObject);
         }
         else
         {
-            objectsColliding.Remove(col.collider.gameObject);
+            removed = objectsColliding.Remove(col.collider.gameObject);
         }
         var id = objectsCollidingCol.IndexOf(col.collider);
-        ObjectsCollidingCol.Remove(col.collider);
+        objectsCollidingCol.Remove(col.collider);
         if (alsoGetMoveBehavior)
         {
             if (id != -1 && ObjectsMovementBehaviors.Count > id)
@@ -221,7 +230,10 @@ public class CollidingEnumerator : MonoBehaviour
             }
 
         }
-        ExitCollidingEvent?.Invoke(col.gameObject);
+        if (removed)
+        {
+            ExitCollidingEvent?.Invoke(col.gameObject);
+        }
     }
 
     public void OnTriggerEnter2D(Collider2D col)
@@ -366,7 +378,7 @@ public class CollidingEnumerator : MonoBehaviour
         ObjectsCollidingCol.AddUniqueList(col);
         if (alsoGetMoveBehavior)
         {
-            ObjectsMovementBehaviors.AddUniqueList(GetMoveFromGo(colliding));
+            ObjectsMovementBehaviors.Add(GetMoveFromGo(colliding));
         }
         StartCollidingEvent?.Invoke(colliding, col);
 
@@ -427,6 +439,11 @@ public class CollidingEnumerator : MonoBehaviour
                 if (RemovePredicate(objectsColliding[i], objectsCollidingCol[i]))
                 {
                     objectsColliding.RemoveAt(i);
+                    objectsCollidingCol.RemoveAt(i);
+                    if (alsoGetMoveBehavior && objectsMovementBehaviors.Count > i)
+                    {
+                        objectsMovementBehaviors.RemoveAt(i);
+                    }
                     i--;
                 }
             }
