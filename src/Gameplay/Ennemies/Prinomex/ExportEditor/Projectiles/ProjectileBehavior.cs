@@ -71,6 +71,7 @@ public abstract class ProjectileBehavior : MagicBehavior, IPooled, IOnUpdate
 
         UsedAtk = usedAtk;
 
+        isdirectionalActionNotNull = directionalAction != null;
         if (isdirectionalActionNotNull)
         {
             directionalAction.Action(direction);
