@@ -66,7 +66,7 @@ public class ModifierAndSkillTests : EngineTest
         hook.hookCol.mask = 1 << Ground;
         hook.hookCol.needToBePlayerOrControlled = false;
         HookManagerData hookData = Room.Data<HookManagerData>("Hook");
-        hookData.hookSpeed = hookData.speedWhenHooked = 0.1f;
+        hookData.hookSpeed = hookData.speedWhenHooked = 6f;
         hookData.maxHookedDuration = 1f;
         hookData.atEndofTime = HookManagerData.BehaviorAtEndOfTime.Leave;
         hook.allData.DefaultData = hookData;
@@ -183,7 +183,9 @@ public class ModifierAndSkillTests : EngineTest
         EngineLoop.Run(0.7f);
         Assert.True(hook.IsHookAttached());
         Assert.True(states.IsStateActive(StateNames.Hook));
-        Assert.True(player.transform.position.y > 0.5f);
+        // The player swings on the rope at the length it had when the hook caught, from where it stood (the origin)
+        Vector2 attach = hook.hookObject.transform.position;
+        Assert.Equal(attach.magnitude, Vector2.Distance(player.transform.position, attach), 2);
 
         EngineLoop.Run(1.2f);
         Assert.False(hook.hookObject.activeSelf);

@@ -148,7 +148,7 @@ public class HookManager : SkillsManager.Skill, IFlagable, IOnStart, IOnUpdate, 
     {
         if (hookObject.activeInHierarchy)
         {
-            hookObject.transform.localPosition += (Vector3)(dirTarget * allData.CurrentData.hookSpeed);
+            hookObject.transform.localPosition += (Vector3)(dirTarget * allData.CurrentData.hookSpeed * Time.deltaTime);
             lineRend.SetPosition(1, hookObject.transform.localPosition);
         }
 
@@ -219,6 +219,7 @@ public class HookManager : SkillsManager.Skill, IFlagable, IOnStart, IOnUpdate, 
             var dist = hookCol.MyCol.Distance(col);
             hookObject.transform.position = dist.pointB;
             attachPos = hookObject.transform.position;
+            distToCenter = Vector2.Distance(attachPos, hookObject.transform.parent.position);
             if (statemachine)
                 statemachine.TransitionTo("Hook");
         }
@@ -231,7 +232,7 @@ public class HookManager : SkillsManager.Skill, IFlagable, IOnStart, IOnUpdate, 
         dirMove.Normalize();
         if (clockWise)
             dirMove *= -1;
-        Vector3 moveTo = move.GetPosition() + dirMove * allData.CurrentData.speedWhenHooked;
+        Vector3 moveTo = move.GetPosition() + dirMove * allData.CurrentData.speedWhenHooked * Time.deltaTime;
         float dist = Vector2.Distance(moveTo, hookObject.transform.position);
         if (dist > distToCenter)
         {
@@ -273,7 +274,7 @@ public class HookManager : SkillsManager.Skill, IFlagable, IOnStart, IOnUpdate, 
         hookObject.SetActive(false);
         hookObject.transform.localPosition = Vector2.zero;
         HookAttached = false;
-        if (statemachine.IsStateActive("Hook"))
+        if (statemachine && statemachine.IsStateActive("Hook"))
             statemachine.TransitionTo("NormalMovement");
     }
 
