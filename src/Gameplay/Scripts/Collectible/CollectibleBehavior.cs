@@ -119,6 +119,7 @@ public class CollectibleBehavior : MagicBehavior, IFlagable, IOnEnable, IOnDisab
         timeLastOnEnable = Time.time;
         checkSpecialObject = false;
         target = null;
+        neverLosePlayer = false;
         move.MainPhysicColComp.enabled = true;
         if (collide)
             collide.OnTriggerEnter += OnCollected;
