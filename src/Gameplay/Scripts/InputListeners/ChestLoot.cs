@@ -54,6 +54,8 @@ public class ChestLoot : InputListenerTrigger, ILinkedObject, ILevelSaved
                 mov.SetCanMoveOverride(false);
                 uturn.CanFlipCharacter = false;
             }
+            else
+                EffectiveActivate(obj);
             if (anim)
             {
                 anim.PlayAnim(openAnimName);
