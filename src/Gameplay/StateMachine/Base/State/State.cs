@@ -423,7 +423,7 @@ namespace Magic.StateMachine
             try
             {
                 //Parcour the childs
-                for (int i = 0; i < ChildstatesID.Count; i--, i++)
+                for (int i = ChildstatesID.Count - 1; i >= 0; i--)
                 {
                     stateMachine.GetState(ChildstatesID[i]).RemoveState();
                 }
