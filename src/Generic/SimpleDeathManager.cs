@@ -169,7 +169,7 @@ public class SimpleDeathManager : DeathManager, IDelayable, IFlagable, IOnEnable
         if (allData.CurrentData.physicObjectData.toDoOnPhysicObjectDeathHitActions != null)
             allData.CurrentData.physicObjectData.toDoOnPhysicObjectDeathHitActions.Execute(damageReceiver.lastFightCollider, damageReceiver,
                 damageReceiver.lastFightCollider ? damageReceiver.lastFightCollider.CurrentFightComponent : null,
-                damageReceiver.lastFightCollider ? damageReceiver.controller : null, damageReceiver.lastContact, null);
+                damageReceiver.lastFightCollider ? damageReceiver.lastFightCollider.controller : null, damageReceiver.lastContact, null);
 
         if (allData.CurrentData.physicObjectData.toDoOnPhysicObjectDeathActions != null)
             allData.CurrentData.physicObjectData.toDoOnPhysicObjectDeathActions.Execute(this);
@@ -222,7 +222,7 @@ public class SimpleDeathManager : DeathManager, IDelayable, IFlagable, IOnEnable
         if (allData.CurrentData.physicObjectData.toDoOnShootablePhysicObjectDeathHitActions != null)
             allData.CurrentData.physicObjectData.toDoOnShootablePhysicObjectDeathHitActions.Execute(damageReceiver.lastFightCollider, damageReceiver,
                 damageReceiver.lastFightCollider ? damageReceiver.lastFightCollider.CurrentFightComponent : null,
-                damageReceiver.lastFightCollider ? damageReceiver.controller : null, damageReceiver.lastContact, null);
+                damageReceiver.lastFightCollider ? damageReceiver.lastFightCollider.controller : null, damageReceiver.lastContact, null);
 
         if (allData.CurrentData.physicObjectData.toDoOnShootablePhysicObjectDeathActions != null)
             allData.CurrentData.physicObjectData.toDoOnShootablePhysicObjectDeathActions.Execute(this);
@@ -246,7 +246,7 @@ public class SimpleDeathManager : DeathManager, IDelayable, IFlagable, IOnEnable
         if (allData.CurrentData.physicObjectData.onReceiveDamageToAddIfShootableHitAction != null)
             allData.CurrentData.physicObjectData.onReceiveDamageToAddIfShootableHitAction.Execute(damageReceiver.lastFightCollider,
                 damageReceiver, damageReceiver.lastFightCollider ? damageReceiver.lastFightCollider.CurrentFightComponent : null,
-                damageReceiver.lastFightCollider ? damageReceiver.controller : null,
+                damageReceiver.lastFightCollider ? damageReceiver.lastFightCollider.controller : null,
                 damageReceiver.lastContact, null);
 
         if (allData.CurrentData.physicObjectData.onReceiveDamageToAddIfShootable != null)
@@ -255,6 +255,7 @@ public class SimpleDeathManager : DeathManager, IDelayable, IFlagable, IOnEnable
         currentBodyLife -= fc.CurrentDamage;
         if (currentBodyLife <= 0)
         {
+            damageReceiver.OnReceiveHit -= OnReceiveHitWhenShootable;
             damageReceiver.ReactToDeath(damageReceiver.lastContact,
                 damageReceiver.lastFightCollider ? damageReceiver.lastFightCollider.CurrentFightComponent : null);
             EffectiveDeath(false);
