@@ -164,7 +164,10 @@ namespace Magic.UI
                 myModule.DisplayUI(false);
             }
 
-            onNextLine?.Invoke(null, dialogLines[currentTextIndex]);
+            if (dialogLines.Count > 0)
+            {
+                onNextLine?.Invoke(null, dialogLines[currentTextIndex]);
+            }
         }
 
         protected virtual void InitCurrentDialogLine()
@@ -338,6 +341,7 @@ namespace Magic.UI
                     if (inPause)
                     {
                         yield return null;
+                        continue;
                     }
 
                     if (dialogDone)
