@@ -48,7 +48,7 @@ public class DestroyableChestDeathManager : DeathManager, IFlagable, IOnStart
             mapIcon.Hide();
         }
 
-        if (anim)
+        if (anim && allData != null && allData.CurrentData != null)
         {
             anim.PlayAnim(allData.CurrentData.animToPlay);
         }
