@@ -124,7 +124,7 @@ public class RoomChangeDetector : MagicBehavior, IOnEnable, IOnDisable
         if (PlayerSpawner.AtLeastOneSpawnedPlayer() && time > CheckEvery)
         {
             time = 0;
-            if (nextTimeCheck)
+            if (nextTimeCheck && disableWhenInFarRoom)
             {
                 nextTimeCheck = false;
                 CheckNotInUpdatedRoom();
