@@ -168,11 +168,13 @@ namespace UnityEngine
             }
         }
 
-        public T GetComponentInParent<T>()
+        public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
+
+        public T GetComponentInParent<T>(bool includeInactive)
         {
             for (Transform t = transform; t != null; t = t.parent)
             {
-                if (t.gameObject.activeInHierarchy)
+                if (includeInactive || t.gameObject.activeInHierarchy)
                 {
                     T found = t.gameObject.GetComponent<T>();
                     if (found != null)

@@ -47,6 +47,7 @@ namespace UnityEngine.AddressableAssets
         public string AssetGUID => m_AssetGUID;
         public virtual object RuntimeKey => m_AssetGUID;
         public Object Asset { get; private set; }
+        public AsyncOperationHandle OperationHandle { get; private set; }
 
         public virtual bool RuntimeKeyIsValid() => !string.IsNullOrEmpty(m_AssetGUID);
 
@@ -56,10 +57,15 @@ namespace UnityEngine.AddressableAssets
         {
             AsyncOperationHandle<TObject> handle = Addressables.LoadAssetAsync<TObject>(RuntimeKey);
             Asset = handle.Result as Object;
+            OperationHandle = new AsyncOperationHandle(handle.Result, handle.IsValid());
             return handle;
         }
 
-        public virtual void ReleaseAsset() => Asset = null;
+        public virtual void ReleaseAsset()
+        {
+            Asset = null;
+            OperationHandle = default;
+        }
     }
 
     [Serializable]

@@ -10,6 +10,22 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         Failed
     }
 
+    public struct AsyncOperationHandle
+    {
+        readonly bool valid;
+        readonly object result;
+
+        internal AsyncOperationHandle(object result, bool valid)
+        {
+            this.valid = valid;
+            this.result = result;
+        }
+
+        public bool IsValid() => valid;
+
+        public object WaitForCompletion() => result;
+    }
+
     public struct AsyncOperationHandle<TObject> : IEnumerator
     {
         readonly bool valid;

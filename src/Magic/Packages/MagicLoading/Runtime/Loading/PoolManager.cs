@@ -49,7 +49,9 @@ namespace Magic.Packages.MagicLoading.Runtime.Loading
             }
             else
             {
-                GameObject prefab = asset.asset.LoadAssetAsync<GameObject>().WaitForCompletion();
+                GameObject prefab = asset.asset.IsValid()
+                    ? asset.asset.OperationHandle.WaitForCompletion() as GameObject
+                    : asset.asset.LoadAssetAsync<GameObject>().WaitForCompletion();
                 if (!prefab)
                 {
                     return (null, null);
@@ -119,6 +121,10 @@ namespace Magic.Packages.MagicLoading.Runtime.Loading
 
             foreach (IPooled item in pooled.GetComponentsInChildren<IPooled>(true))
             {
+                if (recursive && ((Component)item).GetComponentInParent<PooledObject>(true) != pooled)
+                {
+                    continue;
+                }
                 item.OnRelease();
             }
 
