@@ -5,6 +5,8 @@ namespace Magic.Packages.MagicLoading.Runtime.Loading
     // Loads the assets that the scene will spawn before it spawns them, and fills their pool when asked
     public class ResourceLoader : SingletonNoEdit<ResourceLoader>
     {
+        private readonly List<MagicAsset> _pendingPrepool = new List<MagicAsset>();
+
         public override void Awake()
         {
             base.Awake();
@@ -21,6 +23,14 @@ namespace Magic.Packages.MagicLoading.Runtime.Loading
         // Their assets loaded and pooled as asked: prepooling is done
         private void Update()
         {
+            for (int i = _pendingPrepool.Count - 1; i >= 0; i--)
+            {
+                if (ResourceManager.IsAssetReadyToSpawn(_pendingPrepool[i]))
+                {
+                    PoolManager.RefillPoolIfNeeded(_pendingPrepool[i]);
+                    _pendingPrepool.RemoveAt(i);
+                }
+            }
             if (LoadSchedulerNotifier.StartupDone && !LoadSchedulerNotifier.PrepoolingDone && IsReadyForPrepool())
             {
                 LoadSchedulerNotifier.PrepoolingDone = true;
@@ -33,6 +43,10 @@ namespace Magic.Packages.MagicLoading.Runtime.Loading
             if (prepool && ResourceManager.IsAssetReadyToSpawn(asset))
             {
                 PoolManager.RefillPoolIfNeeded(asset);
+            }
+            else if (prepool)
+            {
+                _pendingPrepool.Add(asset);
             }
         }
 
