@@ -222,6 +222,7 @@ using Magic.SaveSystem;
 
                 mov.AddMovement(new Vector2(-baseDir * allData.CurrentData.forceAddedAtStartJump.x, allData.CurrentData.forceAddedAtStartJump.y));
                 jump.HandleShouldSimpleJump(false, false);
+                return;
             }
             if (allData.CurrentData.getOutIfHeadHitRoof && patternDetector && patternDetector.IsHeadHittingRoof())
             {
