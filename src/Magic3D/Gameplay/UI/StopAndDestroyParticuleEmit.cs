@@ -82,7 +82,10 @@ public class StopAndDestroyParticuleEmit : MonoBehaviour
         {
             for (int i = 0; i < particleEmits.Length; i++)
             {
-                particleEmits[i].Stop();
+                if (particleEmits[i])
+                {
+                    particleEmits[i].Stop();
+                }
             }
             Release();
         }
