@@ -75,7 +75,8 @@ public class GlobalDataModifier : GameData,IDatabaseSaved
         
         for (int i = 0; i < modifiers.Count; i++)
 		{
-            return modifiers[i].CheckFilter(controller, handle);
+            if (modifiers[i].CheckFilter(controller, handle))
+                return true;
         }
 
         return false;
