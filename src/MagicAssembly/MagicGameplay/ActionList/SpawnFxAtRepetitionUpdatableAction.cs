@@ -87,6 +87,7 @@ public class SpawnFxAtRepetitionUpdatableAction : UpdatableGameAction
             {
                 PoolManager.Release(this.instantiated[i], false);
             }
+            this.instantiated.Clear();
         }
     }
 }
