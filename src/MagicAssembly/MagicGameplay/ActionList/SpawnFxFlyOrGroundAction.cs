@@ -289,6 +289,9 @@ public class SpawnFxFlyOrGroundAction : OnApplyDamageAction
             }
         }
 
+        if (!instanciated)
+            return;
+
         if (AdaptOrientationToCaller)
         {
             int sign = 1;
@@ -311,7 +314,7 @@ public class SpawnFxFlyOrGroundAction : OnApplyDamageAction
             if (useRootObjectRotation)
                 instanciated.transform.rotation = target.rotation;
             else
-                instanciated.transform.rotation = actionCaller.transform.rotation;
+                instanciated.transform.rotation = actionCaller ? actionCaller.transform.rotation : t.rotation;
         }
         else if (setRotationAsVelocityOfCaller && ownerController)
         {
