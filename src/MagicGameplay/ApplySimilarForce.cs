@@ -26,7 +26,7 @@ public class ApplySimilarForces : MonoBehaviour, IRegisterControllers
 
     public void Awake()
     {
-        if (GetComponents<ApplySimilarForces>().Length > 1)
+        if (GetComponents<ApplySimilarForces>()[0] != this)
         {
             Destroy(this);
         }
