@@ -199,7 +199,8 @@ public class AbsorbDamageBehavior : ActivableMagicBehavior
         int tmpCount = controllerToAbsorb.Count;
         for (int i = 0; i < tmpCount; i++)
         {
-            controllerToAbsorb[0].damageReceiver.RegisterAbsorber(this, false);
+            if (controllerToAbsorb[0].damageReceiver != null)
+                controllerToAbsorb[0].damageReceiver.RegisterAbsorber(this, false);
             RegisterAsAbsorberToReceiver(controllerToAbsorb[0].controller.gameObject, false);
         }
         controllerToAbsorb.Clear();
@@ -238,9 +239,12 @@ public class AbsorbDamageBehavior : ActivableMagicBehavior
                     controllerAbsorbed = GetAbsorbedControllerFromController(receiverController);
                     if (controllerAbsorbed != null)
                     {
-                        controllerAbsorbed.deathManager.OnDeath -= OnAbsorbingControllerDeath;
-                        controllerAbsorbed.damageReceiver.RegisterAbsorber(this, register);
-                        LaunchOrStopAction(false, controllerAbsorbed);
+                        if (controllerAbsorbed.deathManager != null)
+                            controllerAbsorbed.deathManager.OnDeath -= OnAbsorbingControllerDeath;
+                        if (controllerAbsorbed.damageReceiver != null)
+                            controllerAbsorbed.damageReceiver.RegisterAbsorber(this, register);
+                        if (controllerAbsorbed.deathManager != null)
+                            LaunchOrStopAction(false, controllerAbsorbed);
                         controllerToAbsorb.Remove(controllerAbsorbed);
                     }
 
