@@ -27,6 +27,10 @@ public class AnimationOverrides_ASG_Data : AttackSetGroupAdditionalData
             {
                 controllerAnimation.StartCoroutine(LoadAnimationOverrideListAsync(controllerAnimation.Animator, animationsToOverride, overrideController, indexWeapon, onOverrideDone));
             }
+            else
+            {
+                onOverrideDone?.Invoke();
+            }
         }
         else
         {
