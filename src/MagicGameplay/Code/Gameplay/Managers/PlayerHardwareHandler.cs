@@ -41,7 +41,7 @@ public static class PlayerHardwareHandler
             int count = 0;
             for (int i = 0; i < hardwareController.Length; i++)
             {
-                if (hardwareController[i].activated)
+                if (hardwareController[i] != null && hardwareController[i].activated)
                 {
                     count++;
                 }
