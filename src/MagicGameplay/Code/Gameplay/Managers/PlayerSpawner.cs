@@ -270,7 +270,7 @@ public static class PlayerSpawner
     public static void RemovePlayer(UserControllableSimple controllable)
     {
         SpawnedPlayers.Remove(controllable);
-        if (spawnedPlayersAndDeadPlayers.Count <= 0)
+        if (spawnedPlayers.Count <= 0)
         {
             ToDoOnLastPlayerUnSpawn?.Invoke();
             SingletonNoEdit<LoadScheduler>.singleton.AtLeastOnePlayerInLoadedScenes = false;
