@@ -133,7 +133,7 @@ public static class MagicGeometryHelper
     }
     public static int GetControllerIndexClosestAndInGoodDirection(List<ControllerMovement> arrayToSort, Vector2 position, float dir)
     {
-        int indexToReturn = 0;
+        int indexToReturn = -1;
         int index = -1;
         float minMagnitude = float.MaxValue;
         for (int i = 0; i < arrayToSort.Count; i++)
