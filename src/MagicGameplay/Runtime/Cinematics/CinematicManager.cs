@@ -268,7 +268,7 @@ public class CinematicManager : SerializedSingletonMagic<CinematicManager>
             {
                 if (player != null && player.IsControlledByPlayer())
                 {
-                    player.InvisibleFromEnemies = visible;
+                    player.InvisibleFromEnemies = !visible;
                     invisibleFromEnemiesControllers.Add(player);
                 }
             }
@@ -279,7 +279,7 @@ public class CinematicManager : SerializedSingletonMagic<CinematicManager>
             {
                 if (player != null && player.IsControlledByPlayer())
                 {
-                    player.InvisibleFromEnemies = visible;
+                    player.InvisibleFromEnemies = !visible;
                 }
             }
         }
