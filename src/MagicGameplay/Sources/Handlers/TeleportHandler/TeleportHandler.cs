@@ -168,7 +168,7 @@ public class TeleportMoveHandler : MagicBehavior
              
 
                 
-                timer = allData.CurrentData.respawnDuration;
+                timer = currentTeleportData.respawnDuration;
                 inTransition = false;
             }
             else timer -= Time.deltaTime;
