@@ -21,7 +21,7 @@ public class SetAnimationParamAction : GameAction
 	
 	public ParamType parameterType;
 	public string paramName;
-	public int floatParam;
+	public float floatParam;
 	public int intParam;
 	public bool boolParam;
 	public bool SetAndReset;
