@@ -117,7 +117,7 @@ public class SpawnFxAction : OnApplyDamageAction
         {
             MagicUtility.RunAfter(() =>
             {
-                Action(receiver);
+                SpawnFX(receiver.transform, false, actionCaller: receiver);
             }, delay);
         }
     }
@@ -187,15 +187,17 @@ public class SpawnFxAction : OnApplyDamageAction
                 overrideRot = true;
             }
 
+            Transform spawnCallerTransform = receiver ? receiver.transform : atkCpt.transform;
+
             if (delay == 0f)
             {
-                SpawnFX(receiver.transform, true, colPosition, normal, receiver, newRot , overrideRot);
+                SpawnFX(spawnCallerTransform, true, colPosition, normal, receiver, newRot , overrideRot);
             }
             else
             {
                 MagicUtility.RunAfter(() =>
                 {
-                    SpawnFX(receiver.transform, true, colPosition, normal, receiver, newRot , overrideRot);
+                    SpawnFX(spawnCallerTransform, true, colPosition, normal, receiver, newRot , overrideRot);
                 }, delay);
             }
         }
@@ -246,6 +248,9 @@ public class SpawnFxAction : OnApplyDamageAction
                 EffectiveSpawn(targetContr, toSpawn, spawnPos);
             }
 
+            if (instanciated == null)
+                return;
+
             if (copyTargetTransformToFX)
             {
                 instanciated.transform.rotation = callerTransform.rotation;
@@ -289,7 +294,7 @@ public class SpawnFxAction : OnApplyDamageAction
 
         private void SpawnUsingFxEmitter(MagicAsset toSpawn, MagicCustomController controller, Vector3 tempOffset, Vector3 spawnPos, FXEmitter comp)
         {
-            instanciated = comp.InstantiateFX(toSpawn, fxToSpawn.AssetName, tempOffset);
+            instanciated = comp.InstantiateFX(toSpawn, toSpawn.AssetName, tempOffset);
 
             if (instanciated == null)
                 return;
@@ -373,7 +378,7 @@ public class SpawnFxAction : OnApplyDamageAction
                 {
                     instanciated.transform.rotation = rootTransformOfCaller.rotation;
                 }
-                else
+                else if (actionCaller)
                 {
                     instanciated.transform.rotation = actionCaller.transform.rotation;
                 }
@@ -408,7 +413,7 @@ public class SpawnFxAction : OnApplyDamageAction
                     tempOffset = new Vector3(tempOffset.x * callerTransform.localScale.x, tempOffset.y, tempOffset.z);
                 }
 
-                if (AdaptOrientationToPlayer)
+                if (AdaptOrientationToPlayer && PlayerSpawner.AtLeastOneSpawnedPlayer())
                 {
                     tempOffset = new Vector3(tempOffset.x * PlayerSpawner.GetFirstPlayer().controller.transform.localScale.x, tempOffset.y, tempOffset.z);
                 }
