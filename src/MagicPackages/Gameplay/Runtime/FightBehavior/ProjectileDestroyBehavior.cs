@@ -357,7 +357,7 @@ public class ProjectileDestroyBehavior : MagicBehavior, IFlagable, IOnAwake, IOn
 
 	public void ReactOnCol(Collision2D col)
 	{
-		if(CannotBeDestroyedDuring > 0)
+		if(CannotBeDestroyedDuring > 0 || pendingDestroy)
 		{
 			return;
 		}
@@ -563,7 +563,8 @@ public class ProjectileDestroyBehavior : MagicBehavior, IFlagable, IOnAwake, IOn
 	
 	public void SetSpawnerParent(MagicCustomController spawner)
 	{
-		RegisterOnCasterDeath();
+		if(spawnerDeathManager != null)
+			spawnerDeathManager.OnDeath -= OnCasterDeath;
 		spawnerDeathManager = null;
 		spawner?.TryGetSpecificBehavior<SimpleDeathManager>(out spawnerDeathManager);
 
