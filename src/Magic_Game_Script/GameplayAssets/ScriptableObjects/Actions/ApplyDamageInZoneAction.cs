@@ -59,7 +59,7 @@ public abstract class ApplyDamageInZoneAction : GameAction
                     bool killedEnemy = dmgR.healthManager && dmgR.healthManager.IsDead;
                     if (dealtDamages)
                     {
-                        if (!killedEnemy)
+                        if (killedEnemy)
                         {
                             if (atkFightComp && atkFightComp.AdditionnalOnKillGroup)
                                 atkFightComp.AdditionnalOnKillGroup.OnTouch(dmgR, atkFightComp,  atkFightCollider!= null? atkFightCollider.controller:atkFightComp.controller, fakeContactPoint);
