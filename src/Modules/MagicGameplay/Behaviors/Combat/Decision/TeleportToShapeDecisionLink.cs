@@ -212,8 +212,8 @@ public class TeleportToShapeDecisionLink : GenericCombatBehaviorHandler.GenericA
 
                 float distancePlayerCandidate = Vector2.SqrMagnitude(playerToCandidate);
 
-                float distanceX = playerToCandidate.x;
-                float distanceY = playerToCandidate.y;
+                float distanceX = playerToCandidate.x * playerToCandidate.x;
+                float distanceY = playerToCandidate.y * playerToCandidate.y;
 
                 if (distancePlayerCandidate >= closestDist)
                 {
@@ -263,6 +263,11 @@ public class TeleportToShapeDecisionLink : GenericCombatBehaviorHandler.GenericA
                             {
                                 candidateIsOk = false;
                                 goto after_loop;
+                            }
+
+                            if (grid_occupation == null)
+                            {
+                                continue;
                             }
 
                             float gridValue = grid_occupation.finalGrid.Get(position.x, position.y);
