@@ -5,6 +5,8 @@ using UnityEngine.VFX;
 [Serializable]
 public class FXOptionEmitAtSpeed : FXOptionDependOnSpeed
 {
+    private bool visualEffectsEmitting;
+
     public override void OnActivation(ControllerMovement move)
     {
         base.OnActivation(move);
@@ -15,6 +17,7 @@ public class FXOptionEmitAtSpeed : FXOptionDependOnSpeed
         foreach (VisualEffect ve in FX.visualEffects) {
             SetEmitterEmissionState(ve, false);
         }
+        visualEffectsEmitting = false;
     }
 
     public override void Update()
@@ -28,10 +31,11 @@ public class FXOptionEmitAtSpeed : FXOptionDependOnSpeed
                 }
             }
 
-            foreach (VisualEffect ve in FX.visualEffects) {
-                if (!ve.isActiveAndEnabled) {
+            if (!visualEffectsEmitting) {
+                foreach (VisualEffect ve in FX.visualEffects) {
                     SetEmitterEmissionState(ve, true);
                 }
+                visualEffectsEmitting = true;
             }
         }
         else if (speedScale < 1f) {
@@ -41,10 +45,11 @@ public class FXOptionEmitAtSpeed : FXOptionDependOnSpeed
                 }
             }
 
-            foreach (VisualEffect ve in FX.visualEffects) {
-                if (ve.isActiveAndEnabled) {
+            if (visualEffectsEmitting) {
+                foreach (VisualEffect ve in FX.visualEffects) {
                     SetEmitterEmissionState(ve, false);
                 }
+                visualEffectsEmitting = false;
             }
         }
     }
