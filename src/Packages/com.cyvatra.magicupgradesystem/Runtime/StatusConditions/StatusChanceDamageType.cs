@@ -22,7 +22,7 @@ public class StatusChanceDamageType : StatusChance
     public override bool IsConditionValid(FightComponent fightComponent, DamageReceiver receiver, AttackSetGroup asg, Flag weaponUsed)
     {
         // This line is similar to FightCollider.DamageType, but it has to work in editor.
-        int damageType = fightComponent == null ? 0 : fightComponent.fightCol != null && fightComponent.fightCol.OverrideDamageTypeEnable ? fightComponent.fightCol.OverrideDamageType : fightComponent.fightCol.allData.CurrentData.damageType;
+        int damageType = fightComponent == null || fightComponent.fightCol == null ? 0 : fightComponent.fightCol.OverrideDamageTypeEnable ? fightComponent.fightCol.OverrideDamageType : fightComponent.fightCol.allData.CurrentData.damageType;
         switch (maskType)
         {
             case DamageReceiver.DamageTypeMaskType.OnlyWhenType:
