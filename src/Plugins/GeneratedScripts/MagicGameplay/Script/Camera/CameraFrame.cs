@@ -841,8 +841,8 @@ public class CameraFrame : CameraRatioDependant
     public bool IntersectCircle(CircleCollider2D col, Vector2 A, Vector2 B)
     {
         Vector2 BA = B - A;
-        float t = Vector2.Dot((col.offset + (Vector2) col.transform.position) - A, BA);
-        Vector2 directionFromLine = (BA.normalized * t + A);
+        float t = Vector2.Dot((col.offset + (Vector2) col.transform.position) - A, BA.normalized);
+        Vector2 directionFromLine = (BA.normalized * t + A) - (col.offset + (Vector2) col.transform.position);
 
         return directionFromLine.magnitude <= col.radius && t >= 0 && t <= BA.magnitude;
     }
