@@ -101,7 +101,7 @@ public class ProjectileAttackBehavior : GenericAttackBehavior, IShootAttackBehav
         Vector2 dir = shootTarget.GetNextDirection(classicData[dataIndex].data);
         if (dir == Vector2.zero)
         {
-            dir = uturn.GetFrontDir();
+            dir = uturn ? uturn.GetFrontDir() : Vector2.right;
         }
 
         dir = shootTarget.ApplyAngleRestrictions(dir);
