@@ -175,6 +175,10 @@ public class HealEnemiesBehavior : MagicBehavior, IOnEnable, IOnDisable, Interup
 	{
 		PoolManager.Release(ally.fxInstancePoolComp);
 		PoolManager.Release(ally.linkInstancePoolComp);
+		ally.fxInstancePoolComp = null;
+		ally.fxInstance = null;
+		ally.linkInstancePoolComp = null;
+		ally.linkInstance = null;
 	}
 
 	bool alreadyContains(ClassicHealthManager healthManager) // recherche je risque pas de le rajouter 
@@ -213,7 +217,7 @@ public class HealEnemiesBehavior : MagicBehavior, IOnEnable, IOnDisable, Interup
 
 		for (int j = 0; j < allData.CurrentData.toDoOnStoptHealEnemy.Length; ++j)
 		{
-			allData.CurrentData.toDoOnStoptHealEnemy[j].Action(this);
+			allData.CurrentData.toDoOnStoptHealEnemy[j].Action(listAlliesToHeal[i].healthManager);
 		}
 		listAlliesToHeal.RemoveAt(i);
 	}
