@@ -31,7 +31,7 @@ public class OrientationProjectileModifier : ProjectileModifier
 			return;
 		}
 		Vector3 curRot = LinkedProjBehavior.controller.Transform.rotation.eulerAngles;
-		float topZ = 0;
+		float topZ = curRot.z;
 		switch (Data.behavior)
 		{
 			case OrientationProjectileModifierData.EBehavior.ANGLE:
