@@ -223,6 +223,8 @@ namespace Magic.NanoSystem
                 return;
 
             RoomData currentKey = RoomHandler.GetRoomFromPosition(repulsive.controller.Transform.position, null);
+            if (!currentKey)
+                return;
             PerRoomData perRoomData = null;
             lock (allData)
                 if (allData.TryGetValue(currentKey, out perRoomData))
