@@ -96,7 +96,7 @@ namespace Magic.StateMachine
         {
             Type stateType = state.GetType();
 
-            state = allStates.Find((State s) => s.GetType() == stateType);
+            state = allStates.Find((State s) => ReferenceEquals(s, state)) ?? allStates.Find((State s) => s.GetType() == stateType);
             if (state == null)
             {
                 MagicDebug.DebugLogError(string.Format("Couldn't remove state of type : {0} as it wasn't found in the statemachine", stateType));
