@@ -148,7 +148,11 @@ public class FollowTargetMovementBehaviour : BaseControllerMovement, IFlagable, 
         bool isPassive = this.allFollowData.CurrentData.passiveDurationAtStart > this.timeSinceBegin;
         if (isPassive)
         {
-            base.transform.rotation.SetLookRotation(this.rigidB2D.velocity);
+            Vector2 velocity = this.rigidB2D.velocity;
+            if (velocity != Vector2.zero)
+            {
+                base.transform.rotation = Quaternion.Euler(0f, 0f, Mathf.Atan2(velocity.y, velocity.x) * Mathf.Rad2Deg);
+            }
         }
         else
         {
