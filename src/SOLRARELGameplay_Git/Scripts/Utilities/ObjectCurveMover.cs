@@ -14,6 +14,7 @@ public class ObjectCurveMover : SingletonMagic<ObjectCurveMover>, IDelayable
         public float speed;
         public bool moveZ = true;
         public Vector3 initialPos;
+        public Vector3 initialOffset;
         public ObjectCurveMoverData settings;
     }
 
@@ -29,6 +30,7 @@ public class ObjectCurveMover : SingletonMagic<ObjectCurveMover>, IDelayable
         newParams.speed = speed;
         newParams.moveZ = moveZ;
         newParams.initialPos = toMove.localPosition;
+        newParams.initialOffset = new Vector3(UnityEngine.Random.value * 100f, UnityEngine.Random.value * 100f, UnityEngine.Random.value * 100f);
         newParams.settings = overrideSetting != null ? overrideSetting : null;
         return DelayableManager.AddDelayable(singleton, duration, newParams,true, unscaled, id);
     }
@@ -52,7 +54,7 @@ public class ObjectCurveMover : SingletonMagic<ObjectCurveMover>, IDelayable
 
         Vector3 speedAll = new Vector3(trueParam.speed, trueParam.speed, trueParam.speed);
         float zMult = 1 - settings.zRatioIntensity;
-        Vector3 initialOffset = new Vector3(UnityEngine.Random.value * 100f, UnityEngine.Random.value * 100f, UnityEngine.Random.value * 100f);
+        Vector3 initialOffset = trueParam.initialOffset;
 
         float progress = 1 - remainingTime / totalTime;
         float val = progress * trueParam.speed * totalTime;
