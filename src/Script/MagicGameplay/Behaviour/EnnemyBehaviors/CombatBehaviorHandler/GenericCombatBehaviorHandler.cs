@@ -43,7 +43,7 @@ public class GenericCombatBehaviorHandler : MagicBehavior, IFlagable, ISerializa
 				{
 					if (i < decisionsData.Count)
 					{
-						if (decisionsData[i]?.GetType() != genericAttackDecision.conditions[i].TempDataType)
+						if (decisionsData[i]?.GetType() != genericAttackDecision.conditions[i]?.TempDataType)
 						{
 							object obj = Activator.CreateInstance(genericAttackDecision.conditions[i].TempDataType);
 
@@ -159,7 +159,7 @@ public class GenericCombatBehaviorHandler : MagicBehavior, IFlagable, ISerializa
 
 			for (int i = 0; i < conditions.Count; i++)
 			{
-				conditions[i].Init(tempData.GetTempData(i), linker.controller);
+				conditions[i]?.Init(tempData.GetTempData(i), linker.controller);
 			}
 
 			if (onlyActiveIfFlagIsOn && neededFlagToBeActive == null)
