@@ -221,7 +221,7 @@ public class EnemyUIBehavior:GenericUIBehavior, IOnEnable, IOnDisable, IOnUpdate
 
             
             
-            if (lifeBarModule == null && loadLifeBarRun == null)
+            if (lifeBarModule == null && loadLifeBarRun == null && !(health && health.IsDead))
             {
                 
                 loadLifeBarRun = SingletonNoEdit<UIModuleManager>.singleton.StartCoroutine(OnLoadedLifeBar());
