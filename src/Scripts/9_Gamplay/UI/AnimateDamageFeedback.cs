@@ -46,7 +46,6 @@ public class AnimateDamageFeedback : MagicBehavior
             normalizedTime += Time.deltaTime * normalizer;
             Color grad = hitdata.blinkGradient.Evaluate(normalizedTime);
             materials.SetColor(colorPropertyID, baseColor + grad);
-            normalizedTime += Time.deltaTime * normalizer;
             yield return new WaitForEndOfFrame();
         }
         
@@ -56,15 +55,14 @@ public class AnimateDamageFeedback : MagicBehavior
     IEnumerator PlayingLowlifeAnimation()
     {
         isPlaying = true;
-        float normalizer = 1.0f / hitdata.duration;
+        float normalizer = 1.0f / lowlifeData.duration;
         float normalizedTime = 0f;
         
         while (normalizedTime < 1)
         {
             normalizedTime += Time.deltaTime * normalizer;
-            Color grad = hitdata.blinkGradient.Evaluate(normalizedTime);
+            Color grad = lowlifeData.gradient.Evaluate(normalizedTime);
             materials.SetColor(colorPropertyID, baseColor + (grad * grad.a));
-            normalizedTime += Time.deltaTime * normalizer;
             yield return new WaitForEndOfFrame();
         }
         
