@@ -237,9 +237,12 @@ namespace Magic.NanoSystem
         public GridRunTime GetGridCorrespondingToRoom(RoomData room)
         {
             GridRunTime grr = null;
-            if (room && !roomToGrid.TryGetValue(room, out grr))
+            lock (roomToGrid)
             {
-                grr = GenerateRoom(room);
+                if (room && !roomToGrid.TryGetValue(room, out grr))
+                {
+                    grr = GenerateRoom(room);
+                }
             }
 
             return grr;
@@ -384,7 +387,11 @@ namespace Magic.NanoSystem
         {
             for (int i = 0; i < CurrentGrids.Count; i++) 
             {
-                GridRunTime gridCreator = CurrentGrids[i];
+                GridRunTime gridCreator;
+                lock (roomToGrid)
+                {
+                    gridCreator = CurrentGrids[i];
+                }
                 if (gridCreator.generating)
                 {
                     AttractorAndRepulsiveManager.RefreshAttractorsFromPlayerAndCloseRooms(AttractorsFromPlayerAndCloseRooms);
@@ -545,7 +552,7 @@ namespace Magic.NanoSystem
                             
                             #region Repulsives
                             bufferBonus.Clear();
-                            if (useRepulsives)
+                            if (useRepulsives && AttractorAndRepulsiveManager.allData.ContainsKey(gridCreator.room))
                             {
                                 for (int j = 0; j < AttractorAndRepulsiveManager.allData[gridCreator.room].repulsives.Count; j++)
                                 {
@@ -935,7 +942,7 @@ namespace Magic.NanoSystem
                             
                             #region Repulsives
                             bufferBonus.Clear();
-                            if (useRepulsives)
+                            if (useRepulsives && AttractorAndRepulsiveManager.allData.ContainsKey(gridCreator.room))
                             {
                                 for (int j = 0; j < AttractorAndRepulsiveManager.allData[gridCreator.room].repulsives.Count; j++)
                                 {
