@@ -79,6 +79,9 @@ public class EventListenerData : GameData {
         public Action<object> Callback { get; set; }
 
         public void React(object o, MonoBehaviour m) {
+            if (filterByControllerType && o is MagicCustomController && !controllerTypeFilters.Contains(((MagicCustomController)o).controllerType)) {
+                return;
+            }
             if (filterByControllerTag && o is MagicCustomController) {
                 if (HasGoodControllerTag((MagicCustomController)o)) {
                     EffectiveReact(m);
