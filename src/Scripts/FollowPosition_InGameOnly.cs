@@ -109,14 +109,14 @@ public class FollowPosition_InGameOnly : MonoBehaviour, INeedTransform, INeedLin
         Vector3 relativeOffset = followThis.rotation * offset;
         if (adaptOffsetToHorizontalScale)
         {
-            relativeOffset.x *= followThis.lossyScale.normalized.x;
+            relativeOffset.x *= followThis.lossyScale.x;
         }
 
         //The position of this object
         Vector3 newPos = new Vector3(
-            isXLocked ? moveThis.position.x : fromPos.x + relativeOffset.x,
-            isYLocked ? moveThis.position.y : fromPos.y + relativeOffset.y,
-            isZLocked ? moveThis.position.z : fromPos.z + relativeOffset.z
+            isXLocked ? moveThis.position.x - globalOffset.x : fromPos.x + relativeOffset.x,
+            isYLocked ? moveThis.position.y - globalOffset.y : fromPos.y + relativeOffset.y,
+            isZLocked ? moveThis.position.z - globalOffset.z : fromPos.z + relativeOffset.z
         );
 
         if (speed < 0f)
