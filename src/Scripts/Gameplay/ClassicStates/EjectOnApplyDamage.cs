@@ -74,7 +74,7 @@ public class EjectOnApplyDamage : OnApplyDamageAction
 
                     //push x value close to 0 to 1
                     if (Mathf.Abs(absoluteDir.x) < 0.2f)
-                        absoluteDir.x *= (1 / absoluteDir.x);
+                        absoluteDir.x = absoluteDir.x < 0 ? -1 : 1;
 
                     //if under platform inverse
                     absoluteDir.y = Mathf.Clamp(absoluteDir.y, 0.2f, 1);
@@ -126,7 +126,7 @@ public class EjectOnApplyDamage : OnApplyDamageAction
             if (fightComponent == null)
                 (receiver as MagicBehavior).controller.TryGetSpecificBehavior<FightComponent>(out fightComponent);
 
-            if (fightComponent != null && CheckStunEjectionStatus(fightComponent.controller))
+            if (fightComponent != null && CheckStunEjectionStatus((receiver as MagicBehavior).controller))
                 return;
 
             EjectionManager eh = null;
@@ -149,7 +149,7 @@ public class EjectOnApplyDamage : OnApplyDamageAction
                 if (!active.GetValue(fightComponent.controller))
                     return;
 
-                if (CheckStunEjectionStatus(fightComponent.controller))
+                if (CheckStunEjectionStatus(eh.controller))
                     return;
             }
             eh.DirectEjection(this, fightComponent, fightComponent?.controller);
