@@ -97,9 +97,16 @@ namespace Magic.Gameplay.GameRunEvents
 
         public void OnPause(bool pause)
         {
-            if (lastState != EGameRunState.FAILED && lastState != EGameRunState.SUCCEED)
+            if (pause)
             {
-                ChangeRunState(pause ? EGameRunState.PAUSED : lastState);
+                if (CurrentState != EGameRunState.FAILED && CurrentState != EGameRunState.SUCCEED)
+                {
+                    ChangeRunState(EGameRunState.PAUSED);
+                }
+            }
+            else if (CurrentState == EGameRunState.PAUSED)
+            {
+                ChangeRunState(lastState);
             }
         }
 
