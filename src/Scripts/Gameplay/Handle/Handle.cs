@@ -100,6 +100,7 @@ public class Handle<T> : IConditionnalPool where T : struct {
     public void SetUpName (string variableName = "", string className = "") {
         if (!string.IsNullOrEmpty(variableName)) this.handleVariableName = variableName;
         if (!string.IsNullOrEmpty(className)) this.handleClassName = className;
+        this.HandleNameNoAlloc = null;
     }
 
     #region Values
