@@ -7,14 +7,14 @@ public class ActionOnTriggerListener : MagicBehavior, IOnEnable, IOnDisable {
     public void OnDisableBehavior () {
         if (toDoOnTrigger.Length != 0)
             triggerListener.OnTriggerEnter -= DoTriggerActions;
-        if (toDoOnCollision.Length != 0)
+        if (toDoOnCollision.Length != 0 || toDoOnCollisionSpecialHitAction.Length != 0)
             triggerListener.OnCollisionEnter -= DoCollisionActions;
     }
 
     public void OnEnableBehavior () {
         if (toDoOnTrigger.Length != 0)
             triggerListener.OnTriggerEnter += DoTriggerActions;
-        if (toDoOnCollision.Length != 0)
+        if (toDoOnCollision.Length != 0 || toDoOnCollisionSpecialHitAction.Length != 0)
             triggerListener.OnCollisionEnter += DoCollisionActions;
     }
 
