@@ -105,7 +105,7 @@ public class ChangeTileTypeBehavior : MagicBehavior
         var myRoom = Magic.RoomEditor.RoomHandler.GetRoomFromPosition(this.transform.position, this.roomDetect.myRoom);
         if (myRoom != null)
         {
-            return this.roomDetect.myRoom.CellToWorld(cellIndex.x, cellIndex.y, anchor, false);
+            return myRoom.CellToWorld(cellIndex.x, cellIndex.y, anchor, false);
         }
 
         return Vector2Int.zero;
