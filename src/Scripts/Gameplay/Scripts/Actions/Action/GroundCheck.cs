@@ -99,7 +99,7 @@ public class GroundCheck : MagicBehavior, IFlagable, IOnFixedUpdate, IOnDisable
 			{
 				if (force)
 				{
-					colList.Add(item);
+					colList.Add(CopyColliderInfo(item));
 					SortClosestAtFirst();
 				}
 				else
@@ -109,6 +109,23 @@ public class GroundCheck : MagicBehavior, IFlagable, IOnFixedUpdate, IOnDisable
 			}
 		}
 		SendIsGrounded();
+	}
+
+	ColliderInfo CopyColliderInfo(ColliderInfo from)
+	{
+		var copy = GetColliderinfoInstance();
+		copy.col = from.col;
+		copy.effector = from.effector;
+		copy.angle = from.angle;
+		copy.colDist = from.colDist;
+		copy.distanceToController = from.distanceToController;
+		copy.register = from.register;
+		copy.normal = from.normal;
+		copy.lastCollidedTime = from.lastCollidedTime;
+		copy.similarForceComp = from.similarForceComp;
+		copy.lastCollidedAngle = from.lastCollidedAngle;
+		copy.lastCollidedNormal = from.lastCollidedNormal;
+		return copy;
 	}
 
 	void SortClosestAtFirst()
@@ -214,7 +231,7 @@ public class GroundCheck : MagicBehavior, IFlagable, IOnFixedUpdate, IOnDisable
 
 	public bool ContainsColliderInfo(ColliderInfo col)
 	{
-		return colList.ContainsCustom(col) || ExcludeList.ContainsCustom(col.col);
+		return ContainsCollider(col.col);
 	}
 
 	public bool ContainsCollider(Collider2D col)
