@@ -47,6 +47,8 @@ namespace Magic.Visual
         readonly Color startColor = new Color(1f, 1f, 1f, 1f);
         readonly Color endColor = new Color(.5f, .5f, .5f, 0f);
         private bool[] rigidDone;
+        private Vector3[] rigidStartPositions;
+        private Quaternion[] rigidStartRotations;
 
         public void Reset()
         {
@@ -57,9 +59,13 @@ namespace Magic.Visual
         public void Awake()
         {
             rigidDone = new bool[rigidbody2Ds.Length];
+            rigidStartPositions = new Vector3[rigidbody2Ds.Length];
+            rigidStartRotations = new Quaternion[rigidbody2Ds.Length];
             for (int i = 0; i < rigidbody2Ds.Length; i++)
             {
                 rigidDone[i] = false;
+                rigidStartPositions[i] = rigidbody2Ds[i].transform.localPosition;
+                rigidStartRotations[i] = rigidbody2Ds[i].transform.localRotation;
             }
         }
 
@@ -315,6 +321,24 @@ namespace Magic.Visual
 
         IEnumerator StartingAndIdleing()
         {
+            SetComponent();
+            col.enabled = false;
+            for (int i = 0; i < rigidbody2Ds.Length; i++)
+            {
+                rigidDone[i] = false;
+                rigidbody2Ds[i].velocity = Vector2.zero;
+                rigidbody2Ds[i].angularVelocity = 0f;
+                rigidbody2Ds[i].transform.localPosition = rigidStartPositions[i];
+                rigidbody2Ds[i].transform.localRotation = rigidStartRotations[i];
+            }
+            for (int i = 0; i < spriteRendererToFadeOuts.Length; i++)
+            {
+                spriteRendererToFadeOuts[i].color = startColor;
+            }
+            for (int i = 0; i < immediateDestroy.Length; i++)
+            {
+                immediateDestroy[i].enabled = true;
+            }
             idleGo.SetActive(true);
             if (startingScaleAnimation)
             {
