@@ -51,6 +51,7 @@ public class AndOrObjectList: ObjectContainer
         //Recurse on sub items
         for (int i = 0; i < allAssets.Count; i++)
         {
+            if(allAssets[i] == null) continue;
             allAssets[i].ReinitTemporaryDisable();
         }
     }
@@ -62,6 +63,7 @@ public class AndOrObjectList: ObjectContainer
         //Refresh children
         for (int i = 0; i < allAssets.Count; i++)
         {
+            if(allAssets[i] == null) continue;
             allAssets[i].RefreshContainerWithCurrentModifier();
         }
     }
@@ -73,6 +75,7 @@ public class AndOrObjectList: ObjectContainer
         {
             foreach (ObjectContainer container in allAssets)
             {
+                if(container == null) continue;
                 container.FillTagsRecursively(ref allTagsRecursively);
             }
         }
@@ -129,14 +132,14 @@ public class AndOrObjectList: ObjectContainer
     public float GetSubItemWeight(int subItemIndex, bool isInit)
     {
         return isInit? useSubWeight ? CurrentWeight * allAssets[subItemIndex].CurrentWeight * allAssets[subItemIndex].CurrentTotalWeight : allAssets[subItemIndex].CurrentWeight
-         : useSubWeight? weight * allAssets[subItemIndex].TotalWeight : allAssets[subItemIndex].weight;
+         : useSubWeight? allAssets[subItemIndex].weight * allAssets[subItemIndex].TotalWeight : allAssets[subItemIndex].weight;
     }
 
     public override bool IsMatch(string searchString)
     {
         for (int i = 0; allAssets != null && i < allAssets.Count; i++)
         {
-            if(allAssets[i].IsMatch(searchString)) return true;
+            if(allAssets[i] != null && allAssets[i].IsMatch(searchString)) return true;
         }
         return false;
     }
@@ -146,6 +149,7 @@ public class AndOrObjectList: ObjectContainer
         int counter = 0;
         foreach (ObjectContainer container in allAssets)
         {
+            if(container == null) continue;
             counter += container.GetTotalAssetCount();
         }
 
@@ -156,6 +160,7 @@ public class AndOrObjectList: ObjectContainer
     {
         foreach (ObjectContainer container in allAssets)
         {
+            if(container == null) continue;
             container.FillAllAssets(ref allAssetsList);
         }
     }
@@ -164,6 +169,7 @@ public class AndOrObjectList: ObjectContainer
     {
         foreach (ObjectContainer container in allAssets)
         {
+            if(container == null) continue;
             container.FillAllAssetsAsScriptable(ref allGameData);
         }
     }
