@@ -36,7 +36,10 @@ public class RandomListContainer : ObjectContainer
     public override void ReinitTemporaryDisable()
     {
         base.ReinitTemporaryDisable();
-        randomL.RenitTemporaryDisable();
+        if (randomL != null)
+        {
+            randomL.RenitTemporaryDisable();
+        }
     }
 
     public override void RefreshContainerWithCurrentModifier()
@@ -77,7 +80,10 @@ public class RandomListContainer : ObjectContainer
         #endregion
 
         //Get Asset
-        randomL.GetAssetToSpawn(random, out toSpawn, temporaryDisableChosenElement);
+        if (randomL != null)
+        {
+            randomL.GetAssetToSpawn(random, out toSpawn, temporaryDisableChosenElement);
+        }
     }
 
     /// <summary>
