@@ -172,6 +172,7 @@ public class FlyingChargeToPlayerWallReboundBehaviour : GenericAttackBehavior
 
     public override void OnAtkStart(AttackSubBehaviorData data, Attack atk)
     {
+        ResetTrigger();
         chargeData = data as FlyingChargeToPlayerWallReboundData;
         hasExit = false;
         charge = true;
