@@ -31,8 +31,8 @@ public class StatusUpgradeConditionStatusData : ConditionStatusData
         bool hasNeededUpgrade = neededUpgrades.CheckHasUpgrade(statusFromNeededBeh, neededCheckBehavior);
         
         GenericStatusBehavior statusFromForbiddenBeh = beh.GetBehaviorAssociatedWithData(forbiddenUpgrades.statusData);
-        bool hasForbiddenUpgrade = forbiddenUpgrades.CheckHasUpgrade(statusFromForbiddenBeh, forbiddenCheckBehavior);
+        bool hasForbiddenUpgrade = forbiddenUpgrades.upgradesIds.Count != 0 && forbiddenUpgrades.CheckHasUpgrade(statusFromForbiddenBeh, forbiddenCheckBehavior);
         
-        return hasNeededUpgrade && hasForbiddenUpgrade;
+        return hasNeededUpgrade && !hasForbiddenUpgrade;
     }
 }
