@@ -36,6 +36,6 @@ public class StatusUpgradeList
             }
         }
 
-        return true;
+        return checkBehavior == ECheckBehavior.AND || upgradesIds.Count == 0;
     }
 }
