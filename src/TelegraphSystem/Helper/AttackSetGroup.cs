@@ -138,7 +138,7 @@ public class AttackSetGroup : SerializedGameData, IIconHandler, IFlagable
                     }
                 }
             }
-            else
+            else if (!searchSpecificAttack)
             {
                 return item.Value.allAttacks[0].allData.CurrentData.damageHandle.variableTags;
             }
@@ -183,7 +183,7 @@ public class AttackSetGroup : SerializedGameData, IIconHandler, IFlagable
                                 }
                                 if (maxDistance > 0)
                                 {
-                                    range = Mathf.Min(range, maxDistance);
+                                    range = time > 0 ? Mathf.Min(range, maxDistance) : maxDistance;
                                 }
                             }
                         }
