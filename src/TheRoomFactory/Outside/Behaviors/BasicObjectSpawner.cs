@@ -352,9 +352,9 @@ public class BasicObjectSpawner : MagicBehavior, IStaticSpawner, IStaticReferenc
         if (p)
         {
             spawnedObject.Add(p);
+            spawnedObjectState.Add(true);
             p.onRelease +=  OnReleaseSpawnedObject;
         }
-        spawnedObjectState.Add(true);
         
         if(SingletonMagic<LevelManager>.singleton.IsIdInSecretDoorList(ID))
         {
@@ -396,7 +396,8 @@ public class BasicObjectSpawner : MagicBehavior, IStaticSpawner, IStaticReferenc
         }
         
              
-        CheckSpawnedObjectStatusInSavableData(spawnedObject.Count - 1);
+        if (p)
+            CheckSpawnedObjectStatusInSavableData(spawnedObject.Count - 1);
     }
     
     protected void ApplyOnSpawned(MagicCustomController spawnedController)
