@@ -359,7 +359,7 @@ public class GroundControllerMovementClassic : GroundControllerMovement, IOnFixe
             if (!groundCheck.IsOnOneWay)
             {
                 lastColliderOnGround = groundCheck.GetBestCol(false);
-                foundCollider = true;
+                foundCollider = lastColliderOnGround != null;
             }
             else
             {
