@@ -45,9 +45,10 @@ public class DelayableManager : SingletonMagic<DelayableManager>
         return data;
     }
 
+    // It has no end: its remaining time counts down from zero, as long as it runs
     public static DelayableData AddInfiniteDelayable(IDelayable delayable, object param, bool everyFrame, string id)
     {
-        DelayableData data = AddDelayable(delayable, float.PositiveInfinity, param, everyFrame, false, id);
+        DelayableData data = AddDelayable(delayable, 0f, param, everyFrame, false, id);
         data.infinite = true;
         return data;
     }

@@ -33,7 +33,7 @@ public class ApplyGameActionsOnTouchingGround : UpdatableGameAction
                 data.timer = remainingTime;
             }
 
-            if ( !data.actionsDone && data.isAlreadyGrounded && remainingTime - data.timer >= delay )
+            if ( !data.actionsDone && data.isAlreadyGrounded && data.timer - remainingTime >= delay )
             {
                 for ( int i = 0; i < actions.Length; i++ )
                 {
