@@ -30,7 +30,7 @@ public class ApplyDamageUsingFightColliderAction : ApplyDamageInZoneAction
             }
             else
             {
-                MagicUtility.RunAfter( () => { EffectiveDoAction( fightC, fightComp, fightColPos ); }, delay );
+                MagicUtility.RunAfter( () => { EffectiveDoAction( fightC, fightComp == null ? fightC.CurrentFightComponent : fightComp, fightColPos ); }, delay );
             }
         }
     }
@@ -58,7 +58,7 @@ public class ApplyDamageUsingFightColliderAction : ApplyDamageInZoneAction
             else
             {
 
-                int count = Physics2D.OverlapBoxNonAlloc(fightC.atkCols[i].offset * fightC.atkCols[i].transform.lossyScale + fightColPos, fightC.atkCols[i].bounds.extents, 0, buffer, filter);
+                int count = Physics2D.OverlapBoxNonAlloc(fightC.atkCols[i].offset * fightC.atkCols[i].transform.lossyScale + fightColPos, fightC.atkCols[i].bounds.size, 0, buffer, filter);
                 for (int j = 0; j < count; j++)
                 {
                     buffer2.Add(buffer[j]);
