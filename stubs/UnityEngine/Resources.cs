@@ -13,6 +13,8 @@ namespace UnityEngine
 
         public static T Load<T>(string path) where T : Object => Load(path) as T;
 
+        public static T[] FindObjectsOfTypeAll<T>() where T : Object => Object.FindObjectsOfType<T>(true);
+
         public static void UnloadAsset(Object assetToUnload)
         {
         }

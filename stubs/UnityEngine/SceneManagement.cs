@@ -12,6 +12,8 @@ namespace UnityEngine.SceneManagement
         internal Scene(string name) => this.name = name;
 
         public string name { get; }
+
+        public bool IsValid() => name != null;
     }
 
     public static class SceneManager

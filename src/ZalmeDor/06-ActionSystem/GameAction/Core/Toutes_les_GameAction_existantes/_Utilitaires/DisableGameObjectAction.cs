@@ -25,6 +25,17 @@ public class DisableGameObjectAction : GameAction
             case DisableType.ByName:
                 if (targetGameObject == null)
                     targetGameObject = GameObject.Find(this.gameObjectName);
+                if (targetGameObject == null)
+                {
+                    foreach (GameObject candidate in Resources.FindObjectsOfTypeAll<GameObject>())
+                    {
+                        if (candidate.name == this.gameObjectName && candidate.scene.IsValid())
+                        {
+                            targetGameObject = candidate;
+                            break;
+                        }
+                    }
+                }
                 break;
             case DisableType.Self:
             default:
