@@ -145,7 +145,7 @@ public abstract class CornerTriggerPatternHandler : CornerTriggerHandler, IOnFix
 
         }
 
-        if (allData.CurrentData.smallCornerTriggerToAvoidPlayerGettingStuckInsideOneWay && !hasStarted && mov.Velocity.y == 0 && patternDetector.IsPlayerFootStuckInOneWay(allData.CurrentData.cornerOneWayOffetY) && statemachine.IsStateActive("NormalMovement"))
+        if (allData.CurrentData.smallCornerTriggerToAvoidPlayerGettingStuckInsideOneWay && !hasStarted && mov.Velocity.y == 0 && patternDetector.IsPlayerFootStuckInOneWay(allData.CurrentData.cornerOneWayOffetY) && (statemachine == null || statemachine.IsStateActive("NormalMovement")))
         {
             target = patternDetector.GetUpCellPos();
             if (target != Vector2.zero && CanStartPassOneWay(target, false))
