@@ -30,7 +30,11 @@ public class DistanceSortTargetChooser : TargetChooser
 			else
 				return 1;
 		}
-		else
+		else if (
+			Vector3.Distance(handler.GetCenter(), x.objectTarget.transform.position)
+			>
+			Vector3.Distance(handler.GetCenter(), y.objectTarget.transform.position)
+		)
 		{
 			if (behaviour == EBehaviour.CLOSEST)
 			{
@@ -39,6 +43,7 @@ public class DistanceSortTargetChooser : TargetChooser
 			else
 				return -1;
 		}
+		return 0;
 	}
 
 	public override void ChooseTarget(TargetingHandler targetingHandler, List<TargetingHandler.Target> potentialTargets,
