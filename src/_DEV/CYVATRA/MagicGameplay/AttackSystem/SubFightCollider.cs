@@ -25,6 +25,10 @@ public class SubFightCollider : MonoBehaviour
 
 	private void OnEnable()
 	{
+		if (myCollider == null)
+		{
+			myCollider = GetComponent<Collider2D>();
+		}
 		if (!myCollider || !associatedFightCollider)
 			return;
 		
