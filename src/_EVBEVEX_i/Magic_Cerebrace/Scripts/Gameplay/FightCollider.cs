@@ -394,7 +394,7 @@ public class FightCollider : MagicBehavior, IOnAwake, IOnFixedUpdate, IFlagable,
                             {
                                 if (CurrentFightComponent && CurrentFightComponent.AdditionnalOnKillGroup)
                                 {
-                                    CurrentFightComponent.AdditionnalOnKillGroup.OnTouch(receiver, fightComp, controller, contact);
+                                    CurrentFightComponent.AdditionnalOnKillGroup.OnTouch(receiver, CurrentFightComponent, controller, contact);
                                 }
                                 allData.CurrentData.onKillActionGroup.OnTouch(receiver, CurrentFightComponent, controller, contact);
                             }
@@ -482,7 +482,7 @@ public class FightCollider : MagicBehavior, IOnAwake, IOnFixedUpdate, IFlagable,
                     }
                     return true;
                 }
-                else
+                else if (receiver.Blocked())
                 {
                     receiver.OnBlock(this);
                     OnBlock?.Invoke();
