@@ -64,7 +64,12 @@ public class ShakeCam : MonoBehaviour
     public void StopCamShake()
     {
         IsShaking = false;
+        position = Vector2.zero;
+        velocity = Vector2.zero;
+        rotation = 0f;
+        velocityTorque = 0f;
         transform.localPosition = Vector3.zero;
+        transform.localRotation = Quaternion.identity;
     }
 
     public void Awake()
