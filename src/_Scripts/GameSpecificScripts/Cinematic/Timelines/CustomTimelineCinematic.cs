@@ -34,6 +34,7 @@ public class CustomTimelineCinematic : MonoBehaviour, CinematicManager.ICustomCi
                 MagicDebug.DebugLogException(e);
             }
 
+            playableDirectors[i].stopped -= CineStop;
             playableDirectors[i].stopped += CineStop;
         }
 
@@ -49,14 +50,15 @@ public class CustomTimelineCinematic : MonoBehaviour, CinematicManager.ICustomCi
     {
         activeDirector = Mathf.Max(0, activeDirector - 1);
 
-        if (hideUI)
-        {
-            DisplayUI();
-        }
-
-        CinematicManager.EffectiveEndCine();
         if (activeDirector <= 0)
         {
+            if (hideUI)
+            {
+                DisplayUI();
+            }
+
+            CinematicManager.EffectiveEndCine();
+
             if (!directorsStop)
             {
                 if (cutsceneFinished != null)
