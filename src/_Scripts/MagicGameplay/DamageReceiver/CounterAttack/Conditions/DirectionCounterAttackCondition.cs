@@ -19,7 +19,7 @@ public class DirectionCounterAttackCondition : CounterAttackCondition
         receiver.controller.TryGetSpecificBehavior<UturnHandler>(out UturnHandler uturnHandler);
         EDirection receiverDir = ConvertVectorToDirection(atkCollider.controller.Transform.position, receiver.controller.Transform.position, uturnHandler.GetSpriteDirection() >= 0);
 
-        return shouldComeFrom.HasFlag(receiverDir);
+        return receiverDir == EDirection.FRONT ? shouldComeFrom != EDirection.BACK : shouldComeFrom.HasFlag(receiverDir);
     }
 
     private EDirection ConvertVectorToDirection(Vector2 atkPosition, Vector2 receiverPos, bool isFacingRight)
