@@ -391,7 +391,7 @@ public class CharacterFX : MonoBehaviour, IPooled
             transform.position += (Vector3)offsetValue;
             if (follow || followPlayer)
             {
-                if (followComponent != null)
+                if (followComponent is FollowPosition)
                 {
                     (followComponent as FollowPosition).offset += (Vector3)offsetValue;
                 }
