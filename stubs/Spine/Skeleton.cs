@@ -41,6 +41,7 @@ namespace Spine
 
         public float WorldX => (Parent == null ? 0f : Parent.WorldX) + X;
         public float WorldY => (Parent == null ? 0f : Parent.WorldY) + Y;
+        public float WorldRotationX => (Parent == null ? 0f : Parent.WorldRotationX) + Rotation;
 
         public void LocalToWorld(float localX, float localY, out float worldX, out float worldY)
         {

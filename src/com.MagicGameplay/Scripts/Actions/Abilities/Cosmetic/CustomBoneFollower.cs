@@ -41,7 +41,7 @@ public class CustomBoneFollower : MonoBehaviour
 
         if (followBoneRotation)
         {
-            transform.rotation = skeletonTransform.rotation * Quaternion.Euler(0f, 0f, bone.Rotation);
+            transform.rotation = skeletonTransform.rotation * Quaternion.Euler(0f, 0f, bone.WorldRotationX);
         }
 
         if (followBoneScaleXY)
