@@ -124,6 +124,11 @@ public class SpecialRules : SingletonNoEdit<SpecialRules>
         if (!IsRuleActive(type))
         {
             SpecialRule ruleToAdd = GetNewRuleWithType(type);
+            if (ruleToAdd == null)
+            {
+                return;
+            }
+
             currentRules.Add(ruleToAdd);
             if (target)
             {
