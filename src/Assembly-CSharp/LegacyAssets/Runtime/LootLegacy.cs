@@ -327,7 +327,7 @@ public class LootBehavior : BasicObjectSpawner, ILootable, IPooled, IConditionna
                     }
 
                 }
-                else lootToSpawn[index].toApply[i].Action(c);
+                else if (lootToSpawn[index].toApply[i]) lootToSpawn[index].toApply[i].Action(c);
             }
         }
         if (c)
@@ -364,7 +364,7 @@ public class LootBehavior : BasicObjectSpawner, ILootable, IPooled, IConditionna
                     }
 
                 }
-                else lootToSpawn[index].toApply[i].Action(c);
+                else if (lootToSpawn[index].toApply[i]) lootToSpawn[index].toApply[i].Action(c);
             }
         }
 
