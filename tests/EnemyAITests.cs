@@ -205,7 +205,7 @@ public class EnemyAITests : EngineTest
     }
 
     // A nest that spawns bats from the pool and counts them, and the action that makes it spawn
-    static CountSpawnEnnemiesHandler Nest(SpawnEnemyAction spawn)
+    static CountSpawnEnnemiesHandler Nest(SpawnEnemyAction spawn, int actionSlots = 0)
     {
         GameObject bat = Body("Bat", "Bat", 0f, typeof(SimpleDeathManager), typeof(DamageReceiver));
         bat.GetComponent<SimpleDeathManager>().allData.DefaultData = Room.Data<SimpleDeathManagerData>("BatDeath");
@@ -217,7 +217,7 @@ public class EnemyAITests : EngineTest
         Activate(bat);
         Addressables.Register("bat-guid", Room.Prefab(bat));
         GameObject nest = Body("Nest", CustomControllerType.Enemy, 0f, typeof(SpawnEnemiesBehavior), typeof(CountSpawnEnnemiesHandler));
-        nest.GetComponent<SpawnEnemiesBehavior>().enemiesToSpawn = new[] { new SpawnEnemiesBehavior.EnemyToSpawn { asset = new MagicAsset("bat-guid"), toApply = new GameAction[0] } };
+        nest.GetComponent<SpawnEnemiesBehavior>().enemiesToSpawn = new[] { new SpawnEnemiesBehavior.EnemyToSpawn { asset = new MagicAsset("bat-guid"), toApply = new GameAction[actionSlots] } };
         nest.GetComponent<CountSpawnEnnemiesHandler>().lookProjectileInsteadOfSelf = false;
         CountSpawnEnnemiesHandler count = Activate(nest).GetComponentInChildren<CountSpawnEnnemiesHandler>();
         spawn.Action(count);
@@ -260,6 +260,19 @@ public class EnemyAITests : EngineTest
         EngineLoop.Run(1f);
         Assert.Equal(0, count.GetNbEnnemiesSpawned());
         Assert.True(spawner.ContainsFlag(cleared));
+    }
+
+    // An empty slot of the nest's action array, as the inspector leaves it
+    [Fact]
+    public void AnEmptyActionSlotStillLetsTheSpawnedEnemyBeCounted()
+    {
+        SpawnEnemyAction spawn = Room.Data<SpawnEnemyAction>("SpawnBats");
+        spawn.count = 1;
+        spawn.spawnOffsets = new List<Vector2> { new Vector2(2f, 0f) };
+
+        CountSpawnEnnemiesHandler count = Nest(spawn, 1);
+
+        Assert.Equal(1, count.GetNbEnnemiesSpawned());
     }
 
     // Rules of the decisions, the targeting, the detection and the spawn
