@@ -226,6 +226,39 @@ public class FxAnimationCameraTests : EngineTest
         Assert.Same(dragonIdle, animator.GetCurrentAnimatorClipInfo(0)[0].clip);
     }
 
+    // A sprite animation as its asset holds it: its name, one variant, its duration and sprites
+    private static MagicAnimationDataList SpriteAnim(string name, WrapMode wrapMode, float duration, params Sprite[] sprites)
+    {
+        SpriteAnimationData data = Room.Data<SpriteAnimationData>(name);
+        data.wrapMode = wrapMode;
+        data.animationDuration = duration;
+        data.animationSprites = sprites;
+        MagicAnimationDataList list = Room.Data<MagicAnimationDataList>(name + "List");
+        list.animName = name;
+        list.magicAnimationDatas.Add(data);
+        return list;
+    }
+
+    [Fact]
+    public void AQueuedSpriteAnimationPlaysWhenTheCurrentOneEnds()
+    {
+        Sprite opening = Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero), opened = Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero);
+        Sprite idle = Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero);
+        MagicCustomController door = Room.Controller("Door", "None", typeof(MagicSpriteAnimation));
+        MagicSpriteAnimation anim = door.GetComponentInChildren<MagicSpriteAnimation>(true);
+        anim.gameObject.AddComponent<SpriteRenderer>();
+        anim.spriteAnimation = new[] { SpriteAnim("Open", WrapMode.Once, 0.1f, opening, opened), SpriteAnim("Idle", WrapMode.Loop, 0.1f, idle) };
+        anim.defaultAnimation = "Open";
+        door.gameObject.SetActive(true);
+        EngineLoop.Step();
+
+        anim.PlayAfterCurrent("Idle");
+        EngineLoop.Run(0.5f);
+
+        Assert.Same(idle, anim.spriteRenderer.sprite);
+        Assert.True(anim.IsPlayingAnimation());
+    }
+
     [Fact]
     public void ASpineControllerStartsItsSkeletonOnTheAnimatorsDefaultState()
     {
