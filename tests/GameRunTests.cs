@@ -103,4 +103,27 @@ public class GameRunTests : EngineTest
         Assert.Equal(GameRunManager.EGameRunState.RUNNING, loaded.CurrentState);
         ScriptableSaveDatabase.Instance.allSavedScriptables.Remove(data);
     }
+
+    [Fact]
+    public void ALoadedChallengeCountsItsEventsApartFromTheSavedOne()
+    {
+        MagicGameRunManager run = Managers();
+        EndOfGameRunChallengeData data = run.endOfRunData.Challenges[0];
+        ScriptableSaveDatabase.Instance.allSavedScriptables.Add(data);
+        run.StartRun();
+        run.SendGameRunEvent(new ClearRunGameRunEvent(1));
+        SaveManager.SaveNormalSave();
+
+        EngineLoop.Reset();
+        SaveManager.GetAllSavedData().OnAfterLoad();
+        MagicGameRunManager loaded = Managers();
+        loaded.ApplyLoadedData();
+        loaded.SendGameRunEvent(new ClearRunGameRunEvent(1));
+
+        EventBasedEndOfGameRunChallenge challenge = (EventBasedEndOfGameRunChallenge)Assert.Single(loaded.EndOfRunChallenges);
+        EventBasedEndOfGameRunChallenge saved = (EventBasedEndOfGameRunChallenge)Assert.Single((SaveManager.GetAllSavedData() as MultiSlotSavedData).GetCurrentSlotData<BasicGameplaySlotData>().endOfRunChallenges);
+        Assert.Equal(2, challenge.GetTotalEventReceived());
+        Assert.Equal(1, saved.GetTotalEventReceived());
+        ScriptableSaveDatabase.Instance.allSavedScriptables.Remove(data);
+    }
 }
