@@ -186,6 +186,25 @@ public class AttackTests : EngineTest
     }
 
     [Fact]
+    public void AComboAttackStartedDuringTheLastOneEndsItAndItsHitbox()
+    {
+        StartedRun();
+        ActivateFightColliderData hitbox = Room.Data<ActivateFightColliderData>("SwordOn");
+        ClassicFightComponent fight = Fighter(MakeGroup("Sword", MakeAttack("Slash", 1f, hitbox), MakeAttack("Kick", 1f)));
+        GameObject sword = fight.controller.GetComponentInChildren<FightCollider>(true).gameObject;
+        fight.controller.gameObject.SetActive(true);
+
+        fight.ChooseAndPerformAttack(false);
+        EngineLoop.Run(0.1f);
+        Assert.True(sword.activeSelf);
+
+        fight.ChooseAndPerformAttack(false);
+        EngineLoop.Run(0.1f);
+        Assert.Equal("Kick", fight.CurrentAtk.name);
+        Assert.False(sword.activeSelf);
+    }
+
+    [Fact]
     public void TheControllersFlagsChooseTheGroupAndTheComboSkipsAttacksWhoseFlagIsOff()
     {
         StartedRun();
