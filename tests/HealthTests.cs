@@ -290,6 +290,22 @@ public class HealthTests : EngineTest
     }
 
     [Fact]
+    public void AMinimumLifeGivesNoLifeForAHitThatTemporaryHealthTakes()
+    {
+        MagicCustomController player = Body<SimpleDeathManager>("Player", "Player", 0f, 30f, ColType.Player);
+        ClassicHealthManager health = Spawn<ClassicHealthManager>(player);
+        health.allData.DefaultData.minHP = true;
+        TemporaryHealthData shield = Room.Data<TemporaryHealthData>("Shield");
+        shield.tempHealthValue = 10f;
+        shield.healthDecay = false;
+        health.AddTemporaryHealth(shield);
+
+        health.ApplyDamage(4f);
+        health.ApplyDamage(4f);
+        Assert.Equal(32f, health.CurrentLife);
+    }
+
+    [Fact]
     public void ApplyDamageSelfActionHurtsItsOwnController()
     {
         MagicCustomController enemy = Enemy(10f, Physical, 0.5f);
