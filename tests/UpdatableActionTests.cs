@@ -134,6 +134,29 @@ public class UpdatableActionTests : EngineTest
         Assert.All(spawned, s => Assert.False(s.gameObject.activeSelf));
     }
 
+    // Its effects released at the first exit, the zone does not release again an effect the pool has handed out since
+    [Fact]
+    public void AZoneLeftAgainLeavesAnEffectTakenBackFromThePoolSinceItsLastExit()
+    {
+        MagicAsset fx = FxAsset();
+        new GameObject("FxPoint").transform.position = new Vector3(1f, 2f, 0f);
+        SpawnFxAtRepetitionUpdatableAction repeated = Room.Data<SpawnFxAtRepetitionUpdatableAction>("Sparks");
+        repeated.toSpawn = new List<MagicAsset> { fx };
+        repeated.delayBetweenSpawns = 0.2f;
+        repeated.releaseAtEnd = true;
+        repeated.spawnOnGameObject = true;
+        repeated.gameObjectName = "FxPoint";
+        ZoneAll(new GameObject("Zone"), repeated);
+
+        Enter();
+        EngineLoop.Run(1f);
+        Leave();
+        GameObject reused = PoolManager.Instantiate(fx).obj;
+        Enter();
+        Leave();
+        Assert.True(reused.activeSelf);
+    }
+
     [Fact]
     public void AControllersZoneKeepsItsLoopingEffectOnTheControllerUntilTheExit()
     {
