@@ -57,7 +57,10 @@ public class StatisticsManager : SingletonNoEdit<StatisticsManager>
             new Dictionary<PlayerHardwareHandler.HardwareControllerAndInfo, PerMapStatistics.AllData>();
         foreach (PlayerHardwareHandler.HardwareControllerAndInfo hardware in PlayerHardwareHandler.hardwareController)
         {
-            lastCheckpointStatsValues.Add(hardware, GetAllDataForCurrentMap(hardware));
+            if (hardware != null)
+            {
+                lastCheckpointStatsValues.Add(hardware, GetAllDataForCurrentMap(hardware));
+            }
         }
     }
 
@@ -147,7 +150,7 @@ public class StatisticsManager : SingletonNoEdit<StatisticsManager>
 
     public static PerMapStatistics.AllData[] GetPerMapDataFromAllPlayers()
     {
-        return PlayerHardwareHandler.hardwareController.Where(hard => hard.perMapStatistics != null)
+        return PlayerHardwareHandler.hardwareController.Where(hard => hard != null && hard.perMapStatistics != null)
             .Select(hard => hard.perMapStatistics.GetAllDataCopy()).ToArray();
     }
 
