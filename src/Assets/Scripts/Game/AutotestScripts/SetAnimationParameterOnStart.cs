@@ -7,7 +7,7 @@ public class SetAnimationParameterOnStart : MonoBehaviour
 
     public ParamType parameterType;
     public string paramName;
-    public int floatParam;
+    public float floatParam;
     public int intParam;
     public bool boolParam;
 
