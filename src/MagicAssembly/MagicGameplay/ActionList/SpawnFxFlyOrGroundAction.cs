@@ -259,7 +259,7 @@ public class SpawnFxFlyOrGroundAction : OnApplyDamageAction
 
             if (!ignoreFxEmitter && fxEmitter)
             {
-                instanciated = fxEmitter.InstantiateFX(fxTospawn, fxToSpawnGround.AssetName, localOffset);
+                instanciated = fxEmitter.InstantiateFX(fxTospawn, fxTospawn.AssetName, localOffset);
 
                 if (instanciated && (instanciated.GetComponentInChildren<FXEmitter>() != null || instanciated.GetComponent<CharacterFX>() != null))
                     instanciated.transform.position = spawnPos;
