@@ -317,4 +317,33 @@ public class HealthTests : EngineTest
 
         Assert.Equal(15f, health.CurrentLife);
     }
+
+    [Fact]
+    public void ADamageZoneThatKillsRunsTheKillGroup()
+    {
+        const int Receiver = 9;
+        LayerMask.SetLayerName(Receiver, "Receiver");
+        Flag killed = Room.Flag("FLAG_KILLED");
+        MagicCustomController player = Body<SimpleDeathManager>("Player", "Player", 0f, 30f, ColType.Player);
+        player.gameObject.layer = Receiver;
+        MagicCustomController enemy = Enemy(0f, Physical, 0.5f);
+        enemy.transform.position = new Vector3(5f, 0f, 0f);
+        ApplyDamageInRadiusAction blast = Room.Data<ApplyDamageInRadiusAction>("Blast");
+        blast.radius = 8f;
+        blast.centerType = ApplyDamageInRadiusAction.CenterType.controller;
+        blast.fightData = Room.Data<FightColliderData>("BlastHit");
+        blast.fightData.colliderType = ColType.Enemy;
+        blast.fightData.overrideDamageFromFightComponent = true;
+        blast.fightData.overridedDamageValue = 50f;
+        blast.fightData.onApplyDamageActionGroup = Group();
+        blast.fightData.onKillActionGroup = Group(FlagAction(killed, true));
+        ClassicFightComponent fightComponent = Spawn<ClassicFightComponent>(enemy);
+        ClassicHealthManager health = Spawn<ClassicHealthManager>(player);
+
+        blast.Action(fightComponent);
+        EngineLoop.Step();
+
+        Assert.Equal(0f, health.CurrentLife);
+        Assert.True(enemy.ContainsFlag(killed));
+    }
 }
