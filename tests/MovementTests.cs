@@ -266,4 +266,25 @@ public class MovementTests : EngineTest
         Assert.Equal(-4f, player.transform.position.x, 1);
         Assert.Equal(-1f, uturn.GetSpriteDirection());
     }
+
+    // A teleport of a given type reappears for the time of its own data
+    [Fact]
+    public void ATeleportOfAGivenTypeReappearsForItsOwnTime()
+    {
+        TeleportMoveHandler teleport = Teleporter();
+        StateMachine machine = player.GetComponent<StateMachine>();
+        Flag slow = Room.Flag("FLAG_TELEPORT_SLOW");
+        TeleportMoveData slowData = Room.Data<TeleportMoveData>("SlowTeleport");
+        slowData.transitionDuration = new Vector2(0.2f, 0.2f);
+        slowData.respawnDuration = 1f;
+        slowData.canReceiveDamage = true;
+        teleport.allData.flagToDataCouples = new[] { new TeleportMoveHandler.TeleportMoveDataCouple { flag = slow, data = slowData } };
+
+        teleport.DoTeleport(new Vector3(6f, 0.1f, 0f), slow);
+        EngineLoop.Run(0.6f);
+        Assert.Equal(6f, player.transform.position.x, 1);
+        Assert.True(machine.IsStateActive(StateNames.Teleport));
+        EngineLoop.Run(0.8f);
+        Assert.Equal(StateNames.NormalMovement, machine.GetLowestActiveStateTag());
+    }
 }
