@@ -344,6 +344,22 @@ public class EnemyAITests : EngineTest
         Assert.Equal(PlayerDetectorBehavior.State.Nobody, detector.CurrentState);
     }
 
+    // A cinematic hides the players from the enemies, then shows them again
+    [Fact]
+    public void PlayersHiddenFromEnemiesAreNotDetected()
+    {
+        MagicCustomController player = Player(3f);
+        PlayerDetectorBehavior detector = Activate(Fighter(0f)).GetComponentInChildren<PlayerDetectorBehavior>();
+
+        CinematicManager.MakeAllPlayerVisibleFromEnemies(false);
+        Move(player, 3f);
+        Assert.Equal(PlayerDetectorBehavior.State.Nobody, detector.CurrentState);
+
+        CinematicManager.MakeAllPlayerVisibleFromEnemies(true);
+        Move(player, 3f);
+        Assert.Equal(PlayerDetectorBehavior.State.AtLeastOne, detector.CurrentState);
+    }
+
     // Between targets of equal health, the chooser takes the closer one when told to
     [Fact]
     public void OnEqualHealthTheChooserTakesTheCloserTarget()
