@@ -59,7 +59,6 @@ public class OnLowlifeFeedback : UpdatableGameAction
 
 	private void Play(Data data, float remainingTime, float totalTime)
 	{
-		data.normalizedTime += Time.deltaTime * normalizer;
 		Color blinkColor = data.baseColor + gradient.Evaluate(data.normalizedTime);
 		Color colorToSet = new Color(blinkColor.r, blinkColor.g, blinkColor.b, data.material.GetColor(data.colorPropertyIndex).a);
 		data.material.SetColor(data.colorPropertyIndex, colorToSet);
