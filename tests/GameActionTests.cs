@@ -320,4 +320,26 @@ public class GameActionTests : EngineTest
         Assert.Empty(taggedProbe.callers);
         Assert.Equal(new MonoBehaviour[] { typed }, typedProbe.callers);
     }
+
+    // A listener filtered by controller type reacts to the event sent by an enemy, not to the one sent by the player
+    [Fact]
+    public void AnEventListenerFilteredByControllerTypeReactsOnlyToThatType()
+    {
+        const int eventIndex = 4107;
+        Probe probe = NewProbe();
+        EventListenerData data = Room.Data<EventListenerData>("Listener");
+        EventListenerData.EventAndFilters filters = new EventListenerData.EventAndFilters { index = eventIndex, filterByControllerType = true, reactWithThis = new GameAction[] { probe } };
+        filters.controllerTypeFilters.Add(CustomControllerType.Enemy);
+        data.listenToThis = new[] { filters };
+        MagicCustomController door = Room.Controller("Door", CustomControllerType.GPE, typeof(EventListenerBehavior));
+        EventListenerBehavior listener = door.GetComponentInChildren<EventListenerBehavior>(true);
+        listener.allData.DefaultData = data;
+        door.gameObject.SetActive(true);
+        EngineLoop.Step();
+
+        Magic.Helpers.EventManager.SendMessage(Room.Controller("Player", CustomControllerType.Player), eventIndex);
+        Magic.Helpers.EventManager.SendMessage(Room.Controller("Enemy", CustomControllerType.Enemy), eventIndex);
+
+        Assert.Equal(new MonoBehaviour[] { listener }, probe.callers);
+    }
 }
