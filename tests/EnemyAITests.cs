@@ -327,6 +327,33 @@ public class EnemyAITests : EngineTest
         Assert.True(stateMachine.IsStateActive("Heal"));
     }
 
+    // Healed back to full, an ally leaves the heal: the enemy-side stop actions run on the ally, the healer-side ones on the healer
+    [Fact]
+    public void AFullyHealedAllyGetsTheEnemySideStopActions()
+    {
+        MagicCustomController ally = Activate(Body("Ally", CustomControllerType.Enemy, -2f));
+        GameObject root = Body("Healer", CustomControllerType.Enemy, 0f, typeof(HealEnemiesBehavior));
+        HealEnemiesBehavior heal = root.GetComponent<HealEnemiesBehavior>();
+        heal.allData.DefaultData = Room.Data<HealEnemiesBehaviorData>("Heal");
+        heal.allData.DefaultData.autoRunDuringOtherStates = true;
+        heal.allData.DefaultData.radius = 4f;
+        GameActionTests.Probe onHealer = Room.Data<GameActionTests.Probe>("StopHealer"), onEnemy = Room.Data<GameActionTests.Probe>("StopEnemy");
+        heal.allData.DefaultData.toDoOnStoptHealHealer = new GameAction[] { onHealer };
+        heal.allData.DefaultData.toDoOnStoptHealEnemy = new GameAction[] { onEnemy };
+        heal.healingArea = root.AddComponent<CircleCollider2D>();
+        heal.healingArea.isTrigger = true;
+        Activate(root);
+        EngineLoop.Run(0.1f);
+
+        ClassicHealthManager allyHealth = ally.GetComponent<ClassicHealthManager>();
+        allyHealth.ApplyDamage(3f);
+        EngineLoop.Run(2f);
+
+        Assert.Equal(1f, allyHealth.LifeRatio);
+        Assert.Equal(new MonoBehaviour[] { heal }, onHealer.callers);
+        Assert.Equal(new MonoBehaviour[] { allyHealth }, onEnemy.callers);
+    }
+
     // Seen only in front, within the angle and the distance; lost beyond the distance
     [Fact]
     public void APlayerIsDetectedWithinTheAngleAndTheDistanceOnly()
