@@ -389,4 +389,22 @@ public class FxAnimationCameraTests : EngineTest
         Assert.True(shake.transform.localPosition.magnitude < shaken * 0.1f);
     }
     #endregion
+
+    // An FX following a body with a global offset and its height locked keeps its height while following the body across
+    [Fact]
+    public void AFollowerWithALockedAxisAndAGlobalOffsetHoldsThatAxis()
+    {
+        GameObject body = new GameObject("Body");
+        GameObject fx = new GameObject("Fx");
+        fx.transform.position = new Vector3(0f, 3f, 0f);
+        FollowPosition_InGameOnly follow = fx.AddComponent<FollowPosition_InGameOnly>();
+        follow.followThis = body.transform;
+        follow.isYLocked = true;
+        follow.globalOffset = new Vector3(0f, 1f, 0f);
+
+        body.transform.position = new Vector3(2f, 0f, 0f);
+        EngineLoop.Run(0.5f);
+
+        Assert.Equal(new Vector3(2f, 3f, 0f), fx.transform.position);
+    }
 }
