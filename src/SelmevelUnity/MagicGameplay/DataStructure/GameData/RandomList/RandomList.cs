@@ -374,7 +374,10 @@ public class RandomList : SerializedGameData, IConditionnalPool
             else if (currentContainer is RandomListContainer)
             {
                 RandomListContainer rContainer = currentContainer as RandomListContainer;
-                rContainer.randomL.GetAssetToSpawn(random, toFill);
+                if (rContainer.randomL != null)
+                {
+                    rContainer.randomL.GetAssetToSpawn(random, toFill);
+                }
             }
             #endregion
         }
@@ -491,7 +494,10 @@ public class RandomList : SerializedGameData, IConditionnalPool
             if (currentContainer is RandomListContainer)
             {
                 RandomListContainer rContainer = currentContainer as RandomListContainer;
-                rContainer.randomL.GetAssetToSpawn(random, toFill);
+                if (rContainer.randomL != null)
+                {
+                    rContainer.randomL.GetAssetToSpawn(random, toFill);
+                }
             }
             #endregion
 
