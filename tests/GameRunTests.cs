@@ -81,6 +81,26 @@ public class GameRunTests : EngineTest
     }
 
     [Fact]
+    public void APauseStopsTheRunUntilResumedAndLeavesAFinishedRunFinished()
+    {
+        MagicGameRunManager run = Managers();
+        new GameObject("TimeManager").AddComponent<TimeManager>();
+        new GameObject("PauseManager").AddComponent<PauseManager>();
+        EngineLoop.Step();
+        run.StartRun();
+
+        PauseManager.PauseGame();
+        Assert.Equal(GameRunManager.EGameRunState.PAUSED, run.CurrentState);
+        PauseManager.ResumeGame();
+        Assert.Equal(GameRunManager.EGameRunState.RUNNING, run.CurrentState);
+        run.StopRun();
+        PauseManager.PauseGame();
+        PauseManager.ResumeGame();
+
+        Assert.Equal(GameRunManager.EGameRunState.FAILED, run.CurrentState);
+    }
+
+    [Fact]
     public void TheRunsChallengesAreSavedThenFoundAgainInTheNextScene()
     {
         MagicGameRunManager run = Managers();
