@@ -210,6 +210,31 @@ public class StatusTests : EngineTest
         Assert.False(enemy.ContainsFlag(F("FLAG_SPREAD")));
     }
 
+    [Fact]
+    public void AConditionalActionIsRefusedWhileTheStatusHoldsAForbiddenUpgrade()
+    {
+        MagicCustomController enemy = Enemy();
+        StatusBehavior statuses = Statuses(enemy);
+        Statu_GameActionOverTimeBehaviorData poison = Poison("Poison", 5f, 0f, 0f);
+        poison.availablesUpgrades.Add(new GenericStatusData.UpgradeData { ID = 7 });
+        statuses.RegisterEffect(poison);
+        StatusUpgradeList virulent = new StatusUpgradeList { statusData = poison, upgradesIds = new List<int> { 7 } };
+        StatusUpgradeConditionStatusData condition = Room.Data<StatusUpgradeConditionStatusData>("IsNotVirulent");
+        condition.forbiddenUpgrades = virulent;
+        ConditionalStatusGameAction conditional = Room.Data<ConditionalStatusGameAction>("IfNotVirulent");
+        conditional.conditions.Add(condition);
+        conditional.actionsIfFullfilled.Add(FlagAction("FLAG_SPREAD", true));
+        conditional.actionsIfNotFullfilled.Add(FlagAction("FLAG_SPREAD", false));
+
+        statuses.AddOrRemoveUpgrades(virulent, true);
+        conditional.Action(statuses);
+        Assert.False(enemy.ContainsFlag(F("FLAG_SPREAD")));
+        statuses.AddOrRemoveUpgrades(virulent, false);
+        conditional.Action(statuses);
+
+        Assert.True(enemy.ContainsFlag(F("FLAG_SPREAD")));
+    }
+
     // Stacking: stacks up to the max and hurt per stack; a refreshable status re-applied starts its time again
     [Fact]
     public void AStackingStatusStacksUpToItsMaxHurtsPerStackAndARefreshableOneLastsFromItsLastApply()
