@@ -612,7 +612,7 @@ public class CharacterFX : MonoBehaviour, IPooled
             transform.position += Offset;
             if (applyBoneRotation)
             {
-                transform.localRotation = anim.GetGraphicObject().transform.rotation * Quaternion.Euler(0f, 0f, bone.Rotation);
+                transform.localRotation = anim.GetGraphicObject().transform.rotation * Quaternion.Euler(0f, 0f, bone.WorldRotationX);
             }
             if (applyBoneScale)
             {
