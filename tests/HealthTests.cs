@@ -306,6 +306,37 @@ public class HealthTests : EngineTest
     }
 
     [Fact]
+    public void ADelayedBurstOfAFightColliderHurtsWithTheFightComponentItWasGivenOverTheColliderBox()
+    {
+        MagicCustomController player = Body<SimpleDeathManager>("Player", "Player", 11.4f, 30f, ColType.Player);
+        MagicCustomController shooter = Enemy(10f, Physical, 0.5f);
+        GameObject bulletRoot = new GameObject("Bullet");
+        bulletRoot.SetActive(false);
+        bulletRoot.transform.position = new Vector3(10f, 0f, 0f);
+        MagicCustomController bullet = bulletRoot.AddComponent<MagicCustomController>();
+        bullet.controllerType = "Enemy";
+        BoxCollider2D box = bulletRoot.AddComponent<BoxCollider2D>();
+        (box.isTrigger, box.size) = (true, new Vector2(2f, 2f));
+        FightCollider fight = bulletRoot.AddComponent<FightCollider>();
+        fight.atkCols.Add(box);
+        fight.allData.DefaultData = Room.Data<FightColliderData>("BulletContact");
+        fight.allData.DefaultData.colliderType = ColType.Enemy;
+        ApplyDamageUsingFightColliderAction burst = Room.Data<ApplyDamageUsingFightColliderAction>("Burst");
+        burst.fightData = Room.Data<FightColliderData>("BurstData");
+        burst.fightData.raycastMask = ~0;
+        ClassicHealthManager health = Spawn<ClassicHealthManager>(player);
+        ClassicFightComponent shooterFight = shooter.GetComponent<ClassicFightComponent>();
+        Spawn<ClassicHealthManager>(shooter);
+        Spawn<FightCollider>(bullet).ChangeFightComponent(shooterFight);
+        shooterFight.fightCol.CurrentDamage = 4f;
+
+        burst.Action(fight);
+        EngineLoop.Run(0.2f);
+
+        Assert.Equal(26f, health.CurrentLife);
+    }
+
+    [Fact]
     public void ApplyDamageSelfActionHurtsItsOwnController()
     {
         MagicCustomController enemy = Enemy(10f, Physical, 0.5f);
