@@ -145,6 +145,21 @@ public class ModifierAndSkillTests : EngineTest
     }
 
     [Fact]
+    public void ARuleTypeWithoutItsRuleLeavesTheRulesWorking()
+    {
+        Scene();
+        GenericGravityHandler gravity = player.GetSpecificBehaviorOrNull<GenericGravityHandler>();
+        ReverseGravitySpecialRule.reversedControllers.Add(player);
+
+        SpecialRules.singleton.EnableNewRule(SpecialRules.RuleType.AlwaysFlyMode, new SpecialRules.SpecialRuleParameters());
+        SpecialRules.singleton.EnableNewRule(SpecialRules.RuleType.ReverseGravitySpecialRule, new SpecialRules.SpecialRuleParameters());
+        EngineLoop.Run(0.1f);
+
+        Assert.Equal(-12f, gravity.CustomGravity);
+        ReverseGravitySpecialRule.reversedControllers.Clear();
+    }
+
+    [Fact]
     public void TheStatisticsOfTheMapAreKeptPerPlayerAtEachCheckpoint()
     {
         Scene();
