@@ -172,6 +172,21 @@ public class FxAnimationCameraTests : EngineTest
         sparks.Action(caller);
         Assert.Same(first, sparks.Instanciated);
     }
+
+    [Fact]
+    public void AnFxStartingOnTheGroundAndFollowingItTakesTheOffsetOfItsType()
+    {
+        UserControllableSimple player = Player();
+        player.controller.gameObject.SetActive(true);
+        GroundControllerMovement move = player.controller.GetSpecificBehaviorOrNull<GroundControllerMovement>();
+        CharacterFX dust = new GameObject("Dust").AddComponent<CharacterFX>();
+        (dust.overrideStartPosition, dust.startPosition, dust.follow) = (true, CharacterFX.StartPosition.OnGround, true);
+        dust.offsets["Land"] = new Vector2(0f, 1f);
+
+        dust.Activate("Land", move, null, move);
+
+        Assert.Equal(move.GetPosition().y + 1f, dust.transform.position.y, 3);
+    }
     #endregion
 
     #region Animation
