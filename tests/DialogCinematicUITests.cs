@@ -206,6 +206,26 @@ public class DialogCinematicUITests : EngineTest
         Assert.Equal(Vector3.zero, gameCamera.transform.position);
     }
 
+    [Fact]
+    public void ACinematicOfTwoDirectorsHoldsThePlayersUntilItsLongerTimelineEnds()
+    {
+        TimelineAsset sky = Room.Data<TimelineAsset>("Sky"), intro = Room.Data<TimelineAsset>("Intro");
+        sky.CreateTrack<SignalTrack>("Signals").CreateMarker<SignalEmitter>(0.2d);
+        intro.CreateTrack<SignalTrack>("Signals").CreateMarker<SignalEmitter>(0.8d);
+        (CustomTimelineCinematic cine, Camera gameCamera, Camera cineCamera) = Cinematic(intro);
+        PlayableDirector skyDirector = new GameObject("SkyCutscene").AddComponent<PlayableDirector>();
+        (skyDirector.playableAsset, skyDirector.extrapolationMode) = (sky, DirectorWrapMode.None);
+        cine.playableDirectors = new[] { skyDirector, cine.GetComponent<PlayableDirector>() };
+
+        CinematicManager.StartCinematic(cine, cineCamera, true, true, 0f, 0f);
+        EngineLoop.Run(0.5f);
+        Assert.True(CinematicManager.isInCinematic && InputHandlerHelper.NoInput);
+        EngineLoop.Run(0.5f);
+
+        Assert.False(CinematicManager.isInCinematic || InputHandlerHelper.NoInput);
+        Assert.Equal(Vector3.zero, gameCamera.transform.position);
+    }
+
     #endregion
 
     #region UI modules
