@@ -88,6 +88,27 @@ public class MovementTests : EngineTest
         Assert.False(jump.Gliding);
     }
 
+    // Actions launched in the air run once the controller has been on the ground for their delay
+    [Fact]
+    public void ActionsOnTouchingGroundRunOnceTheDelayAfterTheLanding()
+    {
+        GroundPlayer();
+        GameActionTests.Probe probe = Room.Data<GameActionTests.Probe>("Probe");
+        ApplyGameActionsOnTouchingGround onLanding = Room.Data<ApplyGameActionsOnTouchingGround>("OnLanding");
+        onLanding.actions = new GameAction[] { probe };
+        onLanding.delay = 0.2f;
+
+        input.SetButton(JumpAction, true);
+        EngineLoop.Run(0.1f);
+        input.SetButton(JumpAction, false);
+        onLanding.Launch(jump);
+        EngineLoop.Run(0.1f);
+        Assert.Empty(probe.callers);
+        EngineLoop.Run(2f);
+
+        Assert.Single(probe.callers);
+    }
+
     // A one-way platform of the ground layer, as the tilemap's platforms are made
     private static BoxCollider2D OneWay(float y)
     {
