@@ -205,7 +205,7 @@ public class EnemyAITests : EngineTest
     }
 
     // A nest that spawns bats from the pool and counts them, and the action that makes it spawn
-    static CountSpawnEnnemiesHandler Nest(SpawnEnemyAction spawn)
+    static CountSpawnEnnemiesHandler Nest(SpawnEnemyAction spawn, int actionSlots = 0)
     {
         GameObject bat = Body("Bat", "Bat", 0f, typeof(SimpleDeathManager), typeof(DamageReceiver));
         bat.GetComponent<SimpleDeathManager>().allData.DefaultData = Room.Data<SimpleDeathManagerData>("BatDeath");
@@ -217,7 +217,7 @@ public class EnemyAITests : EngineTest
         Activate(bat);
         Addressables.Register("bat-guid", Room.Prefab(bat));
         GameObject nest = Body("Nest", CustomControllerType.Enemy, 0f, typeof(SpawnEnemiesBehavior), typeof(CountSpawnEnnemiesHandler));
-        nest.GetComponent<SpawnEnemiesBehavior>().enemiesToSpawn = new[] { new SpawnEnemiesBehavior.EnemyToSpawn { asset = new MagicAsset("bat-guid"), toApply = new GameAction[0] } };
+        nest.GetComponent<SpawnEnemiesBehavior>().enemiesToSpawn = new[] { new SpawnEnemiesBehavior.EnemyToSpawn { asset = new MagicAsset("bat-guid"), toApply = new GameAction[actionSlots] } };
         nest.GetComponent<CountSpawnEnnemiesHandler>().lookProjectileInsteadOfSelf = false;
         CountSpawnEnnemiesHandler count = Activate(nest).GetComponentInChildren<CountSpawnEnnemiesHandler>();
         spawn.Action(count);
@@ -260,6 +260,19 @@ public class EnemyAITests : EngineTest
         EngineLoop.Run(1f);
         Assert.Equal(0, count.GetNbEnnemiesSpawned());
         Assert.True(spawner.ContainsFlag(cleared));
+    }
+
+    // An empty slot of the nest's action array, as the inspector leaves it
+    [Fact]
+    public void AnEmptyActionSlotStillLetsTheSpawnedEnemyBeCounted()
+    {
+        SpawnEnemyAction spawn = Room.Data<SpawnEnemyAction>("SpawnBats");
+        spawn.count = 1;
+        spawn.spawnOffsets = new List<Vector2> { new Vector2(2f, 0f) };
+
+        CountSpawnEnnemiesHandler count = Nest(spawn, 1);
+
+        Assert.Equal(1, count.GetNbEnnemiesSpawned());
     }
 
     // Rules of the decisions, the targeting, the detection and the spawn
@@ -314,6 +327,33 @@ public class EnemyAITests : EngineTest
         Assert.True(stateMachine.IsStateActive("Heal"));
     }
 
+    // Healed back to full, an ally leaves the heal: the enemy-side stop actions run on the ally, the healer-side ones on the healer
+    [Fact]
+    public void AFullyHealedAllyGetsTheEnemySideStopActions()
+    {
+        MagicCustomController ally = Activate(Body("Ally", CustomControllerType.Enemy, -2f));
+        GameObject root = Body("Healer", CustomControllerType.Enemy, 0f, typeof(HealEnemiesBehavior));
+        HealEnemiesBehavior heal = root.GetComponent<HealEnemiesBehavior>();
+        heal.allData.DefaultData = Room.Data<HealEnemiesBehaviorData>("Heal");
+        heal.allData.DefaultData.autoRunDuringOtherStates = true;
+        heal.allData.DefaultData.radius = 4f;
+        GameActionTests.Probe onHealer = Room.Data<GameActionTests.Probe>("StopHealer"), onEnemy = Room.Data<GameActionTests.Probe>("StopEnemy");
+        heal.allData.DefaultData.toDoOnStoptHealHealer = new GameAction[] { onHealer };
+        heal.allData.DefaultData.toDoOnStoptHealEnemy = new GameAction[] { onEnemy };
+        heal.healingArea = root.AddComponent<CircleCollider2D>();
+        heal.healingArea.isTrigger = true;
+        Activate(root);
+        EngineLoop.Run(0.1f);
+
+        ClassicHealthManager allyHealth = ally.GetComponent<ClassicHealthManager>();
+        allyHealth.ApplyDamage(3f);
+        EngineLoop.Run(2f);
+
+        Assert.Equal(1f, allyHealth.LifeRatio);
+        Assert.Equal(new MonoBehaviour[] { heal }, onHealer.callers);
+        Assert.Equal(new MonoBehaviour[] { allyHealth }, onEnemy.callers);
+    }
+
     // Seen only in front, within the angle and the distance; lost beyond the distance
     [Fact]
     public void APlayerIsDetectedWithinTheAngleAndTheDistanceOnly()
@@ -329,6 +369,22 @@ public class EnemyAITests : EngineTest
         Assert.Same(player, detector.CurrentTarget);
         Move(player, 9f);
         Assert.Equal(PlayerDetectorBehavior.State.Nobody, detector.CurrentState);
+    }
+
+    // A cinematic hides the players from the enemies, then shows them again
+    [Fact]
+    public void PlayersHiddenFromEnemiesAreNotDetected()
+    {
+        MagicCustomController player = Player(3f);
+        PlayerDetectorBehavior detector = Activate(Fighter(0f)).GetComponentInChildren<PlayerDetectorBehavior>();
+
+        CinematicManager.MakeAllPlayerVisibleFromEnemies(false);
+        Move(player, 3f);
+        Assert.Equal(PlayerDetectorBehavior.State.Nobody, detector.CurrentState);
+
+        CinematicManager.MakeAllPlayerVisibleFromEnemies(true);
+        Move(player, 3f);
+        Assert.Equal(PlayerDetectorBehavior.State.AtLeastOne, detector.CurrentState);
     }
 
     // Between targets of equal health, the chooser takes the closer one when told to

@@ -172,6 +172,21 @@ public class FxAnimationCameraTests : EngineTest
         sparks.Action(caller);
         Assert.Same(first, sparks.Instanciated);
     }
+
+    [Fact]
+    public void AnFxStartingOnTheGroundAndFollowingItTakesTheOffsetOfItsType()
+    {
+        UserControllableSimple player = Player();
+        player.controller.gameObject.SetActive(true);
+        GroundControllerMovement move = player.controller.GetSpecificBehaviorOrNull<GroundControllerMovement>();
+        CharacterFX dust = new GameObject("Dust").AddComponent<CharacterFX>();
+        (dust.overrideStartPosition, dust.startPosition, dust.follow) = (true, CharacterFX.StartPosition.OnGround, true);
+        dust.offsets["Land"] = new Vector2(0f, 1f);
+
+        dust.Activate("Land", move, null, move);
+
+        Assert.Equal(move.GetPosition().y + 1f, dust.transform.position.y, 3);
+    }
     #endregion
 
     #region Animation
@@ -224,6 +239,39 @@ public class FxAnimationCameraTests : EngineTest
 
         EventManager.SendMessage(1);
         Assert.Same(dragonIdle, animator.GetCurrentAnimatorClipInfo(0)[0].clip);
+    }
+
+    // A sprite animation as its asset holds it: its name, one variant, its duration and sprites
+    private static MagicAnimationDataList SpriteAnim(string name, WrapMode wrapMode, float duration, params Sprite[] sprites)
+    {
+        SpriteAnimationData data = Room.Data<SpriteAnimationData>(name);
+        data.wrapMode = wrapMode;
+        data.animationDuration = duration;
+        data.animationSprites = sprites;
+        MagicAnimationDataList list = Room.Data<MagicAnimationDataList>(name + "List");
+        list.animName = name;
+        list.magicAnimationDatas.Add(data);
+        return list;
+    }
+
+    [Fact]
+    public void AQueuedSpriteAnimationPlaysWhenTheCurrentOneEnds()
+    {
+        Sprite opening = Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero), opened = Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero);
+        Sprite idle = Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero);
+        MagicCustomController door = Room.Controller("Door", "None", typeof(MagicSpriteAnimation));
+        MagicSpriteAnimation anim = door.GetComponentInChildren<MagicSpriteAnimation>(true);
+        anim.gameObject.AddComponent<SpriteRenderer>();
+        anim.spriteAnimation = new[] { SpriteAnim("Open", WrapMode.Once, 0.1f, opening, opened), SpriteAnim("Idle", WrapMode.Loop, 0.1f, idle) };
+        anim.defaultAnimation = "Open";
+        door.gameObject.SetActive(true);
+        EngineLoop.Step();
+
+        anim.PlayAfterCurrent("Idle");
+        EngineLoop.Run(0.5f);
+
+        Assert.Same(idle, anim.spriteRenderer.sprite);
+        Assert.True(anim.IsPlayingAnimation());
     }
 
     [Fact]
@@ -356,4 +404,22 @@ public class FxAnimationCameraTests : EngineTest
         Assert.True(shake.transform.localPosition.magnitude < shaken * 0.1f);
     }
     #endregion
+
+    // An FX following a body with a global offset and its height locked keeps its height while following the body across
+    [Fact]
+    public void AFollowerWithALockedAxisAndAGlobalOffsetHoldsThatAxis()
+    {
+        GameObject body = new GameObject("Body");
+        GameObject fx = new GameObject("Fx");
+        fx.transform.position = new Vector3(0f, 3f, 0f);
+        FollowPosition_InGameOnly follow = fx.AddComponent<FollowPosition_InGameOnly>();
+        follow.followThis = body.transform;
+        follow.isYLocked = true;
+        follow.globalOffset = new Vector3(0f, 1f, 0f);
+
+        body.transform.position = new Vector3(2f, 0f, 0f);
+        EngineLoop.Run(0.5f);
+
+        Assert.Equal(new Vector3(2f, 3f, 0f), fx.transform.position);
+    }
 }

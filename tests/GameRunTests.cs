@@ -81,6 +81,26 @@ public class GameRunTests : EngineTest
     }
 
     [Fact]
+    public void APauseStopsTheRunUntilResumedAndLeavesAFinishedRunFinished()
+    {
+        MagicGameRunManager run = Managers();
+        new GameObject("TimeManager").AddComponent<TimeManager>();
+        new GameObject("PauseManager").AddComponent<PauseManager>();
+        EngineLoop.Step();
+        run.StartRun();
+
+        PauseManager.PauseGame();
+        Assert.Equal(GameRunManager.EGameRunState.PAUSED, run.CurrentState);
+        PauseManager.ResumeGame();
+        Assert.Equal(GameRunManager.EGameRunState.RUNNING, run.CurrentState);
+        run.StopRun();
+        PauseManager.PauseGame();
+        PauseManager.ResumeGame();
+
+        Assert.Equal(GameRunManager.EGameRunState.FAILED, run.CurrentState);
+    }
+
+    [Fact]
     public void TheRunsChallengesAreSavedThenFoundAgainInTheNextScene()
     {
         MagicGameRunManager run = Managers();
@@ -101,6 +121,29 @@ public class GameRunTests : EngineTest
         Assert.Equal(1, challenge.GetTotalEventReceived());
         Assert.Equal(42f, loaded.CurrentRunTimer);
         Assert.Equal(GameRunManager.EGameRunState.RUNNING, loaded.CurrentState);
+        ScriptableSaveDatabase.Instance.allSavedScriptables.Remove(data);
+    }
+
+    [Fact]
+    public void ALoadedChallengeCountsItsEventsApartFromTheSavedOne()
+    {
+        MagicGameRunManager run = Managers();
+        EndOfGameRunChallengeData data = run.endOfRunData.Challenges[0];
+        ScriptableSaveDatabase.Instance.allSavedScriptables.Add(data);
+        run.StartRun();
+        run.SendGameRunEvent(new ClearRunGameRunEvent(1));
+        SaveManager.SaveNormalSave();
+
+        EngineLoop.Reset();
+        SaveManager.GetAllSavedData().OnAfterLoad();
+        MagicGameRunManager loaded = Managers();
+        loaded.ApplyLoadedData();
+        loaded.SendGameRunEvent(new ClearRunGameRunEvent(1));
+
+        EventBasedEndOfGameRunChallenge challenge = (EventBasedEndOfGameRunChallenge)Assert.Single(loaded.EndOfRunChallenges);
+        EventBasedEndOfGameRunChallenge saved = (EventBasedEndOfGameRunChallenge)Assert.Single((SaveManager.GetAllSavedData() as MultiSlotSavedData).GetCurrentSlotData<BasicGameplaySlotData>().endOfRunChallenges);
+        Assert.Equal(2, challenge.GetTotalEventReceived());
+        Assert.Equal(1, saved.GetTotalEventReceived());
         ScriptableSaveDatabase.Instance.allSavedScriptables.Remove(data);
     }
 }

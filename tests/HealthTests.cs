@@ -290,6 +290,53 @@ public class HealthTests : EngineTest
     }
 
     [Fact]
+    public void AMinimumLifeGivesNoLifeForAHitThatTemporaryHealthTakes()
+    {
+        MagicCustomController player = Body<SimpleDeathManager>("Player", "Player", 0f, 30f, ColType.Player);
+        ClassicHealthManager health = Spawn<ClassicHealthManager>(player);
+        health.allData.DefaultData.minHP = true;
+        TemporaryHealthData shield = Room.Data<TemporaryHealthData>("Shield");
+        shield.tempHealthValue = 10f;
+        shield.healthDecay = false;
+        health.AddTemporaryHealth(shield);
+
+        health.ApplyDamage(4f);
+        health.ApplyDamage(4f);
+        Assert.Equal(32f, health.CurrentLife);
+    }
+
+    [Fact]
+    public void ADelayedBurstOfAFightColliderHurtsWithTheFightComponentItWasGivenOverTheColliderBox()
+    {
+        MagicCustomController player = Body<SimpleDeathManager>("Player", "Player", 11.4f, 30f, ColType.Player);
+        MagicCustomController shooter = Enemy(10f, Physical, 0.5f);
+        GameObject bulletRoot = new GameObject("Bullet");
+        bulletRoot.SetActive(false);
+        bulletRoot.transform.position = new Vector3(10f, 0f, 0f);
+        MagicCustomController bullet = bulletRoot.AddComponent<MagicCustomController>();
+        bullet.controllerType = "Enemy";
+        BoxCollider2D box = bulletRoot.AddComponent<BoxCollider2D>();
+        (box.isTrigger, box.size) = (true, new Vector2(2f, 2f));
+        FightCollider fight = bulletRoot.AddComponent<FightCollider>();
+        fight.atkCols.Add(box);
+        fight.allData.DefaultData = Room.Data<FightColliderData>("BulletContact");
+        fight.allData.DefaultData.colliderType = ColType.Enemy;
+        ApplyDamageUsingFightColliderAction burst = Room.Data<ApplyDamageUsingFightColliderAction>("Burst");
+        burst.fightData = Room.Data<FightColliderData>("BurstData");
+        burst.fightData.raycastMask = ~0;
+        ClassicHealthManager health = Spawn<ClassicHealthManager>(player);
+        ClassicFightComponent shooterFight = shooter.GetComponent<ClassicFightComponent>();
+        Spawn<ClassicHealthManager>(shooter);
+        Spawn<FightCollider>(bullet).ChangeFightComponent(shooterFight);
+        shooterFight.fightCol.CurrentDamage = 4f;
+
+        burst.Action(fight);
+        EngineLoop.Run(0.2f);
+
+        Assert.Equal(26f, health.CurrentLife);
+    }
+
+    [Fact]
     public void ApplyDamageSelfActionHurtsItsOwnController()
     {
         MagicCustomController enemy = Enemy(10f, Physical, 0.5f);
@@ -300,5 +347,34 @@ public class HealthTests : EngineTest
         hurtSelf.Action(enemy);
 
         Assert.Equal(15f, health.CurrentLife);
+    }
+
+    [Fact]
+    public void ADamageZoneThatKillsRunsTheKillGroup()
+    {
+        const int Receiver = 9;
+        LayerMask.SetLayerName(Receiver, "Receiver");
+        Flag killed = Room.Flag("FLAG_KILLED");
+        MagicCustomController player = Body<SimpleDeathManager>("Player", "Player", 0f, 30f, ColType.Player);
+        player.gameObject.layer = Receiver;
+        MagicCustomController enemy = Enemy(0f, Physical, 0.5f);
+        enemy.transform.position = new Vector3(5f, 0f, 0f);
+        ApplyDamageInRadiusAction blast = Room.Data<ApplyDamageInRadiusAction>("Blast");
+        blast.radius = 8f;
+        blast.centerType = ApplyDamageInRadiusAction.CenterType.controller;
+        blast.fightData = Room.Data<FightColliderData>("BlastHit");
+        blast.fightData.colliderType = ColType.Enemy;
+        blast.fightData.overrideDamageFromFightComponent = true;
+        blast.fightData.overridedDamageValue = 50f;
+        blast.fightData.onApplyDamageActionGroup = Group();
+        blast.fightData.onKillActionGroup = Group(FlagAction(killed, true));
+        ClassicFightComponent fightComponent = Spawn<ClassicFightComponent>(enemy);
+        ClassicHealthManager health = Spawn<ClassicHealthManager>(player);
+
+        blast.Action(fightComponent);
+        EngineLoop.Step();
+
+        Assert.Equal(0f, health.CurrentLife);
+        Assert.True(enemy.ContainsFlag(killed));
     }
 }

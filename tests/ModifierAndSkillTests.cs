@@ -66,7 +66,7 @@ public class ModifierAndSkillTests : EngineTest
         hook.hookCol.mask = 1 << Ground;
         hook.hookCol.needToBePlayerOrControlled = false;
         HookManagerData hookData = Room.Data<HookManagerData>("Hook");
-        hookData.hookSpeed = hookData.speedWhenHooked = 0.1f;
+        hookData.hookSpeed = hookData.speedWhenHooked = 6f;
         hookData.maxHookedDuration = 1f;
         hookData.atEndofTime = HookManagerData.BehaviorAtEndOfTime.Leave;
         hook.allData.DefaultData = hookData;
@@ -145,6 +145,21 @@ public class ModifierAndSkillTests : EngineTest
     }
 
     [Fact]
+    public void ARuleTypeWithoutItsRuleLeavesTheRulesWorking()
+    {
+        Scene();
+        GenericGravityHandler gravity = player.GetSpecificBehaviorOrNull<GenericGravityHandler>();
+        ReverseGravitySpecialRule.reversedControllers.Add(player);
+
+        SpecialRules.singleton.EnableNewRule(SpecialRules.RuleType.AlwaysFlyMode, new SpecialRules.SpecialRuleParameters());
+        SpecialRules.singleton.EnableNewRule(SpecialRules.RuleType.ReverseGravitySpecialRule, new SpecialRules.SpecialRuleParameters());
+        EngineLoop.Run(0.1f);
+
+        Assert.Equal(-12f, gravity.CustomGravity);
+        ReverseGravitySpecialRule.reversedControllers.Clear();
+    }
+
+    [Fact]
     public void TheStatisticsOfTheMapAreKeptPerPlayerAtEachCheckpoint()
     {
         Scene();
@@ -183,7 +198,9 @@ public class ModifierAndSkillTests : EngineTest
         EngineLoop.Run(0.7f);
         Assert.True(hook.IsHookAttached());
         Assert.True(states.IsStateActive(StateNames.Hook));
-        Assert.True(player.transform.position.y > 0.5f);
+        // The player swings on the rope at the length it had when the hook caught, from where it stood (the origin)
+        Vector2 attach = hook.hookObject.transform.position;
+        Assert.Equal(attach.magnitude, Vector2.Distance(player.transform.position, attach), 2);
 
         EngineLoop.Run(1.2f);
         Assert.False(hook.hookObject.activeSelf);

@@ -88,6 +88,27 @@ public class MovementTests : EngineTest
         Assert.False(jump.Gliding);
     }
 
+    // Actions launched in the air run once the controller has been on the ground for their delay
+    [Fact]
+    public void ActionsOnTouchingGroundRunOnceTheDelayAfterTheLanding()
+    {
+        GroundPlayer();
+        GameActionTests.Probe probe = Room.Data<GameActionTests.Probe>("Probe");
+        ApplyGameActionsOnTouchingGround onLanding = Room.Data<ApplyGameActionsOnTouchingGround>("OnLanding");
+        onLanding.actions = new GameAction[] { probe };
+        onLanding.delay = 0.2f;
+
+        input.SetButton(JumpAction, true);
+        EngineLoop.Run(0.1f);
+        input.SetButton(JumpAction, false);
+        onLanding.Launch(jump);
+        EngineLoop.Run(0.1f);
+        Assert.Empty(probe.callers);
+        EngineLoop.Run(2f);
+
+        Assert.Single(probe.callers);
+    }
+
     // A one-way platform of the ground layer, as the tilemap's platforms are made
     private static BoxCollider2D OneWay(float y)
     {
@@ -265,5 +286,26 @@ public class MovementTests : EngineTest
         EngineLoop.Run(0.3f);
         Assert.Equal(-4f, player.transform.position.x, 1);
         Assert.Equal(-1f, uturn.GetSpriteDirection());
+    }
+
+    // A teleport of a given type reappears for the time of its own data
+    [Fact]
+    public void ATeleportOfAGivenTypeReappearsForItsOwnTime()
+    {
+        TeleportMoveHandler teleport = Teleporter();
+        StateMachine machine = player.GetComponent<StateMachine>();
+        Flag slow = Room.Flag("FLAG_TELEPORT_SLOW");
+        TeleportMoveData slowData = Room.Data<TeleportMoveData>("SlowTeleport");
+        slowData.transitionDuration = new Vector2(0.2f, 0.2f);
+        slowData.respawnDuration = 1f;
+        slowData.canReceiveDamage = true;
+        teleport.allData.flagToDataCouples = new[] { new TeleportMoveHandler.TeleportMoveDataCouple { flag = slow, data = slowData } };
+
+        teleport.DoTeleport(new Vector3(6f, 0.1f, 0f), slow);
+        EngineLoop.Run(0.6f);
+        Assert.Equal(6f, player.transform.position.x, 1);
+        Assert.True(machine.IsStateActive(StateNames.Teleport));
+        EngineLoop.Run(0.8f);
+        Assert.Equal(StateNames.NormalMovement, machine.GetLowestActiveStateTag());
     }
 }

@@ -259,7 +259,7 @@ public class SpawnFxFlyOrGroundAction : OnApplyDamageAction
 
             if (!ignoreFxEmitter && fxEmitter)
             {
-                instanciated = fxEmitter.InstantiateFX(fxTospawn, fxToSpawnGround.AssetName, localOffset);
+                instanciated = fxEmitter.InstantiateFX(fxTospawn, fxTospawn.AssetName, localOffset);
 
                 if (instanciated && (instanciated.GetComponentInChildren<FXEmitter>() != null || instanciated.GetComponent<CharacterFX>() != null))
                     instanciated.transform.position = spawnPos;
@@ -289,6 +289,9 @@ public class SpawnFxFlyOrGroundAction : OnApplyDamageAction
             }
         }
 
+        if (!instanciated)
+            return;
+
         if (AdaptOrientationToCaller)
         {
             int sign = 1;
@@ -311,7 +314,7 @@ public class SpawnFxFlyOrGroundAction : OnApplyDamageAction
             if (useRootObjectRotation)
                 instanciated.transform.rotation = target.rotation;
             else
-                instanciated.transform.rotation = actionCaller.transform.rotation;
+                instanciated.transform.rotation = actionCaller ? actionCaller.transform.rotation : t.rotation;
         }
         else if (setRotationAsVelocityOfCaller && ownerController)
         {

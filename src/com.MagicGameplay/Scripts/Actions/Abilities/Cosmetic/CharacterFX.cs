@@ -391,7 +391,7 @@ public class CharacterFX : MonoBehaviour, IPooled
             transform.position += (Vector3)offsetValue;
             if (follow || followPlayer)
             {
-                if (followComponent != null)
+                if (followComponent is FollowPosition)
                 {
                     (followComponent as FollowPosition).offset += (Vector3)offsetValue;
                 }
@@ -612,7 +612,7 @@ public class CharacterFX : MonoBehaviour, IPooled
             transform.position += Offset;
             if (applyBoneRotation)
             {
-                transform.localRotation = anim.GetGraphicObject().transform.rotation * Quaternion.Euler(0f, 0f, bone.Rotation);
+                transform.localRotation = anim.GetGraphicObject().transform.rotation * Quaternion.Euler(0f, 0f, bone.WorldRotationX);
             }
             if (applyBoneScale)
             {
