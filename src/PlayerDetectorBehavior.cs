@@ -267,20 +267,20 @@ public class PlayerDetectorBehavior : MagicBehavior, IOnUpdate, IOnEnable, IOnDi
 			return ZoneTest(user, distance == allData.CurrentData.looseDistance);
         }
 
-        Vector2 vector = user.movementHandler.GetControllerCenter() - GetCenterPosition();
-		if (vector.sqrMagnitude < distance * distance)
+        Vector2 toTarget = user.movementHandler.GetControllerCenter() - GetCenterPosition();
+		if (toTarget.sqrMagnitude < distance * distance)
 		{
-			Vector2 normalized = (uturn ? uturn.GetSpriteDirection() : 1) * Vector2.right;
-			float num = MagicGeometry.AngleFromVector2(vector, true);
-			if (num > 180f)
+			Vector2 facing = (uturn ? uturn.GetSpriteDirection() : 1) * Vector2.right;
+			float angleToTarget = MagicGeometry.AngleFromVector2(toTarget, true);
+			if (angleToTarget > 180f)
 			{
-				num = 360f - num;
+				angleToTarget = 360f - angleToTarget;
 			}
-			float num2 = MagicGeometry.AngleFromVector2(normalized, true) - angleVal;
-			float num3 = MagicGeometry.AngleFromVector2(normalized, true) + angleVal;
-			if (num > num2 && num < num3)
+			float minAngle = MagicGeometry.AngleFromVector2(facing, true) - angleVal;
+			float maxAngle = MagicGeometry.AngleFromVector2(facing, true) + angleVal;
+			if (angleToTarget > minAngle && angleToTarget < maxAngle)
 			{
-				return CheckIfVisible(vector, forceRaycastChoose ? raycast : (allData.CurrentData.detectionType == PlayerDetectorData.DetectionType.AngleAndRaycast));
+				return CheckIfVisible(toTarget, forceRaycastChoose ? raycast : (allData.CurrentData.detectionType == PlayerDetectorData.DetectionType.AngleAndRaycast));
 			}
 			bool result;
 			if (allData.CurrentData.aggroDistanceIfBadAngle != 0f)
@@ -341,8 +341,8 @@ public class PlayerDetectorBehavior : MagicBehavior, IOnUpdate, IOnEnable, IOnDi
 	{
         if (checkRaycast)
         {
-            int num = Physics2D.Raycast(GetCenterPosition(), toTarget, filter, allHits, toTarget.magnitude);
-            for (int i = 0; i < num; i++)
+            int hitCount = Physics2D.Raycast(GetCenterPosition(), toTarget, filter, allHits, toTarget.magnitude);
+            for (int i = 0; i < hitCount; i++)
             {
                 if (allHits[i] && !allHits[i].collider.usedByEffector)
                 {
