@@ -109,5 +109,4 @@ namespace MagicUnity { }
 namespace MovementSystem.Engine { }
 namespace MurphysLow { }
 namespace Status.Custom { }
-namespace Utilities.IO { }
 namespace _MainAssets.Scripts.Attributes { }
