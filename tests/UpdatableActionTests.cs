@@ -111,12 +111,9 @@ public class UpdatableActionTests : EngineTest
         Assert.False(Paused(pause.busName));
     }
 
-    [Fact]
-    public void AZoneSpawnsItsEffectsWhileTheControllerIsInsideAndReleasesThemOnExit()
+    // A zone that spawns its effect on the object "FxPoint" every 0.2 s and releases them at its end
+    private void SparksZone(MagicAsset fx)
     {
-        MagicAsset fx = FxAsset();
-        GameObject point = new GameObject("FxPoint");
-        point.transform.position = new Vector3(1f, 2f, 0f);
         SpawnFxAtRepetitionUpdatableAction repeated = Room.Data<SpawnFxAtRepetitionUpdatableAction>("Sparks");
         repeated.toSpawn = new List<MagicAsset> { fx };
         repeated.delayBetweenSpawns = 0.2f;
@@ -124,6 +121,15 @@ public class UpdatableActionTests : EngineTest
         repeated.spawnOnGameObject = true;
         repeated.gameObjectName = "FxPoint";
         ZoneAll(new GameObject("Zone"), repeated);
+    }
+
+    [Fact]
+    public void AZoneSpawnsItsEffectsWhileTheControllerIsInsideAndReleasesThemOnExit()
+    {
+        MagicAsset fx = FxAsset();
+        GameObject point = new GameObject("FxPoint");
+        point.transform.position = new Vector3(1f, 2f, 0f);
+        SparksZone(fx);
 
         Enter();
         EngineLoop.Run(1f);
@@ -140,13 +146,7 @@ public class UpdatableActionTests : EngineTest
     {
         MagicAsset fx = FxAsset();
         new GameObject("FxPoint").transform.position = new Vector3(1f, 2f, 0f);
-        SpawnFxAtRepetitionUpdatableAction repeated = Room.Data<SpawnFxAtRepetitionUpdatableAction>("Sparks");
-        repeated.toSpawn = new List<MagicAsset> { fx };
-        repeated.delayBetweenSpawns = 0.2f;
-        repeated.releaseAtEnd = true;
-        repeated.spawnOnGameObject = true;
-        repeated.gameObjectName = "FxPoint";
-        ZoneAll(new GameObject("Zone"), repeated);
+        SparksZone(fx);
 
         Enter();
         EngineLoop.Run(1f);
