@@ -70,7 +70,11 @@ public class SetTileOnEnable : MagicBehavior, IFlagable
             Vector2Int myPos = this.changeTile.roomDetect.myRoom.WorldToCell(this.controller.Transform.position);
             for (int i = 0; i < data.allPositionsToSet.Length; i++)
             {
-                this.effectiveChangedCells.Add(new Vector2Int(myPos.x + data.allPositionsToSet[i].x, myPos.y + data.allPositionsToSet[i].y));
+                Vector2Int cell = new Vector2Int(myPos.x + data.allPositionsToSet[i].x, myPos.y + data.allPositionsToSet[i].y);
+                if (this.changeTile.roomDetect.myRoom.GetGroundTileAtCoords(cell).type == TileType.None)
+                {
+                    this.effectiveChangedCells.Add(cell);
+                }
             }
             for (int i = 0; i < this.effectiveChangedCells.Count; i++)
             {
