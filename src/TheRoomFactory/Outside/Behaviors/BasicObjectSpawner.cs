@@ -443,6 +443,7 @@ public class BasicObjectSpawner : MagicBehavior, IStaticSpawner, IStaticReferenc
     public virtual void SetIDAndRefresh(int newID)
     {
         this.ID = newID;
+        toLoadAssets.Clear();
         ToSpawn = GetDynamicReferences();
         SingletonNoEdit<ResourceLoader>.singleton.LoadMany(toSpawnLocal);
     }
