@@ -245,9 +245,9 @@ public class GridPathFidingBehavior : MagicBehavior, IOnUpdate, IOnEnable
 
                 current = current.parent;
             }
-
-            cellToTestPool.PutUsedAvailable();
         }
+
+        cellToTestPool.PutUsedAvailable();
     }
 
     private bool AlreadyCheckedContains(Vector2Int pos)
