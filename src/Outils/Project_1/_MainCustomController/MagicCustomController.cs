@@ -655,7 +655,7 @@ public partial class MagicCustomController : MonoBehaviour, IGroupFlagable, IDee
 
         return find;
     }
-    public bool TryGetSpecificBehaviorExactClass<T>(T magicBehavior) where T : MagicBehavior
+    public bool TryGetSpecificBehaviorExactClass<T>(ref T magicBehavior) where T : MagicBehavior
     {
         bool find = false;
         try
