@@ -50,7 +50,7 @@ public class MagicSpriteAnimation : MagicCustomAnimation, IOnAwake, IOnStart, IO
 
         SetAnimValue(animToPlay);
 
-        while (episodeTime < animToPlay.animationDuration)
+        while (episodeTime < animToPlay.animationDuration && Time.deltaTime > 0)
         {
             episodeTime += Time.deltaTime;
             EffectivePlayAnim(animToPlay);
