@@ -77,6 +77,9 @@ public class ControllerLifecycleTests : EngineTest
 
         LifecycleProbe probe = copy.GetComponentInChildren<LifecycleProbe>();
         Assert.Same(copy, probe.controller);
+        LifecycleProbe found = null;
+        Assert.True(copy.TryGetSpecificBehaviorExactClass(ref found));
+        Assert.Same(probe, found);
         Assert.Equal(new[] { "Awake", "Enable" }, probe.calls);
         Assert.Empty(prefab.GetComponentInChildren<LifecycleProbe>(true).calls);
     }

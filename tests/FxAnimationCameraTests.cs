@@ -272,6 +272,25 @@ public class FxAnimationCameraTests : EngineTest
 
         Assert.Same(idle, anim.spriteRenderer.sprite);
         Assert.True(anim.IsPlayingAnimation());
+        anim.StopCurrentAnim();
+        Assert.False(anim.IsPlayingAnimation());
+    }
+
+    // Before any frame has passed, the preview leaves the animation to the frames that follow
+    [Fact]
+    public void ASpriteAnimationPreviewedWithNoFrameTimeReturns()
+    {
+        Sprite opening = Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero);
+        MagicCustomController door = Room.Controller("Door", "None", typeof(MagicSpriteAnimation));
+        MagicSpriteAnimation anim = door.GetComponentInChildren<MagicSpriteAnimation>(true);
+        anim.gameObject.AddComponent<SpriteRenderer>();
+        anim.spriteAnimation = new[] { SpriteAnim("Open", WrapMode.Once, 0.1f, opening) };
+        door.gameObject.SetActive(true);
+
+        System.Threading.Thread preview = new System.Threading.Thread(() => anim.PlayAnimationInEditor(anim.GetAnimByName("Open"))) { IsBackground = true };
+        preview.Start();
+        Assert.True(preview.Join(1000));
+        Assert.True(anim.IsPlayingAnimation());
     }
 
     [Fact]

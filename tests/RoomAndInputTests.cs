@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using Magic.NanoSystem;
 using Magic.RoomEditor;
 using Magic.StateMachine;
@@ -300,5 +301,31 @@ public class RoomAndInputTests : EngineTest
         GridPathFidingBehavior path = PathScene(false, canClimbWalls, new Vector2Int(targetX, targetY));
         Assert.Equal(found, path.FoundPath.Count > 0);
         Assert.DoesNotContain(path.FoundPath, cell => cell.x == 6 && cell.y < 4);
+        var pool = (ClassPool<GridPathFidingBehavior.CellToTest>)typeof(GridPathFidingBehavior).GetField("cellToTestPool", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(path);
+        Assert.Empty(pool.used);
+    }
+
+    // A bridge sets two cells when it wakes, one of them a platform of the level already: going away, it clears only its own
+    [Fact]
+    public void ABridgeSetsItsTilesWhenEnabledAndClearsOnlyThoseWhenDisabled()
+    {
+        Scene(new Vector2(3f, 1.1f));
+        room.GetGroundTileAtCoords(10, 3).type = TileType.Plateformer;
+        SetTileOnEnableData data = Room.Data<SetTileOnEnableData>("Bridge");
+        data.allPositionsToSet = new[] { Vector2Int.zero, Vector2Int.right };
+        GameObject bridge = new GameObject("Bridge");
+        bridge.SetActive(false);
+        bridge.transform.position = room.CellToWorld(new Vector2Int(10, 3));
+        bridge.AddComponent<MagicCustomController>();
+        bridge.AddComponent<RoomChangeDetector>();
+        bridge.AddComponent<ChangeTileTypeBehavior>();
+        bridge.AddComponent<SetTileOnEnable>().allData.DefaultData = data;
+        Room.Activate(bridge);
+        EngineLoop.Run(0.3f);
+        Assert.Equal(TileType.Plateformer, room.GetGroundTileAtCoords(11, 3).type);
+
+        bridge.SetActive(false);
+        Assert.Equal(TileType.None, room.GetGroundTileAtCoords(11, 3).type);
+        Assert.Equal(TileType.Plateformer, room.GetGroundTileAtCoords(10, 3).type);
     }
 }

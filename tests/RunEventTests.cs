@@ -409,6 +409,13 @@ public class RunEventTests : EngineTest, IDisposable
 
         Assert.DoesNotContain("never", drawn);
         Assert.True(drawn.Count > 1);
+
+        LootBehavior refreshed = Root("Chest", Vector2.zero).AddComponent<LootBehavior>();
+        (refreshed.loot, refreshed.ID) = (table, 1);
+        refreshed.GetDynamicReferences();
+        int other = Enumerable.Range(2, 19).First(id => Draw(id) != Draw(1));
+        refreshed.SetIDAndRefresh(other);
+        Assert.Equal(Draw(other), Assert.Single(refreshed.ToSpawn).Guid);
     }
     #endregion
 }
